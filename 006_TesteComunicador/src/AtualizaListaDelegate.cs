@@ -1,0 +1,9 @@
+using Comunicador;
+
+namespace Teste_Comunicador
+{
+    /// <summary>
+    /// Takes no arguments and returns nothing.
+    /// </summary>
+    internal delegate void AtualizaListaDelegate();
+}
