@@ -1,0 +1,97 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Brarerix.LogEventos;
+using Brarerix.Net;
+using Brarerix.Net.Protocolo;
+using Brarerix.Util;
+using Xunit;
+
+namespace Testes
+{
+    public class BrarerixTestes
+    {
+        [Fact]
+        public void LogGravaCadaNivelELeDeVolta()
+        {
+            string pasta = Util.PastaTemporaria();
+            Log log = new Log();
+            log.ConfigurarLog(Path.Combine(pasta, "teste.log"), 1);
+            log.AdicionarInformacao("info1");
+            log.AdicionarAlerta("alerta1");
+            log.AdicionarErro("erro1");
+            log.AdicionarExcecao("excecao1", new InvalidOperationException("falhou"));
+            log.AdicionarMensagem("mensagem1");
+
+            ArrayList linhas = new ArrayList();
+            log.RetornarConteudoArquivo(linhas);
+            string texto = string.Join("\n", linhas.ToArray());
+
+            Assert.Contains("INFO - info1", texto);
+            Assert.Contains("ALERTA - alerta1", texto);
+            Assert.Contains("ERRO - erro1", texto);
+            Assert.Contains("EXCEÇÃO - excecao1", texto);
+            Assert.Contains("System.InvalidOperationException", texto);
+            Assert.Contains(" - mensagem1", texto);
+            Assert.Throws<ArgumentException>(() => log.ConfigurarLog(Path.Combine(pasta, "semextensao"), 1));
+        }
+
+        [Fact]
+        public void ConversorBcdNasDuasOrdensEHex()
+        {
+            Assert.Equal(new byte[] { 0x12, 0x34 }, Conversor.InttoBcd(1234, 2));
+            Assert.Equal(new byte[] { 0x34, 0x12 }, Conversor.InttoBcd(1234, 2, true));
+            Assert.Equal(1234, Conversor.BcdToInt(new byte[] { 0x12, 0x34 }));
+            Assert.Equal(1234, Conversor.BcdToInt(new byte[] { 0x34, 0x12 }, true));
+            Assert.Equal(45, Conversor.BcdToInt((byte)0x45));
+            Assert.Equal("00.01.0F.F1", Conversor.ByteArrayToHexStr(new byte[] { 0x00, 0x01, 0x0F, 0xF1 }));
+            Assert.Equal("", Conversor.ByteArrayToHexStr(new byte[0]));
+        }
+
+        [Fact]
+        public void ProtocoloPacotesEnviaRecebeEMonitora()
+        {
+            TcpListener servidor = new TcpListener(IPAddress.Loopback, 0);
+            servidor.Start();
+            int porta = ((IPEndPoint)servidor.LocalEndpoint).Port;
+            string arquivoMonitor = Path.Combine(Util.PastaTemporaria(), "monitor.log");
+
+            ProtocoloPacotes protocolo = new ProtocoloPacotes();
+            protocolo.Monitor = new Brarerix.Net.Monitor { CaminhoNomeLog = arquivoMonitor };
+            var retornos = new System.Collections.Concurrent.ConcurrentQueue<PacoteRetornos>();
+            byte[] dadosRecebidos = null;
+            short protoRecebido = 0;
+            protocolo.OnRecebeRetorno += r => retornos.Enqueue(r);
+            protocolo.OnRecebePacote += (p, d) => { protoRecebido = p; dadosRecebidos = d; };
+
+            protocolo.Conectar("127.0.0.1", porta, 3000);
+            using (TcpClient par = servidor.AcceptTcpClient())
+            {
+                NetworkStream stream = par.GetStream();
+                protocolo.EnviarPacote(0x03, new byte[] { 0x01, 0x02 });
+                Assert.Equal(new byte[] { (byte)'{', 0x03, 0x00, 0x02, 0x01, 0x02, (byte)'}' }, Util.Ler(stream, 7));
+
+                byte[] resposta = { (byte)'{', 0x15, 0x00, 0x01, 0x09, (byte)'}', 0x06, 0x15, 0x1A, 0x1C };
+                stream.Write(resposta, 0, resposta.Length);
+                Assert.True(Util.Aguardar(() => retornos.Count == 4 && dadosRecebidos != null));
+                Assert.Equal(0x15, protoRecebido);
+                Assert.Equal(new byte[] { 0x09 }, dadosRecebidos);
+                Assert.Equal(new[] { PacoteRetornos.ACK, PacoteRetornos.NAK, PacoteRetornos.BSY, PacoteRetornos.DNY }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(retornos, r => r)));
+            }
+            protocolo.Desconectar();
+            servidor.Stop();
+
+            string log = "";
+            Assert.True(Util.Aguardar(() => (log = Util.LerCompartilhado(arquivoMonitor, Encoding.Unicode)).Contains("Desconectado")));
+            Assert.Contains("Conectado em 127.0.0.1:" + porta, log);
+            Assert.Contains(">>01.02", log);
+            Assert.Contains("<<09", log);
+            Assert.Contains("<<ACK", log);
+            Assert.Contains("<<DNY", log);
+        }
+    }
+}
