@@ -57,11 +57,9 @@ namespace TeesteBootloader
 
 			do
 			{
+				respostaRecebida = false;
 				EnviarPacoteAssincrono(comando, campos, dados);
 
-				// The flag is cleared only after the send, so a reply that arrives between the
-				// send and this line is discarded and the wait runs until timeout.
-				respostaRecebida = false;
 				TimeCount t;
 				t = new TimeCount();
 				t.Inicializar();

@@ -106,7 +106,7 @@ namespace Brarerix.Net
                 sendBytes[0] = Convert.ToByte('X');
 
                 IPEndPoint ep = new IPEndPoint(
-                    IPAddress.Parse("255.255.255.255"), udpPort);
+                    IPAddress.Parse(RalvoRix.Properties.Settings.Default.EnderecoBroadcast), udpPort);
 
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                 string returnData = "";
@@ -173,7 +173,7 @@ namespace Brarerix.Net
                 sendBytes[0] = Convert.ToByte('X');
 
                 IPEndPoint ep = new IPEndPoint(
-                    IPAddress.Parse("255.255.255.255"), udpPort);
+                    IPAddress.Parse(RalvoRix.Properties.Settings.Default.EnderecoBroadcast), udpPort);
 
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                 string returnData = "";
@@ -237,7 +237,7 @@ namespace Brarerix.Net
                 sendBytes[0] = Convert.ToByte('X');
 
                 IPEndPoint ep = new IPEndPoint(
-                    IPAddress.Parse("255.255.255.255"), udpPort);
+                    IPAddress.Parse(RalvoRix.Properties.Settings.Default.EnderecoBroadcast), udpPort);
 
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                 string returnData = "";

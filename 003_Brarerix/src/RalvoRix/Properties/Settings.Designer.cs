@@ -12,5 +12,14 @@ namespace RalvoRix.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        public string EnderecoBroadcast {
+            get {
+                return ((string)(this["EnderecoBroadcast"]));
+            }
+        }
     }
 }

@@ -1,0 +1,536 @@
+/*
+ * Stand-in for one turnstile of the suite (a device this machine does not have): its network
+ * module (UDP 32767), its TCP data port, the PIC bootloader (TCP 5151) and its fingerprint reader.
+ * Written from the suite's design notes, independently of the suite's own protocol classes.
+ *
+ *   mono SimuladorCatraca.exe --ip 127.0.0.2 --numero 0001 --senha 1234 --leitor suprema|virdi|nenhum
+ *                             [--porta 3001] [--pic 0x1B] [--broadcast 127.255.255.255]
+ *
+ * Prints one line per command it handles. Stdin stands in for people at the turnstile:
+ *   cair     drops every TCP link
+ *   estado   prints the state (login, clock, PIC flash as "flash <byte address> <bytes>" lines)
+ *
+ * Byte layouts (data port, frames "{ proto sizeH sizeL data }", replies ACK 06, NAK 15, BSY 1A, DNY 1C):
+ *   0x01 LOGIN      mode (0 normal + password ASCII, 1 maintenance) -> ACK / DNY wrong password / BSY other PC
+ *   0x02 LOGOUT     -> ACK
+ *   0x03 INFO       -> packet 0x03 { fwMajor, fwMinor, layout 1, reader (0 Suprema, 1 Virdi, 2 none) }
+ *   0x04 BOOTLOADER -> ACK after a maintenance login (TCP 5151 then answers), else DNY
+ *   0x14 SET_CLOCK  BCD dd mm yy hh mi ss -> ACK / NAK invalid
+ *   0x15 GET_CLOCK  -> packet 0x15 BCD dd mm yy hh mi ss
+ *   Other commands need a login (DNY without one).
+ * Bootloader (TCP 5151): frames 55 55 cmd data checksum 04, 05 escapes 55/04/05 in data and checksum,
+ * checksum = two's complement of the sum of cmd and data. Addresses are PIC word addresses
+ * (lo, hi, upper); flash is kept by .hex byte address (word address * 2), 4 bytes per instruction.
+ *   0 {2}             -> 0 {2, versionH, versionL};   0 {other} resets the PIC (no reply)
+ *   1 {n, lo, hi, up} -> 1 {n, lo, hi, up, n*4 bytes}; word address FF0000 reads the device id
+ *   2 {n, lo, hi, up, bytes} -> 2 {n, lo, hi, up} after storing the bytes
+ *   3 {pages, 0, 0, 0} -> 3 {...} after erasing the flash;  8 -> 8 {} (write confirmed)
+ */
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace SimuladorCatraca
+{
+    class Simulador
+    {
+        const int PORTA_UDP = 32767;
+        const int PORTA_BOOT = 5151;
+        const byte ACK = 0x06, NAK = 0x15, BSY = 0x1A, DNY = 0x1C;
+
+        readonly object trava = new object();
+        string ip = "127.0.0.2", numero = "0001", senha = "1234", leitor = "nenhum", broadcast = "127.255.255.255";
+        int porta = 3001;
+        byte pic = 0x1B;
+
+        UdpClient udpProprio;
+        readonly List<Conexao> conexoes = new List<Conexao>();
+        Conexao logado;
+        bool loginManutencao, loginUdp;
+        TimeSpan desvioRelogio = TimeSpan.Zero;
+        TcpListener bootListener;
+        readonly SortedDictionary<int, byte> flash = new SortedDictionary<int, byte>();
+
+        static void Main(string[] args)
+        {
+            new Simulador().Executar(args);
+        }
+
+        void Executar(string[] args)
+        {
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                string v = args[i + 1];
+                switch (args[i])
+                {
+                    case "--ip": ip = v; break;
+                    case "--numero": numero = v; break;
+                    case "--senha": senha = v; break;
+                    case "--leitor": leitor = v; break;
+                    case "--porta": porta = int.Parse(v); break;
+                    case "--broadcast": broadcast = v; break;
+                    case "--pic": pic = (byte)(v.StartsWith("0x") ? Convert.ToInt32(v.Substring(2), 16) : int.Parse(v)); break;
+                }
+            }
+
+            udpProprio = NovoUdp(ip);
+            UdpClient udpBroadcast = NovoUdp(broadcast);
+            Iniciar(() => OuvirUdp(udpProprio));
+            Iniciar(() => OuvirUdp(udpBroadcast));
+
+            TcpListener dados = new TcpListener(IPAddress.Parse(ip), porta);
+            dados.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            dados.Start();
+            Iniciar(() => Aceitar(dados, c => TratarDados(c)));
+
+            Imprimir("pronto em {0} (UDP {1}, TCP {2}), leitor {3}", ip, PORTA_UDP, porta, leitor);
+
+            string linha;
+            while ((linha = Console.ReadLine()) != null)
+            {
+                try
+                {
+                    ComandoTeclado(linha.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                }
+                catch (Exception ex)
+                {
+                    Imprimir("erro: {0}", ex.Message);
+                }
+            }
+            // Without stdin (started in the background) the device keeps running.
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        void ComandoTeclado(string[] p)
+        {
+            if (p.Length == 0) return;
+            switch (p[0])
+            {
+                case "cair":
+                    lock (trava)
+                    {
+                        foreach (Conexao c in conexoes.ToArray()) c.Fechar();
+                    }
+                    Imprimir("links TCP derrubados");
+                    break;
+                case "estado":
+                    lock (trava)
+                    {
+                        Imprimir("estado: numero {0}, conexoes {1}, logado {2}, relogio {3:dd/MM/yyyy HH:mm:ss}",
+                            numero, conexoes.Count, logado != null ? (loginManutencao ? "manutencao" : "normal") : "nao", Agora());
+                        byte[] linha = new byte[0];
+                        int inicio = -1;
+                        foreach (var par in flash)
+                        {
+                            if (inicio >= 0 && (par.Key != inicio + linha.Length || linha.Length == 16))
+                            {
+                                Imprimir("flash {0:X6} {1}", inicio, Hex(linha));
+                                linha = new byte[0];
+                            }
+                            if (linha.Length == 0) inicio = par.Key;
+                            Array.Resize(ref linha, linha.Length + 1);
+                            linha[linha.Length - 1] = par.Value;
+                        }
+                        if (linha.Length > 0) Imprimir("flash {0:X6} {1}", inicio, Hex(linha));
+                        Imprimir("fim do estado");
+                    }
+                    break;
+                default:
+                    Imprimir("comando desconhecido: {0}", p[0]);
+                    break;
+            }
+        }
+
+        #region Network module (UDP)
+
+        UdpClient NovoUdp(string endereco)
+        {
+            UdpClient u = new UdpClient();
+            u.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            u.Client.Bind(new IPEndPoint(IPAddress.Parse(endereco), PORTA_UDP));
+            return u;
+        }
+
+        void OuvirUdp(UdpClient u)
+        {
+            while (true)
+            {
+                IPEndPoint remoto = new IPEndPoint(IPAddress.Any, 0);
+                byte[] pedido = u.Receive(ref remoto);
+                if (pedido.Length == 0) continue;
+                string texto = Encoding.ASCII.GetString(pedido);
+                string resposta = null;
+                lock (trava)
+                {
+                    bool conectado = conexoes.Count > 0;
+                    switch (texto[0])
+                    {
+                        case 'X':
+                            resposta = string.Format("00-24-77-00-00-{0:X2}/{1}/N*-M{2}/{3}/{4}/{5}", IPAddress.Parse(ip).GetAddressBytes()[3],
+                                porta, conectado ? 'C' : '-', ip, numero.Substring(0, 2), numero.Substring(2));
+                            break;
+                        case 'U':
+                            resposta = "U" + (conectado ? conexoes[0].IpRemoto : "") + "/";
+                            break;
+                        case 'L':
+                            resposta = texto.Substring(1) != senha ? "D" : conectado ? "R" : "A";
+                            loginUdp = resposta == "A";
+                            break;
+                        case 'O':
+                            loginUdp = false;
+                            resposta = "A";
+                            break;
+                        case 'E':
+                            if (!loginUdp)
+                                resposta = "D";
+                            else
+                            {
+                                foreach (Conexao c in conexoes.ToArray()) c.Fechar();
+                                loginUdp = false;
+                            }
+                            break;
+                    }
+                }
+                Imprimir("UDP '{0}' de {1} -> {2}", texto[0], remoto, resposta ?? "(reinicia o modulo)");
+                if (resposta != null)
+                {
+                    byte[] r = Encoding.ASCII.GetBytes(resposta);
+                    udpProprio.Send(r, r.Length, remoto);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Data port (TCP)
+
+        class Conexao
+        {
+            public TcpClient Cliente;
+            public NetworkStream Stream;
+            public string IpRemoto;
+            readonly object travaEnvio = new object();
+
+            public void Enviar(byte[] bytes)
+            {
+                lock (travaEnvio) Stream.Write(bytes, 0, bytes.Length);
+            }
+
+            public void Fechar()
+            {
+                Cliente.Close();
+            }
+        }
+
+        void Aceitar(TcpListener listener, Action<TcpClient> tratar)
+        {
+            while (true)
+            {
+                TcpClient c = listener.AcceptTcpClient();
+                Iniciar(() => tratar(c));
+            }
+        }
+
+        void TratarDados(TcpClient cliente)
+        {
+            Conexao con = new Conexao { Cliente = cliente, Stream = cliente.GetStream(), IpRemoto = ((IPEndPoint)cliente.Client.RemoteEndPoint).Address.ToString() };
+            lock (trava) conexoes.Add(con);
+            Imprimir("TCP conectado: {0}", cliente.Client.RemoteEndPoint);
+            try
+            {
+                while (true)
+                {
+                    int b = con.Stream.ReadByte();
+                    if (b < 0) break;
+                    if (b != '{') continue;
+                    int proto = LerByte(con.Stream);
+                    int tamanho = (LerByte(con.Stream) << 8) | LerByte(con.Stream);
+                    byte[] dados = new byte[tamanho];
+                    for (int i = 0; i < tamanho; i++) dados[i] = (byte)LerByte(con.Stream);
+                    if (LerByte(con.Stream) != '}') { con.Enviar(new[] { NAK }); continue; }
+                    TratarPacote(con, (byte)proto, dados);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                lock (trava)
+                {
+                    conexoes.Remove(con);
+                    if (logado == con) logado = null;
+                }
+                cliente.Close();
+                Imprimir("TCP desconectado");
+            }
+        }
+
+        static int LerByte(Stream s)
+        {
+            int b = s.ReadByte();
+            if (b < 0) throw new EndOfStreamException();
+            return b;
+        }
+
+        void Responder(Conexao con, byte retorno)
+        {
+            con.Enviar(new[] { retorno });
+        }
+
+        void ResponderPacote(Conexao con, byte proto, byte[] dados)
+        {
+            byte[] p = new byte[dados.Length + 5];
+            p[0] = (byte)'{';
+            p[1] = proto;
+            p[2] = (byte)(dados.Length >> 8);
+            p[3] = (byte)dados.Length;
+            Array.Copy(dados, 0, p, 4, dados.Length);
+            p[p.Length - 1] = (byte)'}';
+            con.Enviar(p);
+        }
+
+        void TratarPacote(Conexao con, byte proto, byte[] dados)
+        {
+            string nomeRetorno;
+            lock (trava)
+            {
+                switch (proto)
+                {
+                    case 0x01:
+                        if (logado != null && logado != con)
+                            nomeRetorno = "BSY";
+                        else if (dados.Length > 0 && dados[0] == 1)
+                        {
+                            logado = con;
+                            loginManutencao = true;
+                            nomeRetorno = "ACK (manutencao)";
+                        }
+                        else if (dados.Length > 0 && Encoding.ASCII.GetString(dados, 1, dados.Length - 1) == senha)
+                        {
+                            logado = con;
+                            loginManutencao = false;
+                            nomeRetorno = "ACK";
+                        }
+                        else
+                            nomeRetorno = "DNY";
+                        Responder(con, nomeRetorno == "BSY" ? BSY : nomeRetorno == "DNY" ? DNY : ACK);
+                        Imprimir("LOGIN -> {0}", nomeRetorno);
+                        return;
+                    case 0x02:
+                        if (logado == con) logado = null;
+                        Responder(con, ACK);
+                        Imprimir("LOGOUT -> ACK");
+                        return;
+                    case 0x03:
+                        ResponderPacote(con, 0x03, new byte[] { 1, 0, 1, (byte)(leitor == "suprema" ? 0 : leitor == "virdi" ? 1 : 2) });
+                        Imprimir("INFO -> firmware 1.0, layout 1, leitor {0}", leitor);
+                        return;
+                }
+
+                if (logado != con)
+                {
+                    Responder(con, DNY);
+                    Imprimir("comando 0x{0:X2} sem login -> DNY", proto);
+                    return;
+                }
+
+                switch (proto)
+                {
+                    case 0x04:
+                        if (!loginManutencao)
+                        {
+                            Responder(con, DNY);
+                            Imprimir("BOOTLOADER sem login de manutencao -> DNY");
+                            return;
+                        }
+                        if (bootListener == null)
+                        {
+                            bootListener = new TcpListener(IPAddress.Parse(ip), PORTA_BOOT);
+                            bootListener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                            bootListener.Start();
+                            Iniciar(() => Aceitar(bootListener, TratarBootloader));
+                        }
+                        Responder(con, ACK);
+                        Imprimir("BOOTLOADER -> ACK (TCP {0})", PORTA_BOOT);
+                        return;
+                    case 0x14:
+                        DateTime? data = LerDataBcd(dados, 0, true);
+                        if (dados.Length < 6 || data == null)
+                        {
+                            Responder(con, NAK);
+                            Imprimir("SET_CLOCK {0} -> NAK", Hex(dados));
+                            return;
+                        }
+                        desvioRelogio = data.Value - DateTime.Now;
+                        Responder(con, ACK);
+                        Imprimir("SET_CLOCK {0:dd/MM/yyyy HH:mm:ss} -> ACK", data.Value);
+                        return;
+                    case 0x15:
+                        ResponderPacote(con, 0x15, DataBcd(Agora(), true));
+                        Imprimir("GET_CLOCK -> {0:dd/MM/yyyy HH:mm:ss}", Agora());
+                        return;
+                }
+
+                Responder(con, NAK);
+                Imprimir("comando 0x{0:X2} desconhecido -> NAK", proto);
+            }
+        }
+
+        #endregion
+
+        #region PIC bootloader (TCP 5151)
+
+        void TratarBootloader(TcpClient cliente)
+        {
+            Imprimir("bootloader conectado");
+            NetworkStream s = cliente.GetStream();
+            List<byte> quadro = null;
+            bool escape = false;
+            try
+            {
+                int anterior = -1, b;
+                while ((b = s.ReadByte()) >= 0)
+                {
+                    if (escape) { quadro.Add((byte)b); escape = false; }
+                    else if (b == 0x55 && anterior == 0x55 && (quadro == null || quadro.Count == 0)) quadro = new List<byte>();
+                    else if (quadro == null) { }
+                    else if (b == 0x05) escape = true;
+                    else if (b == 0x04)
+                    {
+                        byte[] q = quadro.ToArray();
+                        quadro = null;
+                        b = -1;
+                        if (q.Length >= 2 && q.Aggregate(0, (t, x) => t + x) % 256 == 0)
+                            TratarComandoBoot(s, q[0], q.Skip(1).Take(q.Length - 2).ToArray());
+                        else
+                            Imprimir("bootloader: quadro invalido descartado");
+                    }
+                    else if (b != 0x55) quadro.Add((byte)b);
+                    anterior = b;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            cliente.Close();
+            Imprimir("bootloader desconectado");
+        }
+
+        void TratarComandoBoot(Stream s, byte cmd, byte[] d)
+        {
+            byte[] resposta;
+            lock (trava)
+            {
+                int palavra = d.Length >= 4 ? d[1] | (d[2] << 8) | (d[3] << 16) : 0;
+                switch (cmd)
+                {
+                    case 0:
+                        if (d.Length == 0 || d[0] != 2)
+                        {
+                            Imprimir("bootloader: PIC reiniciado");
+                            return;
+                        }
+                        resposta = new byte[] { 2, 1, 2 };
+                        Imprimir("bootloader: versao 1.2");
+                        break;
+                    case 1:
+                        resposta = new byte[4 + d[0] * 4];
+                        Array.Copy(d, resposta, 4);
+                        for (int i = 0; i < d[0] * 4; i++)
+                        {
+                            byte v;
+                            resposta[4 + i] = palavra == 0xFF0000 ? (i == 0 ? pic : (byte)0) : flash.TryGetValue(palavra * 2 + i, out v) ? v : (byte)0xFF;
+                        }
+                        Imprimir("bootloader: leitura de {0} instrucoes em {1:X6}", d[0], palavra);
+                        break;
+                    case 2:
+                        for (int i = 4; i < d.Length; i++) flash[palavra * 2 + i - 4] = d[i];
+                        resposta = d.Take(4).ToArray();
+                        Imprimir("bootloader: {0} bytes gravados em {1:X6}", d.Length - 4, palavra);
+                        break;
+                    case 3:
+                        flash.Clear();
+                        resposta = d;
+                        Imprimir("bootloader: flash apagada ({0} paginas)", d.Length > 0 ? d[0] : 0);
+                        break;
+                    case 8:
+                        resposta = new byte[0];
+                        Imprimir("bootloader: gravacao confirmada");
+                        break;
+                    default:
+                        Imprimir("bootloader: comando {0} desconhecido", cmd);
+                        return;
+                }
+            }
+
+            List<byte> saida = new List<byte> { 0x55, 0x55, cmd };
+            int soma = cmd;
+            foreach (byte x in resposta) { Escapar(saida, x); soma += x; }
+            Escapar(saida, (byte)(-soma));
+            saida.Add(0x04);
+            s.Write(saida.ToArray(), 0, saida.Count);
+        }
+
+        static void Escapar(List<byte> saida, byte x)
+        {
+            if (x == 0x55 || x == 0x04 || x == 0x05) saida.Add(0x05);
+            saida.Add(x);
+        }
+
+        #endregion
+
+        #region Helpers
+
+        DateTime Agora()
+        {
+            return DateTime.Now + desvioRelogio;
+        }
+
+        static byte Bcd(int v) { return (byte)((v / 10) * 16 + v % 10); }
+        static int DeBcd(byte b) { return (b >> 4) * 10 + (b & 0x0F); }
+
+        static byte[] DataBcd(DateTime d, bool comHora)
+        {
+            byte[] r = { Bcd(d.Day), Bcd(d.Month), Bcd(d.Year % 100), Bcd(d.Hour), Bcd(d.Minute), Bcd(d.Second) };
+            return comHora ? r : r.Take(3).ToArray();
+        }
+
+        static DateTime? LerDataBcd(byte[] d, int pos, bool comHora)
+        {
+            if (d.Length < pos + (comHora ? 6 : 3)) return null;
+            try
+            {
+                return new DateTime(2000 + DeBcd(d[pos + 2]), DeBcd(d[pos + 1]), DeBcd(d[pos]),
+                    comHora ? DeBcd(d[pos + 3]) : 0, comHora ? DeBcd(d[pos + 4]) : 0, comHora ? DeBcd(d[pos + 5]) : 0);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        static string Hex(byte[] b)
+        {
+            return BitConverter.ToString(b).Replace("-", "");
+        }
+
+        void Imprimir(string formato, params object[] args)
+        {
+            lock (Console.Out) Console.WriteLine("[" + numero + "] " + string.Format(CultureInfo.InvariantCulture, formato, args));
+        }
+
+        static void Iniciar(ThreadStart t)
+        {
+            new Thread(t) { IsBackground = true }.Start();
+        }
+
+        #endregion
+    }
+}
