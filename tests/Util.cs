@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -44,6 +49,60 @@ namespace Testes
             using (FileStream fs = new FileStream(arquivo, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (StreamReader leitor = new StreamReader(fs, codificacao))
                 return leitor.ReadToEnd();
+        }
+    
+        /// <summary>Calls a method of a form or object by name (the programs keep their handlers private).</summary>
+        public static object Chamar(object alvo, string metodo, params object[] argumentos)
+        {
+            MethodInfo m = alvo.GetType().GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            try
+            {
+                return m.Invoke(alvo, argumentos);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+        }
+
+        public static T Campo<T>(object alvo, string campo)
+        {
+            return (T)alvo.GetType().GetField(campo, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(alvo);
+        }
+
+        public static void Sqlite(string banco, string sql)
+        {
+            Process p = Process.Start(new ProcessStartInfo("sqlite3", "\"" + banco + "\" \"" + sql + "\"") { UseShellExecute = false });
+            p.WaitForExit();
+        }
+    }
+
+    /// <summary>
+    /// Answers every message box the program opens while it lives (with the given button) and keeps
+    /// their texts.
+    /// </summary>
+    sealed class Mensagens : IDisposable
+    {
+        private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+        public readonly List<string> Textos = new List<string>();
+        public DialogResult Resposta = DialogResult.OK;
+
+        public Mensagens()
+        {
+            timer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                {
+                    Textos.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
+                    f.DialogResult = Resposta;
+                }
+            };
+            timer.Start();
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
         }
     }
 }
