@@ -11,6 +11,7 @@ using Brarerix.Util;
 using Brarerix.Net;
 using Brarerix.Net.Protocolo;
 using Brarerix.LogEventos;
+using GerenciadorDigitais;
 
 namespace Brarerix.Comunicador
 {

@@ -14,6 +14,7 @@ namespace Brarerix.Comunicador
 
   using Brarerix.Util;
   using Brarerix.Controles;
+  using GerenciadorDigitais;
 
   
   /// <summary>

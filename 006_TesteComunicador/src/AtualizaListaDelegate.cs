@@ -1,4 +1,3 @@
-using Comunicador;
 
 namespace Teste_Comunicador
 {

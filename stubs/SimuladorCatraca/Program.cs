@@ -8,7 +8,9 @@
  *
  * Prints one line per command it handles. Stdin stands in for people at the turnstile:
  *   cair     drops every TCP link
- *   estado   prints the state (login, clock, PIC flash as "flash <byte address> <bytes>" lines)
+ *   estado   prints the state (login, clock, records, PIC flash as "flash <byte address> <bytes>" lines)
+ *   cartao <numero> [periferico=1] [operacao=0] [arquivoTemplate] [mestre]   someone asks for access
+ *   registro <dd/mm/aaaa> <hh:mm:ss> <cracha> <E|S>                          a record stored earlier
  *
  * Byte layouts (data port, frames "{ proto sizeH sizeL data }", replies ACK 06, NAK 15, BSY 1A, DNY 1C):
  *   0x01 LOGIN      mode (0 normal + password ASCII, 1 maintenance) -> ACK / DNY wrong password / BSY other PC
@@ -17,6 +19,15 @@
  *   0x04 BOOTLOADER -> ACK after a maintenance login (TCP 5151 then answers), else DNY
  *   0x14 SET_CLOCK  BCD dd mm yy hh mi ss -> ACK / NAK invalid
  *   0x15 GET_CLOCK  -> packet 0x15 BCD dd mm yy hh mi ss
+ *   0x20 ACCESS_REQUEST (sent) card BCD 8, peripheral, operation, BCD dd mm yy hh mi ss, master BCD 8, template
+ *   0x21 ACCESS_ANSWER  action, biometry, text1 16, text2 16, time -> ACK, then 0x22 and a stored record
+ *   0x22 ACCESS_STATUS  (sent) status: 1 turned in, 2 turned out, 3 did not turn
+ *   0x23 RELEASE        action, text1 16, text2 16, time -> ACK, then as 0x21 (card 0)
+ *   0x30 COLLECT    kind (0 not collected, 1 date range), start BCD dd mm yy, end BCD dd mm yy, block (2 BE)
+ *                   -> packet 0x30: count (at most 20) + records of 22 bytes: NSR 4 BE, BCD dd mm yy hh mi ss,
+ *                   card BCD 8, type, source, direction 'E'/'S', turned 0/1. Kind 0 marks what it sends as
+ *                   collected; kind 1 sends block * 20 onwards of the records in the range.
+ *   0x31 FORMAT     -> ACK, records erased
  *   Other commands need a login (DNY without one).
  * Bootloader (TCP 5151): frames 55 55 cmd data checksum 04, 05 escapes 55/04/05 in data and checksum,
  * checksum = two's complement of the sum of cmd and data. Addresses are PIC word addresses
@@ -56,6 +67,22 @@ namespace SimuladorCatraca
         TimeSpan desvioRelogio = TimeSpan.Zero;
         TcpListener bootListener;
         readonly SortedDictionary<int, byte> flash = new SortedDictionary<int, byte>();
+        const int REGISTROS_POR_BLOCO = 20;
+
+        class Registro
+        {
+            public uint Nsr;
+            public DateTime DataHora;
+            public long Cracha;
+            public byte Tipo, Fonte, Giro;
+            public char Sentido;
+            public bool Coletado;
+        }
+
+        readonly List<Registro> registros = new List<Registro>();
+        uint ultimoNsr;
+        long crachaPendente;
+        byte perifericoPendente, operacaoPendente;
 
         static void Main(string[] args)
         {
@@ -124,6 +151,7 @@ namespace SimuladorCatraca
                     {
                         Imprimir("estado: numero {0}, conexoes {1}, logado {2}, relogio {3:dd/MM/yyyy HH:mm:ss}",
                             numero, conexoes.Count, logado != null ? (loginManutencao ? "manutencao" : "normal") : "nao", Agora());
+                        Imprimir("registros: {0} ({1} nao coletados)", registros.Count, registros.Count(r => !r.Coletado));
                         byte[] linha = new byte[0];
                         int inicio = -1;
                         foreach (var par in flash)
@@ -139,6 +167,29 @@ namespace SimuladorCatraca
                         }
                         if (linha.Length > 0) Imprimir("flash {0:X6} {1}", inicio, Hex(linha));
                         Imprimir("fim do estado");
+                    }
+                    break;
+                case "cartao":
+                    lock (trava)
+                    {
+                        Conexao destino = logado ?? conexoes.FirstOrDefault();
+                        if (destino == null) { Imprimir("nenhum PC conectado"); return; }
+                        crachaPendente = long.Parse(p[1]);
+                        perifericoPendente = p.Length > 2 ? byte.Parse(p[2]) : (byte)1;
+                        operacaoPendente = p.Length > 3 ? byte.Parse(p[3]) : (byte)0;
+                        byte[] template = p.Length > 4 && p[4] != "-" ? File.ReadAllBytes(p[4]).Take(400).ToArray() : new byte[0];
+                        long mestre = p.Length > 5 ? long.Parse(p[5]) : 0;
+                        byte[] pedido = BcdNumero(crachaPendente).Concat(new[] { perifericoPendente, operacaoPendente })
+                            .Concat(DataBcd(Agora(), true)).Concat(BcdNumero(mestre)).Concat(template).ToArray();
+                        ResponderPacote(destino, 0x20, pedido);
+                        Imprimir("ACCESS_REQUEST cracha {0}, periferico {1}, operacao {2}, mestre {3}, template {4} bytes", crachaPendente, perifericoPendente, operacaoPendente, mestre, template.Length);
+                    }
+                    break;
+                case "registro":
+                    lock (trava)
+                    {
+                        DateTime data = DateTime.ParseExact(p[1] + " " + p[2], "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                        Registrar(data, long.Parse(p[3]), 1, 1, p[4][0], 1);
                     }
                     break;
                 default:
@@ -378,6 +429,49 @@ namespace SimuladorCatraca
                         return;
                 }
 
+                switch (proto)
+                {
+                    case 0x21:
+                    case 0x23:
+                        bool resposta = proto == 0x21;
+                        int t = resposta ? 2 : 1;
+                        if (dados.Length < t + 33) { Responder(con, NAK); return; }
+                        Responder(con, ACK);
+                        Imprimir("{0} acao {1}{2}, textos \"{3}\" \"{4}\", tempo {5}s", resposta ? "ACCESS_ANSWER" : "RELEASE", dados[0],
+                            resposta ? ", biometria " + dados[1] : "", Encoding.ASCII.GetString(dados, t, 16), Encoding.ASCII.GetString(dados, t + 16, 16), dados[t + 32]);
+                        byte acao = dados[0];
+                        byte operacao = resposta ? operacaoPendente : (byte)0;
+                        char sentido = acao == 2 || (acao == 3 && operacao == 2) ? 'S' : 'E';
+                        byte status = acao == 0 ? (byte)3 : sentido == 'S' ? (byte)2 : (byte)1;
+                        Registrar(Agora(), resposta ? crachaPendente : 0, (byte)(acao == 0 ? 2 : 1), resposta ? perifericoPendente : (byte)0, sentido, (byte)(acao == 0 ? 0 : 1));
+                        ResponderPacote(con, 0x22, new[] { status });
+                        Imprimir("ACCESS_STATUS {0}", status == 3 ? "nao girou" : status == 1 ? "girou entrada" : "girou saida");
+                        return;
+                    case 0x30:
+                        if (dados.Length < 9) { Responder(con, NAK); return; }
+                        DateTime inicio = LerDataBcd(dados, 1, false) ?? DateTime.MinValue, fim = LerDataBcd(dados, 4, false) ?? DateTime.MaxValue.Date;
+                        int bloco = (dados[7] << 8) | dados[8];
+                        List<Registro> lote = dados[0] == 0
+                            ? registros.Where(r => !r.Coletado).Take(REGISTROS_POR_BLOCO).ToList()
+                            : registros.Where(r => r.DataHora.Date >= inicio && r.DataHora.Date <= fim).Skip(bloco * REGISTROS_POR_BLOCO).Take(REGISTROS_POR_BLOCO).ToList();
+                        List<byte> saida = new List<byte> { (byte)lote.Count };
+                        foreach (Registro r in lote)
+                        {
+                            if (dados[0] == 0) r.Coletado = true;
+                            saida.AddRange(new[] { (byte)(r.Nsr >> 24), (byte)(r.Nsr >> 16), (byte)(r.Nsr >> 8), (byte)r.Nsr });
+                            saida.AddRange(DataBcd(r.DataHora, true));
+                            saida.AddRange(BcdNumero(r.Cracha));
+                            saida.AddRange(new[] { r.Tipo, r.Fonte, (byte)r.Sentido, r.Giro });
+                        }
+                        ResponderPacote(con, 0x30, saida.ToArray());
+                        Imprimir("COLLECT {0} bloco {1} -> {2} registros", dados[0] == 0 ? "nao coletados" : string.Format("{0:dd/MM/yyyy} a {1:dd/MM/yyyy}", inicio, fim), bloco, lote.Count);
+                        return;
+                    case 0x31:
+                        registros.Clear();
+                        Responder(con, ACK);
+                        Imprimir("FORMAT -> ACK (registros apagados)");
+                        return;
+                }
                 Responder(con, NAK);
                 Imprimir("comando 0x{0:X2} desconhecido -> NAK", proto);
             }
@@ -487,6 +581,21 @@ namespace SimuladorCatraca
         #endregion
 
         #region Helpers
+
+        void Registrar(DateTime data, long cracha, byte tipo, byte fonte, char sentido, byte giro)
+        {
+            Registro r = new Registro { Nsr = ++ultimoNsr, DataHora = data, Cracha = cracha, Tipo = tipo, Fonte = fonte, Sentido = sentido, Giro = giro };
+            registros.Add(r);
+            Imprimir("registro {0}: {1:dd/MM/yyyy HH:mm:ss} cracha {2} {3} giro {4}", r.Nsr, r.DataHora, r.Cracha, r.Sentido, r.Giro);
+        }
+
+        /// <summary>A number as 8 BCD bytes, most significant first.</summary>
+        static byte[] BcdNumero(long v)
+        {
+            byte[] r = new byte[8];
+            for (int i = 7; i >= 0; i--, v /= 100) r[i] = Bcd((int)(v % 100));
+            return r;
+        }
 
         DateTime Agora()
         {

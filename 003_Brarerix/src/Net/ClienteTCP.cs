@@ -57,7 +57,7 @@ namespace Brarerix.Net
         protected void VerificaConexao()
         {
             //Verifica se a conexão está ativa
-            if (cliente.Connected == false)
+            if (cliente.Connected == false || (cliente.Client.Poll(0, SelectMode.SelectRead) && cliente.Client.Available == 0))
             {
                 conexaoAberta = false;
             }
@@ -208,11 +208,13 @@ namespace Brarerix.Net
         }
 
         /// <summary>
-        /// Only clears the flag; the receive thread notices it, closes the socket and then exits.
+        /// Clears the flag and waits for the receive thread to notice it, close the socket and exit,
+        /// so that a new Conectar does not race with it.
         /// </summary>
         public void Desconectar()
         {
             conexaoAberta = false;
+            if (conThread != null && conThread != Thread.CurrentThread) conThread.Join(2000);
         }
 
         public void Enviar(byte[] dados, int qtd)

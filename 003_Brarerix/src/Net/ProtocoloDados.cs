@@ -28,6 +28,7 @@ namespace Brarerix.Net
         private readonly Tibbo tibbo = new Tibbo(0);
         private readonly ProtocoloPacotes protocolo = new ProtocoloPacotes();
         private readonly object objLock = new object();
+        private readonly object travaRequisicao = new object();
         private readonly AutoResetEvent respostaRecebida = new AutoResetEvent(false);
         private short protocoloEsperado = -1;
         private PacoteRetornos? retorno;
@@ -171,7 +172,14 @@ namespace Brarerix.Net
             return p;
         }
 
+        /// <summary>One request at a time: each waits for its own answer.</summary>
         private void Enviar(short proto, byte[] dados, short protoResposta, out PacoteRetornos? r, out byte[] p)
+        {
+            lock (travaRequisicao)
+                EnviarAguardar(proto, dados, protoResposta, out r, out p);
+        }
+
+        private void EnviarAguardar(short proto, byte[] dados, short protoResposta, out PacoteRetornos? r, out byte[] p)
         {
             lock (objLock)
             {

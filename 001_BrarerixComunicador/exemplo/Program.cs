@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Brarerix.Comunicador;
+
+namespace ExemploComunicador
+{
+    /// <summary>
+    /// Uses the BrarerixComunicador component as a program does: start, find the turnstiles, add
+    /// the first one, connect, read its clock, write its Espelho MT and disconnect.
+    /// </summary>
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            string senha = args.Length > 0 ? args[0] : "1234";
+            Comunicador com = new Comunicador();
+            com.OnDesconecta += (numero, indice) => Console.WriteLine("Evento: equipamento {0} desconectado.", numero);
+
+            string log = "";
+            Console.WriteLine("Inicializar: {0} (log em {1})", com.Inicializar(ref log), log);
+
+            string lista;
+            Console.WriteLine("LocalizarEquipamentos: {0}", com.LocalizarEquipamentos(out lista));
+            Console.Write(lista);
+            string[] linhas = lista.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            if (linhas.Length == 0)
+                return 1;
+
+            string[] campos = linhas[0].Split(';');
+            int indice;
+            Console.WriteLine("AdicionarEquipamento {0} ({1}:{2}): {3}", campos[0], campos[1], campos[2],
+                com.ListaEquipamentos.AdicionarEquipamento(campos[0], campos[1], short.Parse(campos[2]), out indice));
+            Equipamento equipamento = com.ListaEquipamentos[indice];
+            Console.WriteLine("Conectar: {0}", equipamento.Conectar(senha));
+
+            int dia, mes, ano, hora, minuto, segundo;
+            int ret = equipamento.ObterDataHora(out dia, out mes, out ano, out hora, out minuto, out segundo);
+            Console.WriteLine("ObterDataHora: {0} -> {1:00}/{2:00}/{3:00} {4:00}:{5:00}:{6:00}", ret, dia, mes, ano, hora, minuto, segundo);
+
+            string pasta = Path.GetDirectoryName(log);
+            Console.WriteLine("GerarEspelhoMT: {0} ({1})", equipamento.GerarEspelhoMT(pasta, false), Path.Combine(pasta, "EspelhoMT_" + equipamento.NumeroEquipamento + ".txt"));
+
+            Console.WriteLine("Desconectar: {0}", equipamento.Desconectar());
+            return 0;
+        }
+    }
+}
