@@ -221,7 +221,10 @@ namespace Brarerix.Comunicador
 
         #region Coleta de registros
 
-        /// <summary>Writes the records not collected before to the file (one line per record).</summary>
+        /// <summary>
+        /// Writes the records not collected before to the file (one line per record); an empty
+        /// file name gets Registros_&lt;número&gt;_&lt;data&gt;.txt.
+        /// </summary>
         public int ColetarRegistros(string localArmazenamentoArquivo, string nomeArquivo, bool exibeFormulario = true)
         {
             FiltroColeta filtro = new FiltroColeta();
@@ -292,7 +295,7 @@ namespace Brarerix.Comunicador
             if (string.IsNullOrEmpty(local) || !Directory.Exists(local))
                 return RetornoDefs.ERRO_USR_ARQUIVODIRINEXISTENTE;
             if (string.IsNullOrEmpty(nomeArquivo))
-                return RetornoDefs.RET_COLETA_ERROARQUIVO;
+                nomeArquivo = string.Format("Registros_{0}_{1:yyyyMMdd_HHmmss}.txt", numeroEquipamento, DateTime.Now);
 
             if (!exibeFormulario)
                 return Coletar(Path.Combine(local, nomeArquivo), filtro, formatar, null);
