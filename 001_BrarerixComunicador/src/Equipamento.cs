@@ -292,7 +292,7 @@ namespace Brarerix.Comunicador
         {
             if (status != StatusEquipamento.Conectado)
                 return RetornoDefs.ERRO_EQUIPAMENTO_NAOCONECTADO;
-            if (string.IsNullOrEmpty(local) || !Directory.Exists(local))
+            if (!PastaExiste(local))
                 return RetornoDefs.ERRO_USR_ARQUIVODIRINEXISTENTE;
             if (string.IsNullOrEmpty(nomeArquivo))
                 nomeArquivo = string.Format("Registros_{0}_{1:yyyyMMdd_HHmmss}.txt", numeroEquipamento, DateTime.Now);
@@ -369,9 +369,31 @@ namespace Brarerix.Comunicador
 
         #region Atualização e biometria
 
+        /// <summary>
+        /// Writes Configuracao.ini, Usuarios.prv and Digitais.bin of the folder to the device (100
+        /// when the folder does not exist); with the progress window it returns once that is closed.
+        /// </summary>
         public int AtualizarEquipamento(string caminhoArquivo, bool mostraTelaProgresso = true)
         {
-            throw new NotImplementedException("Atualização do equipamento a partir de uma pasta: issue 7.");
+            if (status != StatusEquipamento.Conectado)
+                return RetornoDefs.ERRO_EQUIPAMENTO_NAOCONECTADO;
+            if (!PastaExiste(caminhoArquivo))
+                return RetornoDefs.ERRO_USR_ARQUIVODIRINEXISTENTE;
+
+            AtualizacaoEquipamento atualizacao = new AtualizacaoEquipamento(comunicadorObjetos);
+            atualizacao.OnGravaAtualizacao = GravarPagina;
+            int retorno = atualizacao.IniciarAtualizacaoEquipamento(caminhoArquivo, numeroEquipamento, mostraTelaProgresso);
+            Log(string.Format("Atualização do equipamento {0} a partir de {1}: {2}.", numeroEquipamento, caminhoArquivo, retorno));
+            return retorno;
+        }
+
+        /// <summary>One update page: the first-page flag, then the page's bytes, under the set's proto.</summary>
+        private int GravarPagina(byte[] dadosPagina, byte comando, string arquivo, bool inicioEnvio)
+        {
+            byte[] dados = new byte[dadosPagina.Length + 1];
+            dados[0] = (byte)(inicioEnvio ? 1 : 0);
+            Array.Copy(dadosPagina, 0, dados, 1, dadosPagina.Length);
+            return Comando(comando, dados);
         }
 
         public int GerenciadorBiometrico()
@@ -468,6 +490,15 @@ namespace Brarerix.Comunicador
         {
             byte[] ascii = Encoding.ASCII.GetBytes((texto ?? "").PadRight(TAMANHO_TEXTO).Substring(0, TAMANHO_TEXTO));
             Array.Copy(ascii, 0, destino, posicao, TAMANHO_TEXTO);
+        }
+
+        /// <summary>
+        /// True for an existing folder, a drive root such as c:\ included (Mono's path mapping does
+        /// not map a trailing backslash).
+        /// </summary>
+        private static bool PastaExiste(string pasta)
+        {
+            return !string.IsNullOrEmpty(pasta) && (Directory.Exists(pasta) || Directory.Exists(pasta.TrimEnd('\\')));
         }
 
         private void Log(string mensagem)

@@ -28,6 +28,13 @@
  *                   card BCD 8, type, source, direction 'E'/'S', turned 0/1. Kind 0 marks what it sends as
  *                   collected; kind 1 sends block * 20 onwards of the records in the range.
  *   0x31 FORMAT     -> ACK, records erased
+ *   0x40/0x41/0x42  WRITE config/users/fingerprints: first-page flag (1 starts the set) + page -> ACK, NAK on a bad page
+ *                   0x40 page: entries key id, length, value (ids 1..14 in the order of NOMES_CONFIG)
+ *                   0x41 page: card numbers, 8 BCD bytes each
+ *                   0x42 pages: a Suprema backup file cut in pages; once whole it replaces the reader's users
+ * Suprema backup: 4F 3F 2F 1F, users, templates, template size, payload size (int32 LE), then per user
+ * id int32, admin int16, security int16, template count byte, 3 zero bytes, checksum int32 (sum of the
+ * template bytes), the templates.
  *   Other commands need a login (DNY without one).
  * Bootloader (TCP 5151): frames 55 55 cmd data checksum 04, 05 escapes 55/04/05 in data and checksum,
  * checksum = two's complement of the sum of cmd and data. Addresses are PIC word addresses
@@ -80,6 +87,24 @@ namespace SimuladorCatraca
         }
 
         readonly List<Registro> registros = new List<Registro>();
+
+        static readonly string[] NOMES_CONFIG = { "EXIGEBIOMETRIA", "SENTIDOENTRADA", "LIBERARUSUARIOCADASTRADOS", "GRAVARREGISTRO",
+            "MANTERBRACOLIBERADO", "MEMORIACHEIA", "APOSTIMEOUT", "TIPOLEITOR", "TIPOCODIGOCRACHA", "DIGITOVERIFICADOR", "PERIFERICO",
+            "TEMPOLIBERACAO", "MENSAGEM1", "MENSAGEM2" };
+        readonly SortedDictionary<string, string> configuracao = new SortedDictionary<string, string>();
+        readonly List<long> cartoes = new List<long>();
+        readonly List<byte> paginasDigitais = new List<byte>();
+
+        class UsuarioLeitor
+        {
+            public int Id;
+            public int Admin, Seguranca;
+            public List<byte[]> Templates = new List<byte[]>();
+        }
+
+        /// <summary>The fingerprint reader's users by id.</summary>
+        readonly SortedDictionary<int, UsuarioLeitor> usuariosLeitor = new SortedDictionary<int, UsuarioLeitor>();
+        int tamanhoTemplate = 384;
         uint ultimoNsr;
         long crachaPendente;
         byte perifericoPendente, operacaoPendente;
@@ -152,6 +177,9 @@ namespace SimuladorCatraca
                         Imprimir("estado: numero {0}, conexoes {1}, logado {2}, relogio {3:dd/MM/yyyy HH:mm:ss}",
                             numero, conexoes.Count, logado != null ? (loginManutencao ? "manutencao" : "normal") : "nao", Agora());
                         Imprimir("registros: {0} ({1} nao coletados)", registros.Count, registros.Count(r => !r.Coletado));
+                        Imprimir("configuracao: {0}", string.Join(" ", configuracao.Select(c => c.Key + "=" + c.Value)));
+                        Imprimir("cartoes: {0} ({1})", cartoes.Count, string.Join(" ", cartoes));
+                        ImprimirLeitor();
                         byte[] linha = new byte[0];
                         int inicio = -1;
                         foreach (var par in flash)
@@ -466,6 +494,17 @@ namespace SimuladorCatraca
                         ResponderPacote(con, 0x30, saida.ToArray());
                         Imprimir("COLLECT {0} bloco {1} -> {2} registros", dados[0] == 0 ? "nao coletados" : string.Format("{0:dd/MM/yyyy} a {1:dd/MM/yyyy}", inicio, fim), bloco, lote.Count);
                         return;
+                    case 0x40:
+                    case 0x41:
+                    case 0x42:
+                        if (dados.Length < 1 || !GravarPagina(proto, dados[0] == 1, dados.Skip(1).ToArray()))
+                        {
+                            Responder(con, NAK);
+                            Imprimir("WRITE 0x{0:X2} pagina invalida -> NAK", proto);
+                            return;
+                        }
+                        Responder(con, ACK);
+                        return;
                     case 0x31:
                         registros.Clear();
                         Responder(con, ACK);
@@ -576,6 +615,75 @@ namespace SimuladorCatraca
         {
             if (x == 0x55 || x == 0x04 || x == 0x05) saida.Add(0x05);
             saida.Add(x);
+        }
+
+        #endregion
+
+        #region Update pages and reader
+
+        bool GravarPagina(byte proto, bool inicio, byte[] pagina)
+        {
+            if (proto == 0x40)
+            {
+                if (inicio) configuracao.Clear();
+                for (int i = 0; i < pagina.Length; i += 2 + pagina[i + 1])
+                {
+                    if (i + 1 >= pagina.Length || pagina[i] < 1 || pagina[i] > NOMES_CONFIG.Length || i + 2 + pagina[i + 1] > pagina.Length) return false;
+                    string nome = NOMES_CONFIG[pagina[i] - 1];
+                    configuracao[nome] = nome.StartsWith("MENSAGEM") ? "\"" + Encoding.ASCII.GetString(pagina, i + 2, pagina[i + 1]) + "\"" : pagina[i + 2].ToString();
+                }
+                Imprimir("CONFIGURACAO gravada: {0}", string.Join(" ", configuracao.Select(c => c.Key + "=" + c.Value)));
+                return true;
+            }
+            if (proto == 0x41)
+            {
+                if (pagina.Length % 8 != 0) return false;
+                if (inicio) cartoes.Clear();
+                for (int i = 0; i < pagina.Length; i += 8)
+                    cartoes.Add(long.Parse(Hex(pagina.Skip(i).Take(8).ToArray())));
+                Imprimir("USUARIOS gravados: {0} cartoes ({1})", cartoes.Count, string.Join(" ", cartoes));
+                return true;
+            }
+            if (inicio) paginasDigitais.Clear();
+            paginasDigitais.AddRange(pagina);
+            byte[] backup = paginasDigitais.ToArray();
+            if (backup.Length < 20 || backup.Length < 20 + BitConverter.ToInt32(backup, 16)) return true;
+            paginasDigitais.Clear();
+            if (!CarregarBackup(backup)) return false;
+            Imprimir("DIGITAIS gravadas no leitor:");
+            ImprimirLeitor();
+            return true;
+        }
+
+        /// <summary>Replaces the reader's users with those of a Suprema backup; false when it is malformed.</summary>
+        bool CarregarBackup(byte[] b)
+        {
+            if (b.Length < 20 || BitConverter.ToUInt32(b, 0) != 0x1F2F3F4F) return false;
+            int usuarios = BitConverter.ToInt32(b, 4), tamanho = BitConverter.ToInt32(b, 12);
+            SortedDictionary<int, UsuarioLeitor> lidos = new SortedDictionary<int, UsuarioLeitor>();
+            int p = 20;
+            for (int u = 0; u < usuarios; u++)
+            {
+                if (p + 16 > b.Length) return false;
+                UsuarioLeitor usuario = new UsuarioLeitor { Id = BitConverter.ToInt32(b, p), Admin = BitConverter.ToInt16(b, p + 4), Seguranca = BitConverter.ToInt16(b, p + 6) };
+                int quantidade = b[p + 8], soma = BitConverter.ToInt32(b, p + 12);
+                p += 16;
+                if (p + quantidade * tamanho > b.Length || b.Skip(p).Take(quantidade * tamanho).Sum(x => (int)x) != soma) return false;
+                for (int t = 0; t < quantidade; t++, p += tamanho)
+                    usuario.Templates.Add(b.Skip(p).Take(tamanho).ToArray());
+                lidos[usuario.Id] = usuario;
+            }
+            usuariosLeitor.Clear();
+            foreach (var par in lidos) usuariosLeitor[par.Key] = par.Value;
+            tamanhoTemplate = tamanho;
+            return true;
+        }
+
+        void ImprimirLeitor()
+        {
+            Imprimir("leitor {0}: {1} usuarios, {2} templates de {3} bytes", leitor, usuariosLeitor.Count, usuariosLeitor.Values.Sum(u => u.Templates.Count), tamanhoTemplate);
+            foreach (UsuarioLeitor u in usuariosLeitor.Values)
+                Imprimir("  usuario {0}: {1} templates, soma {2}", u.Id, u.Templates.Count, u.Templates.Sum(t => t.Sum(x => (int)x)));
         }
 
         #endregion

@@ -15,7 +15,7 @@ namespace Brarerix.Net
 
     /// <summary>
     /// TCP link to a module: a background thread polls the stream and hands each chunk it reads to
-    /// OnRecebeDados asynchronously.
+    /// OnRecebeDados, in the order the chunks arrive.
     /// </summary>
     public class ClienteTCP
     {
@@ -103,7 +103,7 @@ namespace Brarerix.Net
                         {
                             byte[] dadosRecebidos = new byte[ptr];
                             Array.Copy(dados, dadosRecebidos, ptr);
-                            OnRecebeDados.BeginInvoke(dadosRecebidos, null, null);
+                            OnRecebeDados(dadosRecebidos);
                         }
 
                         ptr = 0;
