@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Brarerix.Comunicador;
 
 namespace ExemploComunicador
@@ -39,6 +40,18 @@ namespace ExemploComunicador
 
             string pasta = Path.GetDirectoryName(log);
             Console.WriteLine("GerarEspelhoMT: {0} ({1})", equipamento.GerarEspelhoMT(pasta, false), Path.Combine(pasta, "EspelhoMT_" + equipamento.NumeroEquipamento + ".txt"));
+
+            // A user record in the reader's backup layout (16-byte header, then the templates).
+            byte[] templates = new byte[384];
+            for (int i = 0; i < templates.Length; i++)
+                templates[i] = (byte)i;
+            byte[] registro = new byte[16 + templates.Length];
+            BitConverter.GetBytes(42).CopyTo(registro, 0);
+            registro[8] = 1;
+            BitConverter.GetBytes(templates.Sum(b => (int)b)).CopyTo(registro, 12);
+            templates.CopyTo(registro, 16);
+            using (GerenciadorBiometrico gerenciador = equipamento.CriarGerenciadorBiometrico())
+                Console.WriteLine("GravarRegistroUsuarioBD (usuário 42): {0}", gerenciador.GravarRegistroUsuarioBD(registro));
 
             Console.WriteLine("Desconectar: {0}", equipamento.Desconectar());
             return 0;

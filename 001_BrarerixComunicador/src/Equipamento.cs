@@ -396,14 +396,48 @@ namespace Brarerix.Comunicador
             return Comando(comando, dados);
         }
 
+        /// <summary>Opens the biometric manager window (133 without a reader, 128 while one is open).</summary>
         public int GerenciadorBiometrico()
         {
-            throw new NotImplementedException("Gerenciador biométrico: issue 8.");
+            return ExecutarGerenciador(gb => gb.ExecutarGerenciadorBiometrico(status));
         }
 
+        /// <summary>Exports the reader's fingerprints to DigitaisExportadas.bin and empties the reader.</summary>
         public int ExportarDigitais(bool mostraTelaProgresso = true)
         {
-            throw new NotImplementedException("Exportação de digitais: issue 8.");
+            return ExecutarGerenciador(gb => gb.ExecutarExportacaoDigitais(status, mostraTelaProgresso));
+        }
+
+        /// <summary>A biometric manager on this device's link (the caller disposes it).</summary>
+        internal GerenciadorBiometrico CriarGerenciadorBiometrico()
+        {
+            return new GerenciadorBiometrico(numeroEquipamento, Protocolo.Protocolo, comunicadorObjetos);
+        }
+
+        private int ExecutarGerenciador(Func<GerenciadorBiometrico, int> operacao)
+        {
+            if (status != StatusEquipamento.Conectado)
+                return RetornoDefs.ERRO_EQUIPAMENTO_NAOCONECTADO;
+            if (comunicadorObjetos.TipoLeitorBio != LeitorBio.Suprema && comunicadorObjetos.TipoLeitorBio != LeitorBio.Virdi)
+                return RetornoDefs.ERRO_GB_SEMLEITOR;
+
+            GerenciadorBiometrico gb;
+            lock (comunicadorObjetos)
+            {
+                if (gerenciadorBiometrico != null)
+                    return RetornoDefs.ERRO_GB_EMEXECUAO;
+                gb = gerenciadorBiometrico = CriarGerenciadorBiometrico();
+            }
+            try
+            {
+                return operacao(gb);
+            }
+            finally
+            {
+                gb.Dispose();
+                lock (comunicadorObjetos)
+                    gerenciadorBiometrico = null;
+            }
         }
 
         #endregion

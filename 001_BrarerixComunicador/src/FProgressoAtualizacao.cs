@@ -156,14 +156,40 @@ namespace Brarerix.Comunicador
             return Executar(operacao, true);
         }
 
+        /// <summary>
+        /// Docks the biometric manager with its functions once the window is open (a form shown
+        /// before a modal window opens is disabled by it) and loads the reader; returns when closed.
+        /// </summary>
         internal void ShowModoManutencaoBiometria(GerenciadorBiometrico gerenciadorBiometrico)
         {
-            throw new NotImplementedException("Gerenciador biométrico: issue 8.");
+            PrepararModoBiometria();
+            Executar(f =>
+            {
+                gerenciadorBiometrico.ExibirFormularioGB(pnlConteudo, true);
+                return gerenciadorBiometrico.CarregarDadosBiometria(true) ? RetornoDefs.RETORNO_OK : RetornoDefs.ERRO;
+            }, false);
         }
 
+        /// <summary>Docks the manager without its functions, exports the fingerprints and closes: 0, or 134.</summary>
         internal int ShowModoExportacaoDigitais(GerenciadorBiometrico gerenciadorBiometrico)
         {
-            throw new NotImplementedException("Exportação de digitais: issue 8.");
+            PrepararModoBiometria();
+            return Executar(f =>
+            {
+                gerenciadorBiometrico.ExibirFormularioGB(pnlConteudo, false);
+                return gerenciadorBiometrico.CarregarDadosBiometria(true) && gerenciadorBiometrico.ExportarDigitaisCatraca(true)
+                    ? RetornoDefs.RETORNO_OK : RetornoDefs.ERRO_GB_EXPORTARDIGITAIS;
+            }, true);
+        }
+
+        private void PrepararModoBiometria()
+        {
+            lvwItens.Visible = false;
+            pnlConteudo.Size = new Size(460, 256);
+            pnlConteudo.Visible = true;
+            pbProgresso.Top = 276;
+            lblInfo.Top = btnFechar.Top = 300;
+            this.ClientSize = new Size(484, 336);
         }
 
         private int Executar(Func<FProgressoAtualizacao, int> operacao, bool fecharAoTerminar)

@@ -4,7 +4,7 @@
  * Written from the suite's design notes, independently of the suite's own protocol classes.
  *
  *   mono SimuladorCatraca.exe --ip 127.0.0.2 --numero 0001 --senha 1234 --leitor suprema|virdi|nenhum
- *                             [--porta 3001] [--pic 0x1B] [--broadcast 127.255.255.255]
+ *                             [--porta 3001] [--pic 0x1B] [--broadcast 127.255.255.255] [--digitais <backup>]
  *
  * Prints one line per command it handles. Stdin stands in for people at the turnstile:
  *   cair     drops every TCP link
@@ -32,6 +32,13 @@
  *                   0x40 page: entries key id, length, value (ids 1..14 in the order of NOMES_CONFIG)
  *                   0x41 page: card numbers, 8 BCD bytes each
  *                   0x42 pages: a Suprema backup file cut in pages; once whole it replaces the reader's users
+ *   0x11 SUPREMA    a reader packet (13 bytes: 40, cmd, param int32 LE, size int32 LE, flag, sum of the first
+ *                   11 bytes, 0A; then size data bytes) -> packet 0x11 with the reader's answer, flag 61 = success.
+ *                   SR/SW (03/01): flag = parameter, param = value; SF (02) saves; LTX (86) param = users, data
+ *                   8 bytes each (id, templates, admin, security, 0); RTX (89) param = id -> its templates;
+ *                   ETX (87) param = id, data templates, admin, security, 0, templates; DA (17) deletes all;
+ *                   DT (16) deletes param; CT (19) firmware chunk param (flag 1 = last).
+ *                   ENROLLMODE is templates per user (1 or 2); AVAILABLEFINGER free users of 500 templates.
  * Suprema backup: 4F 3F 2F 1F, users, templates, template size, payload size (int32 LE), then per user
  * id int32, admin int16, security int16, template count byte, 3 zero bytes, checksum int32 (sum of the
  * template bytes), the templates.
@@ -105,6 +112,14 @@ namespace SimuladorCatraca
         /// <summary>The fingerprint reader's users by id.</summary>
         readonly SortedDictionary<int, UsuarioLeitor> usuariosLeitor = new SortedDictionary<int, UsuarioLeitor>();
         int tamanhoTemplate = 384;
+        string digitaisIniciais;
+        const int CAPACIDADE_TEMPLATES = 500;
+        readonly Dictionary<int, int> parametrosSuprema = new Dictionary<int, int>
+        {
+            { 0x6E, 0x13 }, { 0x6F, 0 }, { 0x89, 0x0201 }, { 0x64, 384 }, { 0x65, 2 }, { 0x96, 0 }, { 0x87, 0 },
+            { 0x84, 0x31 }, { 0x62, 10 }, { 0x66, 0x32 }
+        };
+        readonly List<byte> firmwareLeitor = new List<byte>();
         uint ultimoNsr;
         long crachaPendente;
         byte perifericoPendente, operacaoPendente;
@@ -127,10 +142,14 @@ namespace SimuladorCatraca
                     case "--leitor": leitor = v; break;
                     case "--porta": porta = int.Parse(v); break;
                     case "--broadcast": broadcast = v; break;
+                    case "--digitais": digitaisIniciais = v; break;
                     case "--pic": pic = (byte)(v.StartsWith("0x") ? Convert.ToInt32(v.Substring(2), 16) : int.Parse(v)); break;
                 }
             }
 
+            parametrosSuprema[0x6F] = 1000 + int.Parse(numero);
+            if (digitaisIniciais != null && !CarregarBackup(File.ReadAllBytes(digitaisIniciais)))
+                throw new InvalidDataException("backup invalido: " + digitaisIniciais);
             udpProprio = NovoUdp(ip);
             UdpClient udpBroadcast = NovoUdp(broadcast);
             Iniciar(() => OuvirUdp(udpProprio));
@@ -505,6 +524,12 @@ namespace SimuladorCatraca
                         }
                         Responder(con, ACK);
                         return;
+                    case 0x11:
+                        if (leitor != "suprema") break;
+                        byte[] respostaLeitor = ComandoSuprema(dados);
+                        if (respostaLeitor == null) { Responder(con, NAK); Imprimir("SUPREMA pacote invalido -> NAK"); return; }
+                        ResponderPacote(con, 0x11, respostaLeitor);
+                        return;
                     case 0x31:
                         registros.Clear();
                         Responder(con, ACK);
@@ -677,6 +702,80 @@ namespace SimuladorCatraca
             foreach (var par in lidos) usuariosLeitor[par.Key] = par.Value;
             tamanhoTemplate = tamanho;
             return true;
+        }
+
+        /// <summary>Runs one Suprema packet on the reader; null when the packet is malformed.</summary>
+        byte[] ComandoSuprema(byte[] p)
+        {
+            if (p.Length < 13 || p[0] != 0x40 || p[12] != 0x0A || (byte)p.Take(11).Sum(x => x) != p[11] || BitConverter.ToInt32(p, 6) != p.Length - 13) return null;
+            byte cmd = p[1], flag = p[10];
+            int param = BitConverter.ToInt32(p, 2);
+            byte[] dados = p.Skip(13).ToArray();
+            int paramResposta = param;
+            byte status = 0x61;
+            byte[] dadosResposta = new byte[0];
+            int templates = usuariosLeitor.Values.Sum(u => u.Templates.Count);
+            switch (cmd)
+            {
+                case 0x03:
+                    if (flag == 0x73) paramResposta = templates;
+                    else if (flag == 0x74) paramResposta = (CAPACIDADE_TEMPLATES - templates) / Math.Max(1, parametrosSuprema[0x65]);
+                    else if (flag == 0x64) paramResposta = tamanhoTemplate;
+                    else if (!parametrosSuprema.TryGetValue(flag, out paramResposta)) status = 0x69;
+                    Imprimir("SUPREMA SR 0x{0:X2} -> {1}", flag, paramResposta);
+                    break;
+                case 0x01:
+                    parametrosSuprema[flag] = param;
+                    if (flag == 0x64) tamanhoTemplate = param;
+                    Imprimir("SUPREMA SW 0x{0:X2} = {1}{2}", flag, param, flag == 0x84 ? (param == 0x31 ? " (leitor ligado)" : " (leitor em manutencao)") : "");
+                    break;
+                case 0x02:
+                    Imprimir("SUPREMA SF parametros salvos: {0}", string.Join(" ", parametrosSuprema.OrderBy(x => x.Key).Select(x => string.Format("{0:X2}={1}", x.Key, x.Value))));
+                    break;
+                case 0x86:
+                    paramResposta = usuariosLeitor.Count;
+                    dadosResposta = usuariosLeitor.Values.SelectMany(u => BitConverter.GetBytes(u.Id).Concat(new[] { (byte)u.Templates.Count, (byte)u.Admin, (byte)u.Seguranca, (byte)0 })).ToArray();
+                    Imprimir("SUPREMA LTX -> {0} usuarios", usuariosLeitor.Count);
+                    break;
+                case 0x89:
+                    UsuarioLeitor lido;
+                    if (usuariosLeitor.TryGetValue(param, out lido)) dadosResposta = lido.Templates.SelectMany(t => t).ToArray(); else status = 0x69;
+                    Imprimir("SUPREMA RTX {0} -> {1} bytes", param, dadosResposta.Length);
+                    break;
+                case 0x87:
+                    if (dados.Length < 4 || dados.Length != 4 + dados[0] * tamanhoTemplate) { status = 0x82; break; }
+                    if (templates + dados[0] > CAPACIDADE_TEMPLATES) { status = 0x6D; break; }
+                    UsuarioLeitor novo = new UsuarioLeitor { Id = param, Admin = dados[1], Seguranca = dados[2] };
+                    for (int t = 0; t < dados[0]; t++) novo.Templates.Add(dados.Skip(4 + t * tamanhoTemplate).Take(tamanhoTemplate).ToArray());
+                    usuariosLeitor[param] = novo;
+                    Imprimir("SUPREMA ETX usuario {0}: {1} templates", param, dados[0]);
+                    break;
+                case 0x17:
+                    usuariosLeitor.Clear();
+                    Imprimir("SUPREMA DA: todas as digitais apagadas");
+                    break;
+                case 0x16:
+                    if (!usuariosLeitor.Remove(param)) status = 0x69;
+                    Imprimir("SUPREMA DT {0}", param);
+                    break;
+                case 0x19:
+                    if (param == 0) firmwareLeitor.Clear();
+                    firmwareLeitor.AddRange(dados);
+                    if (flag == 1) Imprimir("SUPREMA firmware do leitor recebido: {0} bytes, soma {1}", firmwareLeitor.Count, firmwareLeitor.Sum(x => (int)x));
+                    break;
+                default:
+                    status = 0x75;
+                    break;
+            }
+            byte[] r = new byte[13 + dadosResposta.Length];
+            r[0] = 0x40; r[1] = cmd;
+            BitConverter.GetBytes(paramResposta).CopyTo(r, 2);
+            BitConverter.GetBytes(dadosResposta.Length).CopyTo(r, 6);
+            r[10] = status;
+            r[11] = (byte)r.Take(11).Sum(x => x);
+            r[12] = 0x0A;
+            dadosResposta.CopyTo(r, 13);
+            return r;
         }
 
         void ImprimirLeitor()

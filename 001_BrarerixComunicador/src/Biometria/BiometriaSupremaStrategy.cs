@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Brarerix.Comunicador;
 using Brarerix.LogEventos;
 using Brarerix.Net.Protocolo;
@@ -7,27 +9,342 @@ using GerenciadorDigitais;
 
 namespace RalvoRix.Framework.Biometria
 {
+    /// <summary>
+    /// Suprema reader (SFM packets through proto BIO_SUP_CMD_IS). A packet is 13 bytes: 0x40,
+    /// command, param (int32 LE), size (int32 LE), flag, checksum (sum of the first 11 bytes), 0x0A,
+    /// followed by size data bytes when the command carries data.
+    /// SR/SW read/write a SysParamSuprema (flag = parameter, param = value), SF saves them; LTX lists
+    /// the users (8 bytes each: id int32, templates, admin, security, 0); RTX reads a user's
+    /// templates; ETX enrols a user (data: templates, admin, security, 0, then the templates); DA
+    /// deletes all; CT takes a firmware chunk (param = chunk index, flag 1 on the last one).
+    /// ENROLLMODE holds the templates per user: 1 at low resolution, 2 at high.
+    /// </summary>
     class BiometriaSupremaStrategy : StrategyBiometria
     {
-        private const string PENDENTE = "Leitor biométrico Suprema: issue 8.";
+        internal const int TAMANHO_PACOTE = 13;
+        internal const byte INICIO = 0x40;
+        internal const byte FIM = 0x0A;
+        internal const int TEMPLATES_BAIXA_RESOLUCAO = 1;
+        internal const int TEMPLATES_ALTA_RESOLUCAO = 2;
+        internal const string SECAO_INI = "Suprema";
 
-        public int OnOffBiometricReader(bool enableBiometricReader) { throw new NotImplementedException(PENDENTE); }
-        public int ReadInfoBiometricReader(UsuariosBio usuariosBio) { throw new NotImplementedException(PENDENTE); }
-        public int ListarUsuarios() { throw new NotImplementedException(PENDENTE); }
-        public bool GravarArquivoUsuarios(FileStream arquivoDestino, UsuariosBio usuariosBioConBKP) { throw new NotImplementedException(PENDENTE); }
-        public bool CarregarUsuariosArquivo(FileStream arquivo, UsuariosBio usuariosBio) { throw new NotImplementedException(PENDENTE); }
-        public int RestaurarPadrao(IniFile arquivoConfiguracaoBio, int quantidadeTemplatesCadastardas) { throw new NotImplementedException(PENDENTE); }
-        public int ApagarTodosTemplates() { throw new NotImplementedException(PENDENTE); }
-        public int GravarResolucao(bool baixaResolucao) { throw new NotImplementedException(PENDENTE); }
-        public int CriarBackup(UsuariosBio usuariosBioBKP, FileStream arquivoBackup, bool exportacaoDigitais = false) { throw new NotImplementedException(PENDENTE); }
-        public int RestauraBKPDigitais(UsuariosBio usuariosBioRestaurar, string fileName) { throw new NotImplementedException(PENDENTE); }
-        public void ConfiguraClasse(ProtocoloPacotes protocolo, int tempoEsperaRespostaBio, string numeroEquipamento, Log logEventos) { }
-        public void SetUsuarioBiometriaDelegate(UsuarioBiometriaDelegate onUsuarioBiometria) { }
-        public void SetProgressoOperacao(ProgressoBiometriaDelegate progressoBiometriaDelegate) { }
-        public void SetConfiguraProgresso(ProgressoBiometriaDelegate configuraProgresso) { }
-        public void Finalizar() { }
-        public int AtualizaFirmware(FileStream arquivoFirmware) { throw new NotImplementedException(PENDENTE); }
-        public int PersonalizaLeitorBio(string valorPersonalizado) { throw new NotImplementedException(PENDENTE); }
-        public int GravarUsuarioDB(byte[] registro) { throw new NotImplementedException(PENDENTE); }
+        private readonly CanalLeitorBio canal = new CanalLeitorBio(BiometriaDefs.BIO_SUP_CMD_IS);
+        private UsuarioBiometriaDelegate onUsuarioBiometria;
+        private ProgressoBiometriaDelegate progressoOperacao;
+        private ProgressoBiometriaDelegate configuraProgresso;
+
+        #region Pacotes
+
+        internal static byte[] MontarPacote(ComandoSuprema comando, int param, int size, byte flag, byte[] dados = null)
+        {
+            byte[] pacote = new byte[TAMANHO_PACOTE + (dados != null ? dados.Length : 0)];
+            pacote[0] = INICIO;
+            pacote[1] = (byte)comando;
+            BitConverter.GetBytes(param).CopyTo(pacote, 2);
+            BitConverter.GetBytes(size).CopyTo(pacote, 6);
+            pacote[10] = flag;
+            pacote[11] = (byte)pacote.Take(11).Sum(b => b);
+            pacote[12] = FIM;
+            if (dados != null)
+                dados.CopyTo(pacote, TAMANHO_PACOTE);
+            return pacote;
+        }
+
+        /// <summary>Sends a command; 0 with the answer's param and data when the reader answers SUCCESS.</summary>
+        private int Comando(ComandoSuprema comando, int param, byte flag, byte[] dados, out int paramResposta, out byte[] dadosResposta)
+        {
+            paramResposta = 0;
+            dadosResposta = null;
+            byte[] resposta;
+            int rc = canal.Enviar(MontarPacote(comando, param, dados != null ? dados.Length : 0, flag, dados), out resposta);
+            if (rc != RetornoDefs.RETORNO_OK)
+                return rc;
+
+            if (resposta.Length < TAMANHO_PACOTE || resposta[0] != INICIO || resposta[12] != FIM || resposta[1] != (byte)comando)
+                return RetornoDefs.ERRO_GB_PACOTEINVALIDO;
+            if ((byte)resposta.Take(11).Sum(b => b) != resposta[11])
+                return RetornoDefs.ERRO_GB_CHECKSUM;
+            int size = BitConverter.ToInt32(resposta, 6);
+            if (resposta.Length != TAMANHO_PACOTE + size)
+                return RetornoDefs.ERRO_GB_PACOTEINVALIDO;
+
+            paramResposta = BitConverter.ToInt32(resposta, 2);
+            dadosResposta = resposta.Skip(TAMANHO_PACOTE).ToArray();
+            if (resposta[10] != (byte)FlagSuprema.SUCCESS)
+            {
+                canal.LogEventos.AdicionarErro(string.Format("Leitor Suprema do equipamento {0}: comando 0x{1:X2} respondeu {2}.", canal.NumeroEquipamento, (byte)comando, (FlagSuprema)resposta[10]));
+                return RetornoDefs.ERRO;
+            }
+            return RetornoDefs.RETORNO_OK;
+        }
+
+        private int Comando(ComandoSuprema comando, int param, byte flag)
+        {
+            int p;
+            byte[] d;
+            return Comando(comando, param, flag, null, out p, out d);
+        }
+
+        private int LerParametro(SysParamSuprema parametro, out int valor)
+        {
+            byte[] d;
+            return Comando(ComandoSuprema.SR, 0, (byte)parametro, null, out valor, out d);
+        }
+
+        private int GravarParametro(SysParamSuprema parametro, int valor)
+        {
+            return Comando(ComandoSuprema.SW, valor, (byte)parametro);
+        }
+
+        /// <summary>Enrols a user: template count, admin, security, 0, then the templates.</summary>
+        private int GravarUsuario(int id, int quantidadeTemplates, byte admin, byte seguranca, byte[] templates)
+        {
+            byte[] dados = new byte[4 + templates.Length];
+            dados[0] = (byte)quantidadeTemplates;
+            dados[1] = admin;
+            dados[2] = seguranca;
+            templates.CopyTo(dados, 4);
+            int p;
+            byte[] d;
+            return Comando(ComandoSuprema.ETX, id, (byte)FlagSuprema.ADD_NEW, dados, out p, out d);
+        }
+
+        private void Progresso(int incremento, string texto)
+        {
+            if (progressoOperacao != null)
+                progressoOperacao(incremento, texto);
+        }
+
+        #endregion
+
+        public void ConfiguraClasse(ProtocoloPacotes protocolo, int tempoEsperaRespostaBio, string numeroEquipamento, Log logEventos)
+        {
+            canal.Configurar(protocolo, tempoEsperaRespostaBio, numeroEquipamento, logEventos);
+        }
+
+        public void SetUsuarioBiometriaDelegate(UsuarioBiometriaDelegate onUsuarioBiometria) { this.onUsuarioBiometria = onUsuarioBiometria; }
+        public void SetProgressoOperacao(ProgressoBiometriaDelegate progressoBiometriaDelegate) { this.progressoOperacao = progressoBiometriaDelegate; }
+        public void SetConfiguraProgresso(ProgressoBiometriaDelegate configuraProgresso) { this.configuraProgresso = configuraProgresso; }
+
+        /// <summary>Gives the reader back to the turnstile (free scan on) and leaves the link.</summary>
+        public void Finalizar()
+        {
+            OnOffBiometricReader(true);
+            canal.Finalizar();
+        }
+
+        /// <summary>Free scan on (the reader identifies on its own) or off (maintenance).</summary>
+        public int OnOffBiometricReader(bool enableBiometricReader)
+        {
+            return GravarParametro(SysParamSuprema.FREESCAN, (int)(enableBiometricReader ? SysParamSuprema.CFREESCANON : SysParamSuprema.CFREESCANOFF));
+        }
+
+        public int ReadInfoBiometricReader(UsuariosBio usuariosBio)
+        {
+            int firmware, serial, build, enrollMode, tamanho, cadastrados, disponiveis, tipo, atraso;
+            int rc = LerParametro(SysParamSuprema.FIRMWARE, out firmware);
+            if (rc == 0) rc = LerParametro(SysParamSuprema.SERIAL, out serial); else serial = 0;
+            if (rc == 0) rc = LerParametro(SysParamSuprema.BUILDNUMBER, out build); else build = 0;
+            if (rc == 0) rc = LerParametro(SysParamSuprema.ENROLLMODE, out enrollMode); else enrollMode = 0;
+            if (rc == 0) rc = LerParametro(SysParamSuprema.TEMPLATESIZE, out tamanho); else tamanho = 0;
+            if (rc == 0) rc = LerParametro(SysParamSuprema.ENROLLEDFINGER, out cadastrados); else cadastrados = 0;
+            if (rc == 0) rc = LerParametro(SysParamSuprema.AVAILABLEFINGER, out disponiveis); else disponiveis = 0;
+            if (rc == 0) rc = LerParametro(SysParamSuprema.TEMPLATETYPE, out tipo); else tipo = 0;
+            if (rc == 0) rc = LerParametro(SysParamSuprema.RESPONSEDELAY, out atraso); else atraso = 0;
+            if (rc != 0)
+                return rc;
+
+            usuariosBio.Firmware = firmware;
+            usuariosBio.Serial = serial;
+            usuariosBio.BuildNumber = build;
+            usuariosBio.EnrollMode = enrollMode;
+            usuariosBio.QuantidadeTemplateUsr = enrollMode;
+            usuariosBio.TamanhoTemplate = tamanho;
+            usuariosBio.QuantidadeTemplatesCadastardas = cadastrados;
+            usuariosBio.TotalDigitaisCadastradas = cadastrados;
+            usuariosBio.QuantidadeDigitaisDisponiveis = disponiveis;
+            usuariosBio.TipoTemplate = tipo;
+            usuariosBio.ResponseDelay = atraso;
+            return RetornoDefs.RETORNO_OK;
+        }
+
+        /// <summary>Lists the users, handing each to the user callback as it is read.</summary>
+        public int ListarUsuarios()
+        {
+            int quantidade;
+            byte[] dados;
+            int rc = Comando(ComandoSuprema.LTX, 0, 0, null, out quantidade, out dados);
+            if (rc != 0)
+                return rc;
+            if (dados.Length != quantidade * 8)
+                return RetornoDefs.ERRO_GB_PACOTEINVALIDO;
+
+            for (int i = 0; i < quantidade; i++)
+            {
+                DadosUsuarios usuario = new DadosUsuarios();
+                usuario.TotalDados = quantidade;
+                usuario.QuantidadeDadosRecebidos = i + 1;
+                usuario.IdUsuario = BitConverter.ToInt32(dados, i * 8);
+                usuario.NumeroTemplates = dados[i * 8 + 4];
+                usuario.AdministrationLevel = dados[i * 8 + 5];
+                usuario.SecurityLevel = dados[i * 8 + 6];
+                if (onUsuarioBiometria != null)
+                    onUsuarioBiometria(usuario, i == 0);
+            }
+            return RetornoDefs.RETORNO_OK;
+        }
+
+        public bool GravarArquivoUsuarios(FileStream arquivoDestino, UsuariosBio usuariosBioConBKP)
+        {
+            return new GerenciadorDigitaisUtil().GravarArquivoUsuarios(arquivoDestino, usuariosBioConBKP);
+        }
+
+        /// <summary>Reads a backup written by GravarArquivoUsuarios; false for another signature or a bad checksum.</summary>
+        public bool CarregarUsuariosArquivo(FileStream arquivo, UsuariosBio usuariosBio)
+        {
+            byte[] dados = new byte[arquivo.Length];
+            arquivo.Position = 0;
+            if (arquivo.Read(dados, 0, dados.Length) != dados.Length || dados.Length < 20 || BitConverter.ToInt32(dados, 0) != BiometriaDefs.MAGIC_NUMBER)
+                return false;
+
+            int usuarios = BitConverter.ToInt32(dados, 4);
+            int tamanho = BitConverter.ToInt32(dados, 12);
+            usuariosBio.Clear();
+            usuariosBio.TamanhoTemplate = tamanho;
+            int p = 20;
+            for (int u = 0; u < usuarios; u++)
+            {
+                if (p + 16 > dados.Length)
+                    return false;
+                int quantidade = dados[p + 8];
+                if (p + 16 + quantidade * tamanho > dados.Length)
+                    return false;
+                byte[] templates = new byte[quantidade * tamanho];
+                Array.Copy(dados, p + 16, templates, 0, templates.Length);
+                if (templates.Sum(b => (int)b) != BitConverter.ToInt32(dados, p + 12))
+                    return false;
+                int indice = usuariosBio.AdicionaUsuario(BitConverter.ToInt32(dados, p), quantidade, templates);
+                usuariosBio[indice].AdminLevel = dados[p + 4];
+                usuariosBio[indice].SecurityLevel = dados[p + 6];
+                p += 16 + templates.Length;
+            }
+            return true;
+        }
+
+        /// <summary>Writes the [Suprema] parameters of Biometria.ini and saves them (ENROLLMODE and TEMPLATESIZE only on an empty reader).</summary>
+        public int RestaurarPadrao(IniFile arquivoConfiguracaoBio, int quantidadeTemplatesCadastardas)
+        {
+            foreach (string chave in arquivoConfiguracaoBio.Chaves(SECAO_INI))
+            {
+                SysParamSuprema parametro;
+                int valor;
+                if (!Enum.TryParse(chave, true, out parametro) || !LerNumero(arquivoConfiguracaoBio.LerValor(SECAO_INI, chave), out valor))
+                    return RetornoDefs.ERRO_ARQUIVOINVALIDO;
+                if (quantidadeTemplatesCadastardas > 0 && (parametro == SysParamSuprema.ENROLLMODE || parametro == SysParamSuprema.TEMPLATESIZE))
+                    continue;
+                int rc = GravarParametro(parametro, valor);
+                if (rc != 0)
+                    return rc;
+            }
+            return Comando(ComandoSuprema.SF, 0, 0);
+        }
+
+        internal static bool LerNumero(string texto, out int valor)
+        {
+            valor = 0;
+            if (string.IsNullOrEmpty(texto))
+                return false;
+            if (texto.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                return int.TryParse(texto.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out valor);
+            return int.TryParse(texto, out valor);
+        }
+
+        public int ApagarTodosTemplates()
+        {
+            return Comando(ComandoSuprema.DA, 0, 0);
+        }
+
+        public int GravarResolucao(bool baixaResolucao)
+        {
+            int rc = GravarParametro(SysParamSuprema.ENROLLMODE, baixaResolucao ? TEMPLATES_BAIXA_RESOLUCAO : TEMPLATES_ALTA_RESOLUCAO);
+            return rc != 0 ? rc : Comando(ComandoSuprema.SF, 0, 0);
+        }
+
+        /// <summary>Reads every user's templates from the reader and writes the backup file.</summary>
+        public int CriarBackup(UsuariosBio usuariosBioBKP, FileStream arquivoBackup, bool exportacaoDigitais = false)
+        {
+            if (usuariosBioBKP.QuantidadeUsuarios == 0)
+                return RetornoDefs.GB_LEITORVAZIO;
+
+            for (int i = 0; i < usuariosBioBKP.QuantidadeUsuarios; i++)
+            {
+                UsuarioBio usuario = usuariosBioBKP[i];
+                int id;
+                byte[] templates;
+                int rc = Comando(ComandoSuprema.RTX, usuario.UserID, 0, null, out id, out templates);
+                if (rc != 0)
+                    return rc;
+                usuario.TemplatesData = templates;
+                usuario.NumOfTemplates = templates.Length / usuariosBioBKP.TamanhoTemplate;
+                Progresso(1, string.Format("Lendo as digitais do usuário {0}...", usuario.UserID));
+            }
+            return GravarArquivoUsuarios(arquivoBackup, usuariosBioBKP) ? RetornoDefs.RETORNO_OK : RetornoDefs.ERRO;
+        }
+
+        public int RestauraBKPDigitais(UsuariosBio usuariosBioRestaurar, string fileName)
+        {
+            for (int i = 0; i < usuariosBioRestaurar.QuantidadeUsuarios; i++)
+            {
+                UsuarioBio usuario = usuariosBioRestaurar[i];
+                int rc = GravarUsuario(usuario.UserID, usuario.NumOfTemplates, usuario.AdminLevel, usuario.SecurityLevel, usuario.TemplatesData);
+                if (rc != 0)
+                    return rc;
+                Progresso(1, string.Format("Restaurando o usuário {0}...", usuario.UserID));
+            }
+            return RetornoDefs.RETORNO_OK;
+        }
+
+        /// <summary>Sends the firmware in chunks of TAMANHO_PC_DADOS bytes.</summary>
+        public int AtualizaFirmware(FileStream arquivoFirmware)
+        {
+            byte[] firmware = new byte[arquivoFirmware.Length];
+            arquivoFirmware.Position = 0;
+            arquivoFirmware.Read(firmware, 0, firmware.Length);
+            int partes = (firmware.Length + BiometriaDefs.TAMANHO_PC_DADOS - 1) / BiometriaDefs.TAMANHO_PC_DADOS;
+            for (int i = 0; i < partes; i++)
+            {
+                byte[] parte = firmware.Skip(i * BiometriaDefs.TAMANHO_PC_DADOS).Take(BiometriaDefs.TAMANHO_PC_DADOS).ToArray();
+                int p;
+                byte[] d;
+                int rc = Comando(ComandoSuprema.CT, i, (byte)(i == partes - 1 ? 1 : 0), parte, out p, out d);
+                if (rc != 0)
+                    return rc;
+                Progresso(1, null);
+            }
+            return RetornoDefs.RETORNO_OK;
+        }
+
+        /// <summary>"PARAMETRO=valor" with a SysParamSuprema name: writes and saves it.</summary>
+        public int PersonalizaLeitorBio(string valorPersonalizado)
+        {
+            string[] partes = (valorPersonalizado ?? "").Split('=');
+            SysParamSuprema parametro;
+            int valor;
+            if (partes.Length != 2 || !Enum.TryParse(partes[0].Trim(), true, out parametro) || !LerNumero(partes[1].Trim(), out valor))
+                return RetornoDefs.ERRO;
+            int rc = GravarParametro(parametro, valor);
+            return rc != 0 ? rc : Comando(ComandoSuprema.SF, 0, 0);
+        }
+
+        /// <summary>One user record of the backup layout (16-byte header, then the templates).</summary>
+        public int GravarUsuarioDB(byte[] registro)
+        {
+            if (registro == null || registro.Length < 16)
+                return RetornoDefs.ERRO_ARQUIVOINVALIDO;
+            byte[] templates = registro.Skip(16).ToArray();
+            if (templates.Sum(b => (int)b) != BitConverter.ToInt32(registro, 12))
+                return RetornoDefs.ERRO_GB_CHECKSUM;
+            return GravarUsuario(BitConverter.ToInt32(registro, 0), registro[8], registro[4], registro[6], templates);
+        }
     }
 }
