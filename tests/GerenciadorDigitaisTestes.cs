@@ -1,10 +1,11 @@
+extern alias gd;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using GerenciadorDigitais;
+using gd::GerenciadorDigitais;
 using Xunit;
 
 namespace Testes
