@@ -39,6 +39,14 @@
  *                   ETX (87) param = id, data templates, admin, security, 0, templates; DA (17) deletes all;
  *                   DT (16) deletes param; CT (19) firmware chunk param (flag 1 = last).
  *                   ENROLLMODE is templates per user (1 or 2); AVAILABLEFINGER free users of 500 templates.
+ *   0x56 VIRDI      a reader packet (20-byte header: cmd, W, P1, P2, data length int32 LE each, error code,
+ *                   sum of the first 18 bytes, sum of the data; then the data) -> packet 0x56, error 0 = success.
+ *                   1A on/off (W); 38 -> P1 firmware, P2 build, W template size; 3F -> P1 serial;
+ *                   4F -> P1 templates, P2 free templates, W templates per user; 90 W = templates per user;
+ *                   7D -> P1 users, data 8 bytes each (id, flag, security, templates, 0); 73 W = id -> its
+ *                   templates; 7F W = id, data the 8-byte record then the templates; 76 deletes all;
+ *                   20 W = parameter, P1 = value; 82 W = parameter -> P1; F1 firmware chunk W (P1 1 = last).
+ * Virdi backup: 6F 5F 4F 2F, users, template size (int32 LE), per user the 8-byte record and its templates.
  * Suprema backup: 4F 3F 2F 1F, users, templates, template size, payload size (int32 LE), then per user
  * id int32, admin int16, security int16, template count byte, 3 zero bytes, checksum int32 (sum of the
  * template bytes), the templates.
@@ -120,6 +128,8 @@ namespace SimuladorCatraca
             { 0x84, 0x31 }, { 0x62, 10 }, { 0x66, 0x32 }
         };
         readonly List<byte> firmwareLeitor = new List<byte>();
+        readonly Dictionary<int, int> parametrosVirdi = new Dictionary<int, int> { { 0x02, 3 }, { 0x08, 3 } };
+        int templatesPorUsuarioVirdi = 2;
         uint ultimoNsr;
         long crachaPendente;
         byte perifericoPendente, operacaoPendente;
@@ -148,6 +158,7 @@ namespace SimuladorCatraca
             }
 
             parametrosSuprema[0x6F] = 1000 + int.Parse(numero);
+            if (leitor == "virdi") tamanhoTemplate = 400;
             if (digitaisIniciais != null && !CarregarBackup(File.ReadAllBytes(digitaisIniciais)))
                 throw new InvalidDataException("backup invalido: " + digitaisIniciais);
             udpProprio = NovoUdp(ip);
@@ -530,6 +541,12 @@ namespace SimuladorCatraca
                         if (respostaLeitor == null) { Responder(con, NAK); Imprimir("SUPREMA pacote invalido -> NAK"); return; }
                         ResponderPacote(con, 0x11, respostaLeitor);
                         return;
+                    case 0x56:
+                        if (leitor != "virdi") break;
+                        byte[] respostaVirdi = ComandoVirdi(dados);
+                        if (respostaVirdi == null) { Responder(con, NAK); Imprimir("VIRDI pacote invalido -> NAK"); return; }
+                        ResponderPacote(con, 0x56, respostaVirdi);
+                        return;
                     case 0x31:
                         registros.Clear();
                         Responder(con, ACK);
@@ -683,6 +700,7 @@ namespace SimuladorCatraca
         /// <summary>Replaces the reader's users with those of a Suprema backup; false when it is malformed.</summary>
         bool CarregarBackup(byte[] b)
         {
+            if (b.Length >= 12 && BitConverter.ToUInt32(b, 0) == 0x2F4F5F6F) return CarregarBackupVirdi(b);
             if (b.Length < 20 || BitConverter.ToUInt32(b, 0) != 0x1F2F3F4F) return false;
             int usuarios = BitConverter.ToInt32(b, 4), tamanho = BitConverter.ToInt32(b, 12);
             SortedDictionary<int, UsuarioLeitor> lidos = new SortedDictionary<int, UsuarioLeitor>();
@@ -702,6 +720,84 @@ namespace SimuladorCatraca
             foreach (var par in lidos) usuariosLeitor[par.Key] = par.Value;
             tamanhoTemplate = tamanho;
             return true;
+        }
+
+        bool CarregarBackupVirdi(byte[] b)
+        {
+            int usuarios = BitConverter.ToInt32(b, 4), tamanho = BitConverter.ToInt32(b, 8), p = 12;
+            SortedDictionary<int, UsuarioLeitor> lidos = new SortedDictionary<int, UsuarioLeitor>();
+            for (int u = 0; u < usuarios; u++)
+            {
+                if (p + 8 > b.Length || p + 8 + b[p + 6] * tamanho > b.Length) return false;
+                UsuarioLeitor usuario = new UsuarioLeitor { Id = BitConverter.ToInt32(b, p), Admin = b[p + 4], Seguranca = b[p + 5] };
+                int quantidade = b[p + 6];
+                p += 8;
+                for (int t = 0; t < quantidade; t++, p += tamanho) usuario.Templates.Add(b.Skip(p).Take(tamanho).ToArray());
+                lidos[usuario.Id] = usuario;
+            }
+            usuariosLeitor.Clear();
+            foreach (var par in lidos) usuariosLeitor[par.Key] = par.Value;
+            tamanhoTemplate = tamanho;
+            return p == b.Length;
+        }
+
+        /// <summary>Runs one Virdi packet on the reader; null when the packet is malformed.</summary>
+        byte[] ComandoVirdi(byte[] p)
+        {
+            if (p.Length < 20 || BitConverter.ToInt32(p, 13) != p.Length - 20 || (byte)p.Take(18).Sum(x => x) != p[18] || (byte)p.Skip(20).Sum(x => x) != p[19]) return null;
+            byte cmd = p[0];
+            int w = BitConverter.ToInt32(p, 1), p1 = BitConverter.ToInt32(p, 5);
+            byte[] dados = p.Skip(20).ToArray();
+            int rw = w, r1 = 0, r2 = 0;
+            byte erro = 0;
+            byte[] resposta = new byte[0];
+            int templates = usuariosLeitor.Values.Sum(u => u.Templates.Count);
+            switch (cmd)
+            {
+                case 0x1A: Imprimir("VIRDI modo automatico {0}", w == 1 ? "ligado (leitor ligado)" : "desligado (leitor em manutencao)"); break;
+                case 0x38: r1 = 0x0105; r2 = 0x0302; rw = tamanhoTemplate; Imprimir("VIRDI versao"); break;
+                case 0x3F: r1 = 2000 + int.Parse(numero); Imprimir("VIRDI id do modulo"); break;
+                case 0x4F: r1 = templates; r2 = CAPACIDADE_TEMPLATES - templates; rw = templatesPorUsuarioVirdi; Imprimir("VIRDI contagem -> {0} templates", templates); break;
+                case 0x90: templatesPorUsuarioVirdi = w; Imprimir("VIRDI templates por usuario = {0}", w); break;
+                case 0x7D:
+                    r1 = usuariosLeitor.Count;
+                    resposta = usuariosLeitor.Values.SelectMany(u => BitConverter.GetBytes(u.Id).Concat(new[] { (byte)u.Admin, (byte)u.Seguranca, (byte)u.Templates.Count, (byte)0 })).ToArray();
+                    Imprimir("VIRDI lista -> {0} usuarios", r1);
+                    break;
+                case 0x73:
+                    UsuarioLeitor lido;
+                    if (usuariosLeitor.TryGetValue(w, out lido)) resposta = lido.Templates.SelectMany(t => t).ToArray(); else erro = 1;
+                    Imprimir("VIRDI registro {0} -> {1} bytes", w, resposta.Length);
+                    break;
+                case 0x7F:
+                    if (dados.Length < 8 || dados.Length != 8 + dados[6] * tamanhoTemplate) { erro = 2; break; }
+                    if (templates + dados[6] > CAPACIDADE_TEMPLATES) { erro = 3; break; }
+                    UsuarioLeitor novo = new UsuarioLeitor { Id = w, Admin = dados[4], Seguranca = dados[5] };
+                    for (int t = 0; t < dados[6]; t++) novo.Templates.Add(dados.Skip(8 + t * tamanhoTemplate).Take(tamanhoTemplate).ToArray());
+                    usuariosLeitor[w] = novo;
+                    Imprimir("VIRDI usuario {0} gravado: {1} templates", w, dados[6]);
+                    break;
+                case 0x76: usuariosLeitor.Clear(); Imprimir("VIRDI todas as digitais apagadas"); break;
+                case 0x20: parametrosVirdi[w] = p1; Imprimir("VIRDI parametro 0x{0:X2} = {1}", w, p1); break;
+                case 0x82: if (!parametrosVirdi.TryGetValue(w, out r1)) erro = 1; break;
+                case 0xF1:
+                    if (w == 0) firmwareLeitor.Clear();
+                    firmwareLeitor.AddRange(dados);
+                    if (p1 == 1) Imprimir("VIRDI firmware do leitor recebido: {0} bytes, soma {1}", firmwareLeitor.Count, firmwareLeitor.Sum(x => (int)x));
+                    break;
+                default: erro = 0xFF; break;
+            }
+            byte[] r = new byte[20 + resposta.Length];
+            r[0] = cmd;
+            BitConverter.GetBytes(rw).CopyTo(r, 1);
+            BitConverter.GetBytes(r1).CopyTo(r, 5);
+            BitConverter.GetBytes(r2).CopyTo(r, 9);
+            BitConverter.GetBytes(resposta.Length).CopyTo(r, 13);
+            r[17] = erro;
+            r[18] = (byte)r.Take(18).Sum(x => x);
+            r[19] = (byte)resposta.Sum(x => x);
+            resposta.CopyTo(r, 20);
+            return r;
         }
 
         /// <summary>Runs one Suprema packet on the reader; null when the packet is malformed.</summary>
