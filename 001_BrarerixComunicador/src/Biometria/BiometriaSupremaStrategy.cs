@@ -19,7 +19,7 @@ namespace RalvoRix.Framework.Biometria
     /// deletes all; CT takes a firmware chunk (param = chunk index, flag 1 on the last one).
     /// ENROLLMODE holds the templates per user: 1 at low resolution, 2 at high.
     /// </summary>
-    class BiometriaSupremaStrategy : StrategyBiometria
+    class BiometriaSupremaStrategy : BiometriaStrategyBase, StrategyBiometria
     {
         internal const int TAMANHO_PACOTE = 13;
         internal const byte INICIO = 0x40;
@@ -28,10 +28,9 @@ namespace RalvoRix.Framework.Biometria
         internal const int TEMPLATES_ALTA_RESOLUCAO = 2;
         internal const string SECAO_INI = "Suprema";
 
-        private readonly CanalLeitorBio canal = new CanalLeitorBio(BiometriaDefs.BIO_SUP_CMD_IS);
-        private UsuarioBiometriaDelegate onUsuarioBiometria;
-        private ProgressoBiometriaDelegate progressoOperacao;
-        private ProgressoBiometriaDelegate configuraProgresso;
+        internal BiometriaSupremaStrategy() : base(BiometriaDefs.BIO_SUP_CMD_IS)
+        {
+        }
 
         #region Pacotes
 
@@ -97,6 +96,11 @@ namespace RalvoRix.Framework.Biometria
         }
 
         /// <summary>Enrols a user: template count, admin, security, 0, then the templates.</summary>
+        protected override int GravarUsuario(UsuarioBio usuario)
+        {
+            return GravarUsuario(usuario.UserID, usuario.NumOfTemplates, usuario.AdminLevel, usuario.SecurityLevel, usuario.TemplatesData);
+        }
+
         private int GravarUsuario(int id, int quantidadeTemplates, byte admin, byte seguranca, byte[] templates)
         {
             byte[] dados = new byte[4 + templates.Length];
@@ -109,32 +113,34 @@ namespace RalvoRix.Framework.Biometria
             return Comando(ComandoSuprema.ETX, id, (byte)FlagSuprema.ADD_NEW, dados, out p, out d);
         }
 
-        private void Progresso(int incremento, string texto)
+        protected override int LerTemplates(int idUsuario, out byte[] templates)
         {
-            if (progressoOperacao != null)
-                progressoOperacao(incremento, texto);
+            int id;
+            return Comando(ComandoSuprema.RTX, idUsuario, 0, null, out id, out templates);
+        }
+
+        protected override int EnviarParteFirmware(int parte, bool ultima, byte[] dados)
+        {
+            int p;
+            byte[] d;
+            return Comando(ComandoSuprema.CT, parte, (byte)(ultima ? 1 : 0), dados, out p, out d);
+        }
+
+        /// <summary>A SysParamSuprema by name (SF saves the written ones to flash).</summary>
+        protected override bool GravarParametro(string nome, int valor, out int rc)
+        {
+            SysParamSuprema parametro;
+            rc = RetornoDefs.ERRO;
+            if (!Enum.TryParse(nome, true, out parametro))
+                return false;
+            rc = GravarParametro(parametro, valor);
+            return true;
         }
 
         #endregion
 
-        public void ConfiguraClasse(ProtocoloPacotes protocolo, int tempoEsperaRespostaBio, string numeroEquipamento, Log logEventos)
-        {
-            canal.Configurar(protocolo, tempoEsperaRespostaBio, numeroEquipamento, logEventos);
-        }
-
-        public void SetUsuarioBiometriaDelegate(UsuarioBiometriaDelegate onUsuarioBiometria) { this.onUsuarioBiometria = onUsuarioBiometria; }
-        public void SetProgressoOperacao(ProgressoBiometriaDelegate progressoBiometriaDelegate) { this.progressoOperacao = progressoBiometriaDelegate; }
-        public void SetConfiguraProgresso(ProgressoBiometriaDelegate configuraProgresso) { this.configuraProgresso = configuraProgresso; }
-
-        /// <summary>Gives the reader back to the turnstile (free scan on) and leaves the link.</summary>
-        public void Finalizar()
-        {
-            OnOffBiometricReader(true);
-            canal.Finalizar();
-        }
-
         /// <summary>Free scan on (the reader identifies on its own) or off (maintenance).</summary>
-        public int OnOffBiometricReader(bool enableBiometricReader)
+        public override int OnOffBiometricReader(bool enableBiometricReader)
         {
             return GravarParametro(SysParamSuprema.FREESCAN, (int)(enableBiometricReader ? SysParamSuprema.CFREESCANON : SysParamSuprema.CFREESCANOFF));
         }
@@ -194,7 +200,7 @@ namespace RalvoRix.Framework.Biometria
             return RetornoDefs.RETORNO_OK;
         }
 
-        public bool GravarArquivoUsuarios(FileStream arquivoDestino, UsuariosBio usuariosBioConBKP)
+        public override bool GravarArquivoUsuarios(FileStream arquivoDestino, UsuariosBio usuariosBioConBKP)
         {
             return new GerenciadorDigitaisUtil().GravarArquivoUsuarios(arquivoDestino, usuariosBioConBKP);
         }
@@ -234,29 +240,10 @@ namespace RalvoRix.Framework.Biometria
         /// <summary>Writes the [Suprema] parameters of Biometria.ini and saves them (ENROLLMODE and TEMPLATESIZE only on an empty reader).</summary>
         public int RestaurarPadrao(IniFile arquivoConfiguracaoBio, int quantidadeTemplatesCadastardas)
         {
-            foreach (string chave in arquivoConfiguracaoBio.Chaves(SECAO_INI))
-            {
-                SysParamSuprema parametro;
-                int valor;
-                if (!Enum.TryParse(chave, true, out parametro) || !LerNumero(arquivoConfiguracaoBio.LerValor(SECAO_INI, chave), out valor))
-                    return RetornoDefs.ERRO_ARQUIVOINVALIDO;
-                if (quantidadeTemplatesCadastardas > 0 && (parametro == SysParamSuprema.ENROLLMODE || parametro == SysParamSuprema.TEMPLATESIZE))
-                    continue;
-                int rc = GravarParametro(parametro, valor);
-                if (rc != 0)
-                    return rc;
-            }
-            return Comando(ComandoSuprema.SF, 0, 0);
-        }
-
-        internal static bool LerNumero(string texto, out int valor)
-        {
-            valor = 0;
-            if (string.IsNullOrEmpty(texto))
-                return false;
-            if (texto.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
-                return int.TryParse(texto.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out valor);
-            return int.TryParse(texto, out valor);
+            int rc = quantidadeTemplatesCadastardas > 0
+                ? GravarParametrosIni(arquivoConfiguracaoBio, SECAO_INI, SysParamSuprema.ENROLLMODE.ToString(), SysParamSuprema.TEMPLATESIZE.ToString())
+                : GravarParametrosIni(arquivoConfiguracaoBio, SECAO_INI);
+            return rc != 0 ? rc : Comando(ComandoSuprema.SF, 0, 0);
         }
 
         public int ApagarTodosTemplates()
@@ -267,72 +254,6 @@ namespace RalvoRix.Framework.Biometria
         public int GravarResolucao(bool baixaResolucao)
         {
             int rc = GravarParametro(SysParamSuprema.ENROLLMODE, baixaResolucao ? TEMPLATES_BAIXA_RESOLUCAO : TEMPLATES_ALTA_RESOLUCAO);
-            return rc != 0 ? rc : Comando(ComandoSuprema.SF, 0, 0);
-        }
-
-        /// <summary>Reads every user's templates from the reader and writes the backup file.</summary>
-        public int CriarBackup(UsuariosBio usuariosBioBKP, FileStream arquivoBackup, bool exportacaoDigitais = false)
-        {
-            if (usuariosBioBKP.QuantidadeUsuarios == 0)
-                return RetornoDefs.GB_LEITORVAZIO;
-
-            for (int i = 0; i < usuariosBioBKP.QuantidadeUsuarios; i++)
-            {
-                UsuarioBio usuario = usuariosBioBKP[i];
-                int id;
-                byte[] templates;
-                int rc = Comando(ComandoSuprema.RTX, usuario.UserID, 0, null, out id, out templates);
-                if (rc != 0)
-                    return rc;
-                usuario.TemplatesData = templates;
-                usuario.NumOfTemplates = templates.Length / usuariosBioBKP.TamanhoTemplate;
-                Progresso(1, string.Format("Lendo as digitais do usuário {0}...", usuario.UserID));
-            }
-            return GravarArquivoUsuarios(arquivoBackup, usuariosBioBKP) ? RetornoDefs.RETORNO_OK : RetornoDefs.ERRO;
-        }
-
-        public int RestauraBKPDigitais(UsuariosBio usuariosBioRestaurar, string fileName)
-        {
-            for (int i = 0; i < usuariosBioRestaurar.QuantidadeUsuarios; i++)
-            {
-                UsuarioBio usuario = usuariosBioRestaurar[i];
-                int rc = GravarUsuario(usuario.UserID, usuario.NumOfTemplates, usuario.AdminLevel, usuario.SecurityLevel, usuario.TemplatesData);
-                if (rc != 0)
-                    return rc;
-                Progresso(1, string.Format("Restaurando o usuário {0}...", usuario.UserID));
-            }
-            return RetornoDefs.RETORNO_OK;
-        }
-
-        /// <summary>Sends the firmware in chunks of TAMANHO_PC_DADOS bytes.</summary>
-        public int AtualizaFirmware(FileStream arquivoFirmware)
-        {
-            byte[] firmware = new byte[arquivoFirmware.Length];
-            arquivoFirmware.Position = 0;
-            arquivoFirmware.Read(firmware, 0, firmware.Length);
-            int partes = (firmware.Length + BiometriaDefs.TAMANHO_PC_DADOS - 1) / BiometriaDefs.TAMANHO_PC_DADOS;
-            for (int i = 0; i < partes; i++)
-            {
-                byte[] parte = firmware.Skip(i * BiometriaDefs.TAMANHO_PC_DADOS).Take(BiometriaDefs.TAMANHO_PC_DADOS).ToArray();
-                int p;
-                byte[] d;
-                int rc = Comando(ComandoSuprema.CT, i, (byte)(i == partes - 1 ? 1 : 0), parte, out p, out d);
-                if (rc != 0)
-                    return rc;
-                Progresso(1, null);
-            }
-            return RetornoDefs.RETORNO_OK;
-        }
-
-        /// <summary>"PARAMETRO=valor" with a SysParamSuprema name: writes and saves it.</summary>
-        public int PersonalizaLeitorBio(string valorPersonalizado)
-        {
-            string[] partes = (valorPersonalizado ?? "").Split('=');
-            SysParamSuprema parametro;
-            int valor;
-            if (partes.Length != 2 || !Enum.TryParse(partes[0].Trim(), true, out parametro) || !LerNumero(partes[1].Trim(), out valor))
-                return RetornoDefs.ERRO;
-            int rc = GravarParametro(parametro, valor);
             return rc != 0 ? rc : Comando(ComandoSuprema.SF, 0, 0);
         }
 

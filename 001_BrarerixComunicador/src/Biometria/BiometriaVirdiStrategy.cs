@@ -22,16 +22,15 @@ namespace RalvoRix.Framework.Biometria
     /// Backup: MAGIC_NUMBER_VIRDI, users, template size (int32 LE), then per user TUserRecordVirdi
     /// (RegistroUsuario: id int32, user flag, security, template count, 0) and its TFPRecordVirdi.
     /// </summary>
-    class BiometriaVirdiStrategy : StrategyBiometria
+    class BiometriaVirdiStrategy : BiometriaStrategyBase, StrategyBiometria
     {
         internal const int TAMANHO_CABECALHO = 20;
         internal const int TAMANHO_REGISTRO_USUARIO = 8;
         internal const string SECAO_INI = "Virdi";
 
-        private readonly CanalLeitorBio canal = new CanalLeitorBio(BiometriaDefs.BIO_VIRDI_CMD_IS);
-        private UsuarioBiometriaDelegate onUsuarioBiometria;
-        private ProgressoBiometriaDelegate progressoOperacao;
-        private ProgressoBiometriaDelegate configuraProgresso;
+        internal BiometriaVirdiStrategy() : base(BiometriaDefs.BIO_VIRDI_CMD_IS)
+        {
+        }
 
         #region Pacotes
 
@@ -107,31 +106,38 @@ namespace RalvoRix.Framework.Biometria
             return registro;
         }
 
-        private void Progresso(int incremento, string texto)
+        protected override int LerTemplates(int idUsuario, out byte[] templates)
         {
-            if (progressoOperacao != null)
-                progressoOperacao(incremento, texto);
+            PacoteVirdi registro;
+            int rc = Comando(ComandoVirdi.CMD_DB_GET_REC, idUsuario, 0, null, out registro);
+            templates = registro != null ? registro.Dados : null;
+            return rc;
+        }
+
+        protected override int GravarUsuario(UsuarioBio usuario)
+        {
+            return Comando(ComandoVirdi.CMD_DB_ADD_REC, usuario.UserID, 0, RegistroUsuario(usuario).Concat(usuario.TemplatesData).ToArray());
+        }
+
+        protected override int EnviarParteFirmware(int parte, bool ultima, byte[] dados)
+        {
+            return Comando(ComandoVirdi.CMD_DOWN_PROGRAM, parte, ultima ? 1 : 0, dados);
+        }
+
+        /// <summary>A SysParamVirdi by name.</summary>
+        protected override bool GravarParametro(string nome, int valor, out int rc)
+        {
+            SysParamVirdi parametro;
+            rc = RetornoDefs.ERRO;
+            if (!Enum.TryParse(nome, true, out parametro))
+                return false;
+            rc = Comando(ComandoVirdi.CMD_SET_SYSTEM_INFO, (int)parametro, valor);
+            return true;
         }
 
         #endregion
 
-        public void ConfiguraClasse(ProtocoloPacotes protocolo, int tempoEsperaRespostaBio, string numeroEquipamento, Log logEventos)
-        {
-            canal.Configurar(protocolo, tempoEsperaRespostaBio, numeroEquipamento, logEventos);
-        }
-
-        public void SetUsuarioBiometriaDelegate(UsuarioBiometriaDelegate onUsuarioBiometria) { this.onUsuarioBiometria = onUsuarioBiometria; }
-        public void SetProgressoOperacao(ProgressoBiometriaDelegate progressoBiometriaDelegate) { this.progressoOperacao = progressoBiometriaDelegate; }
-        public void SetConfiguraProgresso(ProgressoBiometriaDelegate configuraProgresso) { this.configuraProgresso = configuraProgresso; }
-
-        /// <summary>Gives the reader back to the turnstile (automatic mode on) and leaves the link.</summary>
-        public void Finalizar()
-        {
-            OnOffBiometricReader(true);
-            canal.Finalizar();
-        }
-
-        public int OnOffBiometricReader(bool enableBiometricReader)
+        public override int OnOffBiometricReader(bool enableBiometricReader)
         {
             return Comando(ComandoVirdi.CMD_AUTO_ONOFF, enableBiometricReader ? 1 : 0);
         }
@@ -185,7 +191,7 @@ namespace RalvoRix.Framework.Biometria
         }
 
         /// <summary>Writes the Virdi backup: header, then each user's TUserRecordVirdi and TFPRecordVirdi.</summary>
-        public bool GravarArquivoUsuarios(FileStream arquivoDestino, UsuariosBio usuariosBioConBKP)
+        public override bool GravarArquivoUsuarios(FileStream arquivoDestino, UsuariosBio usuariosBioConBKP)
         {
             try
             {
@@ -250,17 +256,7 @@ namespace RalvoRix.Framework.Biometria
         /// <summary>Writes the [Virdi] parameters of Biometria.ini (SysParamVirdi names).</summary>
         public int RestaurarPadrao(IniFile arquivoConfiguracaoBio, int quantidadeTemplatesCadastardas)
         {
-            foreach (string chave in arquivoConfiguracaoBio.Chaves(SECAO_INI))
-            {
-                SysParamVirdi parametro;
-                int valor;
-                if (!Enum.TryParse(chave, true, out parametro) || !BiometriaSupremaStrategy.LerNumero(arquivoConfiguracaoBio.LerValor(SECAO_INI, chave), out valor))
-                    return RetornoDefs.ERRO_ARQUIVOINVALIDO;
-                int rc = Comando(ComandoVirdi.CMD_SET_SYSTEM_INFO, (int)parametro, valor);
-                if (rc != 0)
-                    return rc;
-            }
-            return RetornoDefs.RETORNO_OK;
+            return GravarParametrosIni(arquivoConfiguracaoBio, SECAO_INI);
         }
 
         public int ApagarTodosTemplates()
@@ -271,66 +267,6 @@ namespace RalvoRix.Framework.Biometria
         public int GravarResolucao(bool baixaResolucao)
         {
             return Comando(ComandoVirdi.CMD_SET_USERDATA_LENGTH, baixaResolucao ? BiometriaSupremaStrategy.TEMPLATES_BAIXA_RESOLUCAO : BiometriaSupremaStrategy.TEMPLATES_ALTA_RESOLUCAO);
-        }
-
-        public int CriarBackup(UsuariosBio usuariosBioBKP, FileStream arquivoBackup, bool exportacaoDigitais = false)
-        {
-            if (usuariosBioBKP.QuantidadeUsuarios == 0)
-                return RetornoDefs.GB_LEITORVAZIO;
-
-            for (int i = 0; i < usuariosBioBKP.QuantidadeUsuarios; i++)
-            {
-                UsuarioBio usuario = usuariosBioBKP[i];
-                PacoteVirdi registro;
-                int rc = Comando(ComandoVirdi.CMD_DB_GET_REC, usuario.UserID, 0, null, out registro);
-                if (rc != 0)
-                    return rc;
-                usuario.TemplatesData = registro.Dados;
-                usuario.NumOfTemplates = registro.Dados.Length / usuariosBioBKP.TamanhoTemplate;
-                Progresso(1, string.Format("Lendo as digitais do usuário {0}...", usuario.UserID));
-            }
-            return GravarArquivoUsuarios(arquivoBackup, usuariosBioBKP) ? RetornoDefs.RETORNO_OK : RetornoDefs.ERRO;
-        }
-
-        public int RestauraBKPDigitais(UsuariosBio usuariosBioRestaurar, string fileName)
-        {
-            for (int i = 0; i < usuariosBioRestaurar.QuantidadeUsuarios; i++)
-            {
-                UsuarioBio usuario = usuariosBioRestaurar[i];
-                int rc = Comando(ComandoVirdi.CMD_DB_ADD_REC, usuario.UserID, 0, RegistroUsuario(usuario).Concat(usuario.TemplatesData).ToArray());
-                if (rc != 0)
-                    return rc;
-                Progresso(1, string.Format("Restaurando o usuário {0}...", usuario.UserID));
-            }
-            return RetornoDefs.RETORNO_OK;
-        }
-
-        public int AtualizaFirmware(FileStream arquivoFirmware)
-        {
-            byte[] firmware = new byte[arquivoFirmware.Length];
-            arquivoFirmware.Position = 0;
-            arquivoFirmware.Read(firmware, 0, firmware.Length);
-            int partes = (firmware.Length + BiometriaDefs.TAMANHO_PC_DADOS - 1) / BiometriaDefs.TAMANHO_PC_DADOS;
-            for (int i = 0; i < partes; i++)
-            {
-                byte[] parte = firmware.Skip(i * BiometriaDefs.TAMANHO_PC_DADOS).Take(BiometriaDefs.TAMANHO_PC_DADOS).ToArray();
-                int rc = Comando(ComandoVirdi.CMD_DOWN_PROGRAM, i, i == partes - 1 ? 1 : 0, parte);
-                if (rc != 0)
-                    return rc;
-                Progresso(1, null);
-            }
-            return RetornoDefs.RETORNO_OK;
-        }
-
-        /// <summary>"PARAMETRO=valor" with a SysParamVirdi name.</summary>
-        public int PersonalizaLeitorBio(string valorPersonalizado)
-        {
-            string[] partes = (valorPersonalizado ?? "").Split('=');
-            SysParamVirdi parametro;
-            int valor;
-            if (partes.Length != 2 || !Enum.TryParse(partes[0].Trim(), true, out parametro) || !BiometriaSupremaStrategy.LerNumero(partes[1].Trim(), out valor))
-                return RetornoDefs.ERRO;
-            return Comando(ComandoVirdi.CMD_SET_SYSTEM_INFO, (int)parametro, valor);
         }
 
         /// <summary>One user of the Virdi backup layout: RegistroUsuario, then its templates.</summary>
