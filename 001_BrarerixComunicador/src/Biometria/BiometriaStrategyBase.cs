@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Brarerix.Comunicador;
 using Brarerix.LogEventos;
+using Brarerix.Net;
 using Brarerix.Net.Protocolo;
 using GerenciadorDigitais;
 
@@ -14,14 +15,18 @@ namespace RalvoRix.Framework.Biometria
     /// </summary>
     abstract class BiometriaStrategyBase
     {
-        protected readonly CanalLeitorBio canal;
+        private readonly byte protoTunel;
+        private ProtocoloDados tunel;
         protected UsuarioBiometriaDelegate onUsuarioBiometria;
         private ProgressoBiometriaDelegate progressoOperacao;
 
         protected BiometriaStrategyBase(byte protoTunel)
         {
-            canal = new CanalLeitorBio(protoTunel);
+            this.protoTunel = protoTunel;
         }
+
+        protected Log LogEventos { get; private set; }
+        protected string NumeroEquipamento { get; private set; }
 
         public abstract int OnOffBiometricReader(bool enableBiometricReader);
         public abstract bool GravarArquivoUsuarios(FileStream arquivoDestino, UsuariosBio usuariosBioConBKP);
@@ -37,7 +42,24 @@ namespace RalvoRix.Framework.Biometria
 
         public void ConfiguraClasse(ProtocoloPacotes protocolo, int tempoEsperaRespostaBio, string numeroEquipamento, Log logEventos)
         {
-            canal.Configurar(protocolo, tempoEsperaRespostaBio, numeroEquipamento, logEventos);
+            tunel = new ProtocoloDados(protocolo, tempoEsperaRespostaBio);
+            NumeroEquipamento = numeroEquipamento;
+            LogEventos = logEventos;
+        }
+
+        /// <summary>
+        /// Sends a reader packet through the turnstile and returns 0 with the reader's answer, 34 when
+        /// the device is busy, 3 when nothing came back in time, 2 for any other refusal.
+        /// </summary>
+        protected int Enviar(byte[] pacote, out byte[] respostaLeitor)
+        {
+            PacoteRetornos? retorno;
+            respostaLeitor = tunel.EnviarConsulta(protoTunel, pacote, out retorno);
+            if (respostaLeitor != null)
+                return RetornoDefs.RETORNO_OK;
+            if (retorno == null)
+                return RetornoDefs.TIMEOUT;
+            return retorno == PacoteRetornos.BSY ? RetornoDefs.ERRO_EQUIPAMENTO_OCUPADO : RetornoDefs.ERRO;
         }
 
         public void SetUsuarioBiometriaDelegate(UsuarioBiometriaDelegate onUsuarioBiometria) { this.onUsuarioBiometria = onUsuarioBiometria; }
@@ -47,8 +69,11 @@ namespace RalvoRix.Framework.Biometria
         /// <summary>Gives the reader back to the turnstile and leaves the link.</summary>
         public void Finalizar()
         {
+            if (tunel == null)
+                return;
             OnOffBiometricReader(true);
-            canal.Finalizar();
+            tunel.Liberar();
+            tunel = null;
         }
 
         protected void Progresso(int incremento, string texto)

@@ -55,7 +55,7 @@ namespace RalvoRix.Framework.Biometria
             paramResposta = 0;
             dadosResposta = null;
             byte[] resposta;
-            int rc = canal.Enviar(MontarPacote(comando, param, dados != null ? dados.Length : 0, flag, dados), out resposta);
+            int rc = Enviar(MontarPacote(comando, param, dados != null ? dados.Length : 0, flag, dados), out resposta);
             if (rc != RetornoDefs.RETORNO_OK)
                 return rc;
 
@@ -71,7 +71,7 @@ namespace RalvoRix.Framework.Biometria
             dadosResposta = resposta.Skip(TAMANHO_PACOTE).ToArray();
             if (resposta[10] != (byte)FlagSuprema.SUCCESS)
             {
-                canal.LogEventos.AdicionarErro(string.Format("Leitor Suprema do equipamento {0}: comando 0x{1:X2} respondeu {2}.", canal.NumeroEquipamento, (byte)comando, (FlagSuprema)resposta[10]));
+                LogEventos.AdicionarErro(string.Format("Leitor Suprema do equipamento {0}: comando 0x{1:X2} respondeu {2}.", NumeroEquipamento, (byte)comando, (FlagSuprema)resposta[10]));
                 return RetornoDefs.ERRO;
             }
             return RetornoDefs.RETORNO_OK;

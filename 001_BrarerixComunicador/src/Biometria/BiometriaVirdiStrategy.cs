@@ -60,7 +60,7 @@ namespace RalvoRix.Framework.Biometria
             pacote.Param1 = param1;
             pacote.Dados = dados;
             byte[] bytes;
-            int rc = canal.Enviar(Montar(pacote), out bytes);
+            int rc = Enviar(Montar(pacote), out bytes);
             if (rc != RetornoDefs.RETORNO_OK)
                 return rc;
 
@@ -83,7 +83,7 @@ namespace RalvoRix.Framework.Biometria
             resposta.Dados = bytes.Skip(TAMANHO_CABECALHO).ToArray();
             if (resposta.ErroCode != 0)
             {
-                canal.LogEventos.AdicionarErro(string.Format("Leitor Virdi do equipamento {0}: comando 0x{1:X2} respondeu o erro {2}.", canal.NumeroEquipamento, (byte)comando, resposta.ErroCode));
+                LogEventos.AdicionarErro(string.Format("Leitor Virdi do equipamento {0}: comando 0x{1:X2} respondeu o erro {2}.", NumeroEquipamento, (byte)comando, resposta.ErroCode));
                 return RetornoDefs.ERRO;
             }
             return RetornoDefs.RETORNO_OK;
@@ -219,7 +219,7 @@ namespace RalvoRix.Framework.Biometria
             }
             catch (Exception ex)
             {
-                canal.LogEventos.AdicionarExcecao("Erro ao gravar o arquivo de digitais Virdi.", ex);
+                LogEventos.AdicionarExcecao("Erro ao gravar o arquivo de digitais Virdi.", ex);
                 return false;
             }
         }

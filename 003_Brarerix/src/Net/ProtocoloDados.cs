@@ -25,8 +25,9 @@ namespace Brarerix.Net
         public const int TEMPO_BUSCA = 1000;
         public const int TIMEOUT = 3000;
 
-        private readonly Tibbo tibbo = new Tibbo(0);
-        private readonly ProtocoloPacotes protocolo = new ProtocoloPacotes();
+        private readonly Tibbo tibbo;
+        private readonly ProtocoloPacotes protocolo;
+        private readonly int timeout;
         private readonly object objLock = new object();
         private readonly object travaRequisicao = new object();
         private readonly AutoResetEvent respostaRecebida = new AutoResetEvent(false);
@@ -34,22 +35,43 @@ namespace Brarerix.Net
         private PacoteRetornos? retorno;
         private byte[] pacote;
 
-        public ProtocoloDados()
+        public ProtocoloDados() : this(new ProtocoloPacotes(), TIMEOUT)
         {
-            protocolo.OnRecebeRetorno += delegate (PacoteRetornos r)
+            tibbo = new Tibbo(0);
+        }
+
+        /// <summary>
+        /// Requests over a packet link that already exists (no network module side), waiting up to
+        /// timeout ms for each answer; Liberar stops listening to that link.
+        /// </summary>
+        public ProtocoloDados(ProtocoloPacotes protocolo, int timeout)
+        {
+            this.protocolo = protocolo;
+            this.timeout = timeout;
+            protocolo.OnRecebeRetorno += RecebeRetorno;
+            protocolo.OnRecebePacote += RecebePacote;
+        }
+
+        public void Liberar()
+        {
+            protocolo.OnRecebeRetorno -= RecebeRetorno;
+            protocolo.OnRecebePacote -= RecebePacote;
+        }
+
+        private void RecebeRetorno(PacoteRetornos r)
+        {
+            lock (objLock) { retorno = r; }
+            respostaRecebida.Set();
+        }
+
+        private void RecebePacote(short proto, byte[] dados)
+        {
+            lock (objLock)
             {
-                lock (objLock) { retorno = r; }
-                respostaRecebida.Set();
-            };
-            protocolo.OnRecebePacote += delegate (short proto, byte[] dados)
-            {
-                lock (objLock)
-                {
-                    if (proto != protocoloEsperado) return;
-                    pacote = dados;
-                }
-                respostaRecebida.Set();
-            };
+                if (proto != protocoloEsperado) return;
+                pacote = dados;
+            }
+            respostaRecebida.Set();
         }
 
         /// <summary>The packet link, for the commands and events of the caller's own protocol.</summary>
@@ -167,8 +189,14 @@ namespace Brarerix.Net
         public byte[] EnviarConsulta(short proto, byte[] dados)
         {
             PacoteRetornos? r;
+            return EnviarConsulta(proto, dados, out r);
+        }
+
+        /// <summary>As above, with the single-byte reply (BSY, DNY…) when that came instead.</summary>
+        public byte[] EnviarConsulta(short proto, byte[] dados, out PacoteRetornos? retorno)
+        {
             byte[] p;
-            Enviar(proto, dados, proto, out r, out p);
+            Enviar(proto, dados, proto, out retorno, out p);
             return p;
         }
 
@@ -191,7 +219,7 @@ namespace Brarerix.Net
 
             protocolo.EnviarPacote(proto, dados);
 
-            DateTime limite = DateTime.Now.AddMilliseconds(TIMEOUT);
+            DateTime limite = DateTime.Now.AddMilliseconds(timeout);
             while (true)
             {
                 lock (objLock)
