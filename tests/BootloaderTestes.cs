@@ -13,19 +13,19 @@ namespace Testes
 {
     public class BootloaderTestes
     {
-        /// <summary>Intel HEX lines: data records of 16 bytes from byte address inicio, under the given upper address.</summary>
-        static void Registros(StringBuilder hex, Dictionary<int, byte> esperado, int superior, int inicio, int quantidade, int semente)
+        /// <summary>Intel HEX lines: data records of tamanho bytes from byte address inicio, under the given upper address.</summary>
+        static void Registros(StringBuilder hex, Dictionary<int, byte> esperado, int superior, int inicio, int quantidade, int tamanho, int semente)
         {
             byte[] ext = { 2, 0, 0, 4, (byte)(superior >> 8), (byte)superior };
             hex.AppendLine(LinhaHex(ext));
             for (int r = 0; r < quantidade; r++)
             {
-                int endereco = inicio + r * 16;
-                byte[] linha = new byte[4 + 16];
-                linha[0] = 16; linha[1] = (byte)(endereco >> 8); linha[2] = (byte)endereco; linha[3] = 0;
-                for (int i = 0; i < 16; i++)
+                int endereco = inicio + r * tamanho;
+                byte[] linha = new byte[4 + tamanho];
+                linha[0] = (byte)tamanho; linha[1] = (byte)(endereco >> 8); linha[2] = (byte)endereco; linha[3] = 0;
+                for (int i = 0; i < tamanho; i++)
                 {
-                    linha[4 + i] = (byte)(semente + r * 16 + i);
+                    linha[4 + i] = (byte)(semente + r * tamanho + i);
                     esperado[(superior << 16) + endereco + i] = linha[4 + i];
                 }
                 hex.AppendLine(LinhaHex(linha));
@@ -70,46 +70,68 @@ namespace Testes
             }
         }
 
+        /// <summary>The simulator's flash, from the "flash <byte address> <bytes>" lines of its state.</summary>
+        static Dictionary<int, byte> Flash(SimuladorProcesso simulador)
+        {
+            Dictionary<int, byte> flash = new Dictionary<int, byte>();
+            foreach (string linha in simulador.Estado().Where(l => l.Contains("] flash ")))
+            {
+                string[] campos = linha.Split(' ');
+                int endereco = Convert.ToInt32(campos[2], 16);
+                for (int i = 0; i < campos[3].Length / 2; i++)
+                    flash[endereco + i] = Convert.ToByte(campos[3].Substring(2 * i, 2), 16);
+            }
+            return flash;
+        }
+
         [Fact]
         public void GravaHexPeloBootloaderEAFlashGuardaSeusBytes()
         {
+            // A whole row at 0x0000, one record after a gap at 0x0800, and 32-byte records after the
+            // extended-address jump: three rows, each written whole at its own address.
             StringBuilder hex = new StringBuilder();
             Dictionary<int, byte> esperado = new Dictionary<int, byte>();
-            Registros(hex, esperado, 0x0000, 0x0000, 16, 1);
-            Registros(hex, esperado, 0x0001, 0x0100, 5, 77);
+            Registros(hex, esperado, 0x0000, 0x0000, 16, 16, 1);
+            Registros(hex, esperado, 0x0000, 0x0800, 1, 16, 200);
+            Registros(hex, esperado, 0x0001, 0x0100, 3, 32, 77);
             hex.AppendLine(":00000001FF");
             string arquivo = Path.Combine(Util.PastaTemporaria(), "firmware.hex");
             File.WriteAllText(arquivo, hex.ToString());
 
             using (SimuladorProcesso simulador = new SimuladorProcesso("--ip 127.0.0.24 --numero 0024 --pic 0x0F"))
             {
-                ProtocoloDados dados = new ProtocoloDados();
-                Assert.True(dados.Conectar("127.0.0.24"));
-                Assert.False(dados.HabilitarBootloader());
-                Assert.True(dados.LogarManutencao());
-                Assert.True(dados.HabilitarBootloader());
-
-                Bootloader bootloader = new Bootloader(new CanalNT("127.0.0.24", 5151));
-                bootloader.ConectarPIC();
-                Assert.Equal(RetornoBootloader.Sucesso, bootloader.ObterPropriedades());
-                Assert.Equal("PIC24FJ128GB110", bootloader.Propriedades.DeviceID);
-                Assert.Equal(85, bootloader.Propriedades.PagErase);
-                List<int> progresso = new List<int>();
-                bootloader.OnProgresso += (atual, total) => progresso.Add(atual * 10 + total);
-                Assert.Equal(RetornoBootloader.Sucesso, bootloader.GravarFirmware(arquivo));
-                Assert.Equal(new[] { 2, 12, 22 }, progresso);
-                bootloader.DesconectarPIC();
-                dados.Desconectar();
-
-                Dictionary<int, byte> flash = new Dictionary<int, byte>();
-                foreach (string linha in simulador.Estado().Where(l => l.Contains("] flash ")))
+                for (int vez = 1; vez <= 2; vez++)
                 {
-                    string[] campos = linha.Split(' ');
-                    int endereco = Convert.ToInt32(campos[2], 16);
-                    for (int i = 0; i < campos[3].Length / 2; i++)
-                        flash[endereco + i] = Convert.ToByte(campos[3].Substring(2 * i, 2), 16);
+                    // As FBootloader connects: no other link, maintenance login, bootloader mode.
+                    ProtocoloDados dados = new ProtocoloDados();
+                    Assert.False(dados.VerificarConexaoAtiva("127.0.0.24"));
+                    Assert.True(dados.Conectar("127.0.0.24"));
+                    Assert.False(dados.HabilitarBootloader());
+                    Assert.True(dados.LogarManutencao());
+                    Assert.True(dados.HabilitarBootloader());
+
+                    Bootloader bootloader = new Bootloader(new CanalNT("127.0.0.24", 5151));
+                    bootloader.ConectarPIC();
+                    Assert.Equal(RetornoBootloader.Sucesso, bootloader.ObterPropriedades());
+                    Assert.Equal("PIC24FJ128GB110", bootloader.Propriedades.DeviceID);
+                    Assert.Equal(85, bootloader.Propriedades.PagErase);
+                    List<int> progresso = new List<int>();
+                    bootloader.OnProgresso += (atual, total) => progresso.Add(atual * 10 + total);
+                    Assert.Equal(RetornoBootloader.Sucesso, bootloader.GravarFirmware(arquivo));
+                    Assert.Equal(new[] { 3, 13, 23, 33 }, progresso);
+                    bootloader.DesconectarPIC();
+                    // The PIC restarts: the turnstile drops the data link and the login.
+                    Assert.True(Util.Aguardar(() => simulador.Linhas.Count(l => l.Contains("TCP desconectado")) == vez));
                 }
-                Assert.Equal(esperado.OrderBy(p => p.Key), flash.OrderBy(p => p.Key));
+
+                Dictionary<int, byte> flash = Flash(simulador);
+                Assert.Equal(new[] { 0x0000, 0x0800, 0x10100 }, flash.Keys.Select(k => k & ~0xFF).Distinct().OrderBy(k => k));
+                Assert.Equal(3 * 256, flash.Count);
+                foreach (KeyValuePair<int, byte> par in flash)
+                {
+                    byte valor;
+                    Assert.Equal(esperado.TryGetValue(par.Key, out valor) ? valor : (byte)0xFF, par.Value);
+                }
                 Assert.True(simulador.Contem("bootloader: gravacao confirmada"));
             }
         }

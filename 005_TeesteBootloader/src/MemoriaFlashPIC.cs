@@ -6,8 +6,10 @@ using System.IO;
 namespace TeesteBootloader
 {
 	/// <summary>
-	/// The data records of an Intel HEX firmware file: data (00), end of file (01) and extended
-	/// linear address (04) records. Each data record keeps its full byte address.
+	/// The flash image of an Intel HEX firmware file, built from its data (00), end of file (01) and
+	/// extended linear address (04) records. The image is handed on as 16-byte records: each group of
+	/// 16 is one whole PIC row (64 instructions, 256 .hex bytes) at its own row address, with 0xFF
+	/// where the file sets no byte. Rows that the file does not touch are not handed on.
 	/// </summary>
 	internal class MemoriaFlashPIC
 	{
@@ -15,11 +17,17 @@ namespace TeesteBootloader
 		private const byte REG_FIM = 0x01;
 		private const byte REG_ENDERECO_LINEAR = 0x04;
 
+		private const int TAMANHO_LINHA = 256;
+		private const int TAMANHO_REGISTRO = 16;
+
+		/// <summary>The rows of the image by .hex byte address.</summary>
+		private readonly SortedDictionary<int, byte[]> linhasFlash = new SortedDictionary<int, byte[]>();
 		private readonly List<int> enderecos = new List<int>();
 		private readonly List<byte[]> registros = new List<byte[]>();
 
 		public RetornoBootloader Importar(string nomeArquivo)
 		{
+			linhasFlash.Clear();
 			enderecos.Clear();
 			registros.Clear();
 
@@ -63,8 +71,8 @@ namespace TeesteBootloader
 				switch (bytes[3])
 				{
 					case REG_DADOS:
-						enderecos.Add(enderecoBase + endereco);
-						registros.Add(dados);
+						for (int i = 0; i < dados.Length; i++)
+							GravarByte(enderecoBase + endereco + i, dados[i]);
 						break;
 					case REG_ENDERECO_LINEAR:
 						if (dados.Length != 2)
@@ -72,6 +80,7 @@ namespace TeesteBootloader
 						enderecoBase = ((dados[0] << 8) | dados[1]) << 16;
 						break;
 					case REG_FIM:
+						DividirRegistros();
 						return RetornoBootloader.Sucesso;
 					default:
 						return RetornoBootloader.ArquivoHexInvalido;
@@ -96,6 +105,34 @@ namespace TeesteBootloader
 		public byte[] ObterRegistro(int indice)
 		{
 			return registros[indice];
+		}
+
+		private void GravarByte(int endereco, byte valor)
+		{
+			int inicioLinha = endereco - endereco % TAMANHO_LINHA;
+			byte[] linha;
+			if (!linhasFlash.TryGetValue(inicioLinha, out linha))
+			{
+				linha = new byte[TAMANHO_LINHA];
+				for (int i = 0; i < linha.Length; i++)
+					linha[i] = 0xFF;
+				linhasFlash.Add(inicioLinha, linha);
+			}
+			linha[endereco - inicioLinha] = valor;
+		}
+
+		private void DividirRegistros()
+		{
+			foreach (KeyValuePair<int, byte[]> linha in linhasFlash)
+			{
+				for (int i = 0; i < TAMANHO_LINHA; i += TAMANHO_REGISTRO)
+				{
+					byte[] registro = new byte[TAMANHO_REGISTRO];
+					Array.Copy(linha.Value, i, registro, 0, TAMANHO_REGISTRO);
+					enderecos.Add(linha.Key + i);
+					registros.Add(registro);
+				}
+			}
 		}
 
 		private static byte[] ConverterLinha(string linha)

@@ -54,7 +54,8 @@
  * Bootloader (TCP 5151): frames 55 55 cmd data checksum 04, 05 escapes 55/04/05 in data and checksum,
  * checksum = two's complement of the sum of cmd and data. Addresses are PIC word addresses
  * (lo, hi, upper); flash is kept by .hex byte address (word address * 2), 4 bytes per instruction.
- *   0 {2}             -> 0 {2, versionH, versionL};   0 {other} resets the PIC (no reply)
+ *   0 {2}             -> 0 {2, versionH, versionL};   0 {other} resets the PIC (no reply): the turnstile
+ *                        restarts with its new firmware, so its data-port links close and the login is forgotten
  *   1 {n, lo, hi, up} -> 1 {n, lo, hi, up, n*4 bytes}; word address FF0000 reads the device id
  *   2 {n, lo, hi, up, bytes} -> 2 {n, lo, hi, up} after storing the bytes
  *   3 {pages, 0, 0, 0} -> 3 {...} after erasing the flash;  8 -> 8 {} (write confirmed)
@@ -610,6 +611,8 @@ namespace SimuladorCatraca
                         if (d.Length == 0 || d[0] != 2)
                         {
                             Imprimir("bootloader: PIC reiniciado");
+                            foreach (Conexao c in conexoes) c.Fechar();
+                            logado = null;
                             return;
                         }
                         resposta = new byte[] { 2, 1, 2 };
