@@ -92,15 +92,17 @@ namespace Testes
             using (SimuladorProcesso simulador = new SimuladorProcesso("--ip 127.0.0.82 --numero 0082 --senha 1234 --leitor suprema"))
             {
                 Equipamento equipamento = Conectado(simulador, "0082", "127.0.0.82");
-                string backup = Backup(Util.PastaTemporaria(), new[] { 1, 2 }, new[] { 5, 4 });
+                string backup = Backup(Util.PastaTemporaria(), new[] { 1, 2 }, new[] { 5, 4 }, new[] { 7, 1 });
                 List<bool> r = NoGerenciador(equipamento,
                     t => t.ExecutarFuncao(TipoFuncao.CONVERTERRESOLUCAO, backup, true),
                     t => t.ExecutarFuncao(TipoFuncao.CONVERTERRESOLUCAO, backup + "br", false),
                     t => t.ExecutarFuncao(TipoFuncao.RESTORE, backup + "br", false));
                 Assert.Equal(new[] { true, true, true }, r);
-                Assert.Contains("  usuario 5: 2 templates, soma " + (384 * 5 + 384 * (2 * 31 + 5)), Leitor(simulador));
+                string[] leitor = Leitor(simulador);
+                Assert.Contains("  usuario 5: 2 templates, soma " + (384 * 5 + 384 * (2 * 31 + 5)), leitor);
+                Assert.Contains("  usuario 7: 1 templates, soma " + 384 * 7, leitor);
                 byte[] convertido = File.ReadAllBytes(backup);
-                Assert.Equal(6, BitConverter.ToInt32(convertido, 8));
+                Assert.Equal(8, BitConverter.ToInt32(convertido, 8));
             }
         }
 
@@ -162,8 +164,10 @@ namespace Testes
                 bytes[0] = 0x4E;
                 File.WriteAllBytes(ruim, bytes);
                 string[] antes = Leitor(simulador);
-                Assert.Equal(new[] { false, true }, NoGerenciador(equipamento,
+                Assert.Equal(new[] { false, true, true }, NoGerenciador(equipamento,
                     t => t.ExecutarFuncao(TipoFuncao.RESTORE, ruim, false),
+                    // The reason stays in view after the window reloads the reader.
+                    t => Util.Campo<Label>(t.ParentForm, "lblInfo").Text == "Erro ao ler os dados do arquivo." && Util.Campo<Label>(t, "lblStatus").Text == "RESTORE: falhou",
                     t => equipamento.GerenciadorBiometrico() == 128 && equipamento.ExportarDigitais(false) == 128));
                 Assert.Equal(antes, Leitor(simulador));
 

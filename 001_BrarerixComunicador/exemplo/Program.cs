@@ -32,7 +32,10 @@ namespace ExemploComunicador
             Console.WriteLine("AdicionarEquipamento {0} ({1}:{2}): {3}", campos[0], campos[1], campos[2],
                 com.ListaEquipamentos.AdicionarEquipamento(campos[0], campos[1], short.Parse(campos[2]), out indice));
             Equipamento equipamento = com.ListaEquipamentos[indice];
-            Console.WriteLine("Conectar: {0}", equipamento.Conectar(senha));
+            int conectar = equipamento.Conectar(senha);
+            Console.WriteLine("Conectar: {0}", conectar);
+            if (conectar != 0)
+                return 1;
 
             int dia, mes, ano, hora, minuto, segundo;
             int ret = equipamento.ObterDataHora(out dia, out mes, out ano, out hora, out minuto, out segundo);

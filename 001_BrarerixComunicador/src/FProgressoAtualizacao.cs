@@ -117,6 +117,11 @@ namespace Brarerix.Comunicador
             SetInfoAtualizacao(texto);
         }
 
+        internal string InfoAtualizacao
+        {
+            get { return lblInfo.Text; }
+        }
+
         internal void SetInfoAtualizacao(string texto)
         {
             lblInfo.Text = texto;

@@ -109,12 +109,11 @@ namespace Brarerix.Comunicador
         // NumOfTemplates is used as the divisor below, so a user with zero templates makes this
         // conversion throw DivideByZeroException.
         int QuantidadeTemplatesOld = usuariosConversao[i].NumOfTemplates;
-        // Low resolution keeps half the templates and high resolution doubles them. With integer
-        // division, 5 templates become 2 when going low, but the loop below copies 3 even-indexed
-        // templates, so an odd count is not fully handled here.
+        // Low resolution keeps the even-indexed templates (5 templates become 3) and high
+        // resolution doubles them.
         if (tipoConversao == TTipoConversao.tcBaixaResolucao)
         {
-          usuariosConversao[i].NumOfTemplates = usuariosConversao[i].NumOfTemplates / 2;
+          usuariosConversao[i].NumOfTemplates = (usuariosConversao[i].NumOfTemplates + 1) / 2;
         }
         else
         {

@@ -62,12 +62,14 @@ namespace GerenciadorDigitais
             // ShowDialog blocks until enrolment closes, so the reload that follows picks up the
             // new counts.
             fCadastroDigital.ShowDialog();
+            fCadastroDigital.Dispose();
             CarregaBD();
         }
         private void button3_Click(object sender, EventArgs e)
         {
             FReconhecimentoDigital fReconhecimentoDigital = new FReconhecimentoDigital();
             fReconhecimentoDigital.ShowDialog();
+            fReconhecimentoDigital.Dispose();
         }
         private void frmPrincipal_Load(object sender, EventArgs e)
         {

@@ -174,7 +174,7 @@ namespace Brarerix.Controles
         /// </summary>
         internal bool ExecutarFuncao(TipoFuncao funcao, string arquivo, bool opcao)
         {
-            bool sucesso;
+            bool sucesso, cancelado = false;
             string mensagem = null;
             switch (funcao)
             {
@@ -184,7 +184,6 @@ namespace Brarerix.Controles
                     mensagem = GerenciadorBiometricoDefs.MSG_BKP_OK;
                     break;
                 case TipoFuncao.RESTORE:
-                    bool cancelado;
                     sucesso = gerenciadorBiometrico.RestauraBKPDigitais(arquivo, out cancelado);
                     mensagem = cancelado ? null : GerenciadorBiometricoDefs.MSG_RESTORE_OK;
                     break;
@@ -210,9 +209,14 @@ namespace Brarerix.Controles
                     break;
             }
 
-            // Shows the reader as the operation left it.
+            // Shows the reader as the operation left it; a failed or cancelled function keeps its
+            // last message in the progress window's information line.
+            FProgressoAtualizacao progresso = this.ParentForm as FProgressoAtualizacao;
+            string ultimaMensagem = progresso != null ? progresso.InfoAtualizacao : null;
             gerenciadorBiometrico.CarregarDadosBiometria(true);
-            lblStatus.Text = string.Format("{0}: {1}", funcao, sucesso ? "concluído" : "falhou");
+            if (progresso != null && (!sucesso || cancelado))
+                progresso.SetInfoAtualizacao(ultimaMensagem);
+            lblStatus.Text = string.Format("{0}: {1}", funcao, cancelado ? "cancelado" : sucesso ? "concluído" : "falhou");
             if (sucesso && mensagem != null)
                 MessageBox.Show(this, mensagem, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
             return sucesso;
