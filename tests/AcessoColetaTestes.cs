@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Testes
 {
-    public class AcessoColetaTestes
+    public class AcessoColetaTestes : IClassFixture<BancoDigitaisOriginal>
     {
         [Fact]
         public void SolicitacaoDeAcessoERespostaEStatus()

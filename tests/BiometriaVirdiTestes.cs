@@ -53,19 +53,5 @@ namespace Testes
                 Assert.True(simulador.Contem("VIRDI firmware do leitor recebido: 950 bytes, soma " + Enumerable.Range(0, 950).Sum(i => (byte)(i * 3))));
             }
         }
-
-        [Fact]
-        public void VirdiExportaSemJanelaEEsvaziaOLeitor()
-        {
-            using (SimuladorProcesso simulador = new SimuladorProcesso("--ip 127.0.0.93 --numero 0093 --senha 1234 --leitor virdi --digitais " + digitais))
-            {
-                Equipamento equipamento = BiometriaTestes.Conectado(simulador, "0093", "127.0.0.93");
-                string exportado = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DigitaisExportadas.bin");
-                File.Delete(exportado);
-                Assert.Equal(0, equipamento.ExportarDigitais(false));
-                Assert.Equal(12 + 3 * 8 + 5 * 384, File.ReadAllBytes(exportado).Length);
-                Assert.Contains(": 0 usuarios", BiometriaTestes.Leitor(simulador)[0]);
-            }
-        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -92,6 +93,37 @@ namespace Testes
             Assert.Contains("<<09", log);
             Assert.Contains("<<ACK", log);
             Assert.Contains("<<DNY", log);
+        }
+
+        [Fact]
+        public void TibboRecusaSenhaErradaAceitaACertaERecusaRebootSemLogin()
+        {
+            using (new SimuladorProcesso("--ip 127.0.0.25 --numero 0025 --senha 1234"))
+            {
+                Tibbo tibbo = new Tibbo(0);
+                Assert.Equal(RetornoLoginTibbo.SenhaInvalida, tibbo.Login("127.0.0.25", "0000", 2000));
+                Assert.Equal(RetornoLoginTibbo.OK, tibbo.Login("127.0.0.25", "1234", 2000));
+                Assert.Equal(RetornoLogoutTibbo.OK, tibbo.Logout("127.0.0.25", 2000));
+                Assert.Equal(RetornoRebootTibbo.Rejeitado, tibbo.Reboot("127.0.0.25", 2000));
+            }
+        }
+
+        [Fact]
+        public void DesinstaladorAbreAManutencaoDoProdutoNoWindowsInstaller()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "UninstallProgramadorCatraca.exe") + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            };
+            info.EnvironmentVariables["PATH"] = Path.Combine(bin, "..", "stubs") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
+            using (Process desinstalador = Process.Start(info))
+            {
+                string saida = desinstalador.StandardOutput.ReadToEnd();
+                desinstalador.WaitForExit();
+                Assert.Contains("MsiExec (stand-in): Windows Installer would open maintenance for the product: /I{6F952644-372C-452C-BCBA-19F8EFE1D0C4}", saida);
+            }
         }
     }
 }

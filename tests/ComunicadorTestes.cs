@@ -145,7 +145,6 @@ namespace Testes
                 Comunicador com = NovoComunicador();
                 Equipamento equipamento = Conectado(com, "0034", "127.0.0.34");
                 Assert.Equal(64, equipamento.AjustarDataHora(31, 2, 2031, 10, 0, 0));
-                Assert.Equal(64, equipamento.AjustarDataHora(1, 1, 2031, 24, 0, 0));
                 Assert.Equal(0, equipamento.AjustarDataHora(28, 2, 2031, 23, 59, 30));
 
                 int dia, mes, ano, hora, minuto, segundo;

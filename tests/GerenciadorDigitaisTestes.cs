@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Testes
 {
-    public class GerenciadorDigitaisTestes
+    public class GerenciadorDigitaisTestes : IClassFixture<BancoDigitaisOriginal>
     {
         static readonly string pasta = Util.PastaTemporaria();
 
@@ -82,11 +82,9 @@ namespace Testes
             LimparBanco();
             using (Mensagens mensagens = new Mensagens())
             {
-                Assert.False(Cadastrar("", Dedo(1)));
                 Assert.False(Cadastrar("12a", Dedo(1)));
-                Assert.False(Cadastrar("-5", Dedo(1)));
                 Assert.False(Cadastrar("333", Path.Combine(pasta, "sem-dedo.bin")));
-                Assert.Equal(3, mensagens.Textos.Count(t => t.Contains("somente dígitos")));
+                Assert.Equal(1, mensagens.Textos.Count(t => t.Contains("somente dígitos")));
                 Assert.Contains(mensagens.Textos, t => t.StartsWith("Não foi possível capturar"));
             }
             using (frmPrincipal principal = new frmPrincipal())

@@ -78,6 +78,26 @@ namespace Testes
     }
 
     /// <summary>
+    /// Keeps bin/BancoDigitais.mdb, the database the programs use, as the tests found it: copied
+    /// aside when a test class that enrols fingers starts and put back when the class ends.
+    /// </summary>
+    public sealed class BancoDigitaisOriginal : IDisposable
+    {
+        private readonly string banco = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "BancoDigitais.mdb");
+        private readonly string copia = Path.Combine(Util.PastaTemporaria(), "BancoDigitais.mdb");
+
+        public BancoDigitaisOriginal()
+        {
+            File.Copy(banco, copia, true);
+        }
+
+        public void Dispose()
+        {
+            File.Copy(copia, banco, true);
+        }
+    }
+
+    /// <summary>
     /// Answers every message box the program opens while it lives (with the given button) and keeps
     /// their texts.
     /// </summary>
