@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Brarerix.Comunicador;
 using GerenciadorDigitais;
@@ -128,13 +127,7 @@ namespace Brarerix.Controles
         /// <summary>Writes DigitaisExportadas.bin beside the component and empties the reader.</summary>
         internal bool ExportarDigitais()
         {
-            string arquivo = RalvoRix.Util.Util.PutSlash(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + BiometriaDefs.NOME_ARQUIVO_EXPORTACAO;
-            using (FileStream exportacao = new FileStream(arquivo, FileMode.Create, FileAccess.Write))
-            {
-                if (!gerenciadorBiometrico.CriarBackup(exportacao, true))
-                    return false;
-            }
-            return gerenciadorBiometrico.ApagarTodos();
+            return gerenciadorBiometrico.ExportarDigitaisCatraca(false) && gerenciadorBiometrico.ApagarTodos();
         }
 
         /// <summary>Asks for what the function needs (a file, a resolution), then runs it.</summary>
