@@ -103,6 +103,8 @@ namespace Testes
                 Assert.Contains("  usuario 7: 1 templates, soma " + 384 * 7, leitor);
                 byte[] convertido = File.ReadAllBytes(backup);
                 Assert.Equal(8, BitConverter.ToInt32(convertido, 8));
+                // Back in high resolution, user 5 (after user 1's two templates) holds A A C C.
+                Assert.Equal(384 * (5 + 5 + 67 + 67), BitConverter.ToInt32(convertido, 20 + 16 + 2 * 384 + 12));
             }
         }
 

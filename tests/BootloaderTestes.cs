@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Brarerix.Net;
 using TeesteBootloader;
 using Xunit;
@@ -98,7 +99,7 @@ namespace Testes
             string arquivo = Path.Combine(Util.PastaTemporaria(), "firmware.hex");
             File.WriteAllText(arquivo, hex.ToString());
 
-            using (SimuladorProcesso simulador = new SimuladorProcesso("--ip 127.0.0.24 --numero 0024 --pic 0x0F"))
+            using (SimuladorProcesso simulador = new SimuladorProcesso("--ip 127.0.0.24 --numero 0024 --pic 0x19"))
             {
                 for (int vez = 1; vez <= 2; vez++)
                 {
@@ -113,8 +114,8 @@ namespace Testes
                     Bootloader bootloader = new Bootloader(new CanalNT("127.0.0.24", 5151));
                     bootloader.ConectarPIC();
                     Assert.Equal(RetornoBootloader.Sucesso, bootloader.ObterPropriedades());
-                    Assert.Equal("PIC24FJ128GB110", bootloader.Propriedades.DeviceID);
-                    Assert.Equal(85, bootloader.Propriedades.PagErase);
+                    Assert.Equal("PIC24FJ256GB106", bootloader.Propriedades.DeviceID);
+                    Assert.Equal(170, bootloader.Propriedades.PagErase);
                     List<int> progresso = new List<int>();
                     bootloader.OnProgresso += (atual, total) => progresso.Add(atual * 10 + total);
                     Assert.Equal(RetornoBootloader.Sucesso, bootloader.GravarFirmware(arquivo));
@@ -149,6 +150,19 @@ namespace Testes
             Assert.Equal(RetornoBootloader.ArquivoHexInvalido, bootloader.GravarFirmware(ruim));
             Assert.Equal(RetornoBootloader.ArquivoHexInvalido, bootloader.GravarFirmware(semFim));
             Assert.Equal(RetornoBootloader.ErroAberturaArquivo, bootloader.GravarFirmware(Path.Combine(pasta, "naoexiste.hex")));
+
+            // In the window, the file can be chosen again after the error, still connected.
+            using (new SimuladorProcesso("--ip 127.0.0.26 --numero 0026 --pic 0x1B"))
+            using (Mensagens mensagens = new Mensagens())
+            using (FBootloader janela = new FBootloader())
+            {
+                Util.Campo<ComboBox>(janela, "cmbIP").Text = "127.0.0.26";
+                Util.Chamar(janela, "btnConectar_Click", null, EventArgs.Empty);
+                Util.Campo<TextBox>(janela, "edtArquivo").Text = ruim;
+                Util.Chamar(janela, "btnGravarFirmware_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "O arquivo selecionado é inválido." }, mensagens.Textos);
+                Assert.True(Util.Campo<Button>(janela, "btnSelArquivo").Enabled);
+            }
         }
     }
 }

@@ -39,6 +39,11 @@ namespace Testes
             Assert.Contains("System.InvalidOperationException", texto);
             Assert.Contains(" - mensagem1", texto);
             Assert.Throws<ArgumentException>(() => log.ConfigurarLog(Path.Combine(pasta, "semextensao"), 1));
+
+            // Reading a log that was never configured fails without keeping the log locked.
+            Log semArquivo = new Log();
+            Assert.ThrowsAny<Exception>(() => semArquivo.RetornarConteudoArquivo(new ArrayList()));
+            Assert.True(System.Threading.Tasks.Task.Run(() => semArquivo.AdicionarInformacao("depois")).Wait(5000));
         }
 
         [Fact]
@@ -68,6 +73,13 @@ namespace Testes
             short protoRecebido = 0;
             protocolo.OnRecebeRetorno += r => retornos.Enqueue(r);
             protocolo.OnRecebePacote += (p, d) => { protoRecebido = p; dadosRecebidos = d; };
+            // Two subscribers of each monitor event both hear of every packet.
+            int enviados = 0, recebidos = 0;
+            for (int i = 0; i < 2; i++)
+            {
+                protocolo.Monitor.OnEnviaDados += (id, data, pacote) => Interlocked.Increment(ref enviados);
+                protocolo.Monitor.OnRecebeDados += (id, data, pacote) => Interlocked.Increment(ref recebidos);
+            }
 
             protocolo.Conectar("127.0.0.1", porta, 3000);
             using (TcpClient par = servidor.AcceptTcpClient())
@@ -82,6 +94,7 @@ namespace Testes
                 Assert.Equal(0x15, protoRecebido);
                 Assert.Equal(new byte[] { 0x09 }, dadosRecebidos);
                 Assert.Equal(new[] { PacoteRetornos.ACK, PacoteRetornos.NAK, PacoteRetornos.BSY, PacoteRetornos.DNY }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(retornos, r => r)));
+                Assert.True(Util.Aguardar(() => enviados == 2 && recebidos == 10));
             }
             protocolo.Desconectar();
             servidor.Stop();
@@ -105,6 +118,23 @@ namespace Testes
                 Assert.Equal(RetornoLoginTibbo.OK, tibbo.Login("127.0.0.25", "1234", 2000));
                 Assert.Equal(RetornoLogoutTibbo.OK, tibbo.Logout("127.0.0.25", 2000));
                 Assert.Equal(RetornoRebootTibbo.Rejeitado, tibbo.Reboot("127.0.0.25", 2000));
+
+                // Two subscribers each hear of the module, in both searches.
+                int localizados = 0;
+                for (int i = 0; i < 2; i++)
+                    tibbo.OnModuloLocalizado += info => { if (info.IP == "127.0.0.25") Interlocked.Increment(ref localizados); };
+                tibbo.ListarModulos(500, null);
+                tibbo.ListarModulos(500, null, "0025");
+                Assert.True(Util.Aguardar(() => localizados == 4));
+
+                // A reply that comes after its call gave up is not taken for another host's.
+                Assert.Equal(StatusConexaoTibbo.SemResposta, tibbo.ObterStatusConexaoModulo("127.0.0.25", 0));
+                Thread.Sleep(300);
+                Assert.Equal(StatusConexaoTibbo.SemResposta, tibbo.ObterStatusConexaoModulo("127.0.0.26", 500));
+                TibboInfo modulo;
+                Assert.Equal(StatusConexaoTibbo.SemResposta, tibbo.ObterStatusConexaoModulo("127.0.0.25", 0));
+                Thread.Sleep(300);
+                Assert.Equal(1, tibbo.BuscaModulo("127.0.0.26", 500, out modulo));
             }
         }
 

@@ -50,8 +50,8 @@ namespace Brarerix.Comunicador
 
       this.protocolo = protocolo;
       // Only the Suprema and Virdi brands create a strategy. For any other TipoLeitorBio,
-      // biometric stays null, and every later method that calls biometric will throw a
-      // NullReferenceException.
+      // biometric stays null, and every later method that calls biometric, Dispose aside, will
+      // throw a NullReferenceException.
       switch (this.comunicadorObjetos.TipoLeitorBio)
       {
         case LeitorBio.Suprema:
@@ -106,8 +106,7 @@ namespace Brarerix.Comunicador
         int AtualPos = 0;
         int AtualPosOld = 0;
 
-        // NumOfTemplates is used as the divisor below, so a user with zero templates makes this
-        // conversion throw DivideByZeroException.
+        // A user with zero templates has no slot width and keeps an empty TemplatesData.
         int QuantidadeTemplatesOld = usuariosConversao[i].NumOfTemplates;
         // Low resolution keeps the even-indexed templates (5 templates become 3) and high
         // resolution doubles them.
@@ -122,7 +121,7 @@ namespace Brarerix.Comunicador
 
         // The source slot width comes from the real data length, not from TamanhoTemplate. For
         // example, 1 536 bytes over 3 templates gives a step of 512 bytes per slot.
-        TamanhaTemplatesOld = usuariosConversao[i].TemplatesData.Length / QuantidadeTemplatesOld;
+        TamanhaTemplatesOld = QuantidadeTemplatesOld > 0 ? usuariosConversao[i].TemplatesData.Length / QuantidadeTemplatesOld : 0;
         // The destination buffer is sized from the new count times TamanhoTemplate. Any source
         // bytes past TamanhoTemplate in each slot are dropped.
         byte[] template = new byte[usuariosConversao[i].NumOfTemplates * usuariosConversao.TamanhoTemplate];
@@ -151,7 +150,7 @@ namespace Brarerix.Comunicador
             // High resolution writes each source template twice in a row, so 2 templates A and B
             // become A A B B.
             Array.Copy(usuariosConversao[i].TemplatesData, AtualPos, template, AtualPosOld, usuariosConversao.TamanhoTemplate);
-
+            AtualPosOld = AtualPosOld + templateValido.Length;
           }
           AtualPos = AtualPos + TamanhaTemplatesOld;
         }
@@ -653,8 +652,8 @@ namespace Brarerix.Comunicador
           rc = biometric.OnOffBiometricReader(false);
           if (rc != 0)
           {
-            // This early return is outside the inner try block, so the flag raised just above is
-            // left set.
+            // This early return is outside the inner try block, so it lowers the flag itself.
+            modoManutencaoBiometrica = false;
             return false;
           }
         }
@@ -1009,11 +1008,12 @@ namespace Brarerix.Comunicador
         int rc = this.biometric.OnOffBiometricReader(false);
         if (rc != 0)
         {
+          this.modoManutencaoBiometrica = false;
           return false;
         }
 
-        // When the file cannot be opened, the exception reaches the outer catch. That catch does
-        // not lower the flag raised above.
+        // When the file cannot be opened, the exception reaches the outer catch, which lowers the
+        // flag raised above.
         arquivoOrigem = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 
         try
@@ -1122,6 +1122,7 @@ namespace Brarerix.Comunicador
       }
       catch (Exception ex)
       {
+        this.modoManutencaoBiometrica = false;
         comunicadorObjetos.LogEventos.AdicionarExcecao(string.Format("Erro ao ler o arquivo de backup {0}", arq), ex);
         fProgressoAtualizacao.SetInfoAtualizacao("Erro ao ler o arquivo de backup.");
         return false;
@@ -1147,11 +1148,12 @@ namespace Brarerix.Comunicador
         int rc = this.biometric.OnOffBiometricReader(false);
         if (rc != 0)
         {
+          this.modoManutencaoBiometrica = false;
           return false;
         }
 
-        // When the file cannot be opened, the exception reaches the outer catch, leaving the flag
-        // set. arq is never assigned, so the log line shows an empty name.
+        // When the file cannot be opened, the exception reaches the outer catch, which lowers the
+        // flag. arq is never assigned, so the log line shows an empty name.
         FileStream arquivoOrigem = new FileStream(firmwareFileNamePath, FileMode.Open, FileAccess.Read);
 
         try
@@ -1193,6 +1195,7 @@ namespace Brarerix.Comunicador
       }
       catch (Exception ex)
       {
+        this.modoManutencaoBiometrica = false;
         comunicadorObjetos.LogEventos.AdicionarExcecao(string.Format("Ocorreram erros ao tentar atualizar o leitor biométrico. Arquivo: {0}", arq), ex);
         fProgressoAtualizacao.SetInfoAtualizacao("Erro ao atualizar o firmware do leitor biométrico.");
         return false;
@@ -1241,9 +1244,8 @@ namespace Brarerix.Comunicador
           this.protocolo = null;
           this.comunicadorObjetos = null;
           this.usuariosBio = null;
-          // Finalizar is called on biometric without a null check, so disposing an instance built
-          // for an unsupported reader brand throws.
-          this.biometric.Finalizar();
+          // biometric is null for an unsupported reader brand, which has nothing to finalize.
+          this.biometric?.Finalizar();
           this.biometric = null;
         }
       }

@@ -86,7 +86,7 @@ namespace GerenciadorDigitais
             // Releases the previously opened reader so that only one stays open. On the first call
             // this is the initial ID 0.
             m_UCBioAPI.CloseDevice(m_OpenedDeviceID);
-            m_OpenedDeviceID = nDeviceID;
+            m_OpenedDeviceID = 0;
             uint nRet = m_UCBioAPI.OpenDevice(nDeviceID);
             if (nRet == (uint)UCBioAPI.Error.NONE)
                 m_OpenedDeviceID = nDeviceID;
@@ -168,6 +168,10 @@ namespace GerenciadorDigitais
                 // Only OLE DB errors are caught, and only the first error in the collection is
                 // shown.
                 MessageBox.Show(String.Format("Error: {0}", erro.Errors[0].Message));
+            }
+            finally
+            {
+                lcConexao.Close();
             }
         }
 

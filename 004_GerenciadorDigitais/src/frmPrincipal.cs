@@ -46,6 +46,7 @@ namespace GerenciadorDigitais
             catch (OleDbException erro)
             {
                 // Only OLE DB errors are caught, and the grid keeps its previous contents.
+                lcConexao.Close();
                 MessageBox.Show(String.Format("Error: {0}", erro.Errors[0].Message));
             }
         }

@@ -127,7 +127,7 @@ namespace TeesteBootloader
 
             if (!recPacket.SequenceEqual(bloco))
             {
-                return RetornoBootloader.Sucesso;
+                return RetornoBootloader.FalhaVerificacao;
             }
 
             return RetornoBootloader.Sucesso;

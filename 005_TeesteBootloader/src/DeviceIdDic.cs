@@ -25,7 +25,7 @@ namespace TeesteBootloader
 			devices.Add(0x11, new object[2] { "PIC24FJ192GB106", (int)130 });
 			devices.Add(0x13, new object[2] { "PIC24FJ192GB108", (int)130 });
 			devices.Add(0x17, new object[2] { "PIC24FJ192GB110", (int)130 });
-			devices.Add(0x25, new object[2] { "PIC24FJ256GB106", (int)170 });
+			devices.Add(0x19, new object[2] { "PIC24FJ256GB106", (int)170 });
 			devices.Add(0x1B, new object[2] { "PIC24FJ256GB108", (int)170 });
 			devices.Add(0x1F, new object[2] { "PIC24FJ256GB110", (int)170 });
 

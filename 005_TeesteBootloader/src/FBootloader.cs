@@ -359,6 +359,7 @@ namespace TeesteBootloader
                 case RetornoBootloader.Sucesso:
                     return;
                 case RetornoBootloader.TamanhoBufferExcedido:
+                case RetornoBootloader.FalhaVerificacao:
                     MessageBox.Show(this, "Ocorreu um erro ao atualizar o firmware.", "Erro 3001", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     this.log.AdicionarErro("Erro 3001 - Ocorreu um erro ao atualizar o firmware.");
                     break;
@@ -437,6 +438,7 @@ namespace TeesteBootloader
                             if (!Dados.LogarManutencao())
                             {
                                 this.log.AdicionarErro("Não foi possível efetuar o login no equipamento.");
+                                Dados.Desconectar();
                                 continue;
                             }
 
@@ -538,6 +540,8 @@ namespace TeesteBootloader
             if (retorno != RetornoBootloader.Sucesso)
             {
                 ExibeErroBootloader(retorno);
+                // Still connected to the PIC: choosing a file again allows another attempt.
+                this.PrepararFormulario(STS_FORM_CONECTADO);
                 return;
             }
 

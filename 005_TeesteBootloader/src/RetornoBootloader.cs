@@ -11,7 +11,8 @@ namespace TeesteBootloader
 		ArquivoNaoFoiAberto,
 		FalhaImportacaoArquivo,
 		ArquivoHexInvalido,
-		Timeout
+		Timeout,
+		FalhaVerificacao
 	}
 
 	public delegate void MsgStatusDelegate(string mensagem);

@@ -353,8 +353,8 @@ namespace Teste_Comunicador
                     // Força a exibição na tela.
                     lvwComunicador.Refresh();
                 }
-                // This line is logged whether or not Desconectar succeeded.
-                ExibeTexto(string.Format(">> {0}: Conexão encerrada.", com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].NumeroEquipamento));
+                if (ret == 0)
+                    ExibeTexto(string.Format(">> {0}: Conexão encerrada.", com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].NumeroEquipamento));
             }
             catch (Exception ex)
             {
@@ -560,14 +560,14 @@ namespace Teste_Comunicador
                     }
                 }
 
-                // The device receives "acao", which the remote recognition may have forced to 0.
-                // The log line below still prints indiceCmbAcesso, so it can show a release even
-                // when a block was sent. The last argument, 5, is passed as a constant.
+                // The device receives "acao", which the remote recognition may have forced to 0,
+                // and the log line below prints the same action. The last argument, 5, is passed
+                // as a constant.
                 com.ListaEquipamentos[indiceEquipamento].ResponderSolicitacaoAcesso(acao, this.ckbExigeBiometria.Checked ? 1 : 0, texto1, texto2, 5);
 
                 contMsg = string.Format(">> {0}: Resposta do acesso. Status: {1} - Biometria: {2}",
                     numeroEquipamento,
-                    RetornaAcaoAcesso(this.indiceCmbAcesso),
+                    RetornaAcaoAcesso(acao),
                     this.ckbExigeBiometria.Checked ? "Exige " : "Não exige ");
                 mmDadosRecebidos.BeginInvoke(new ExibeTextoDelegate(ExibeTexto), new object[] { contMsg });
             }
@@ -606,9 +606,9 @@ namespace Teste_Comunicador
                     return;
                 }
 
-                // DateTime.Now is read separately for each field. Across a second or day boundary,
-                // the parts can come from different instants.
-                int ret = com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].AjustarDataHora(DateTime.Now.Day, DateTime.Now.Month, DateTime.Now.Year, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
+                // DateTime.Now is read once, so every field comes from the same instant.
+                DateTime agora = DateTime.Now;
+                int ret = com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].AjustarDataHora(agora.Day, agora.Month, agora.Year, agora.Hour, agora.Minute, agora.Second);
 
                 if (ret != 0)
                 {

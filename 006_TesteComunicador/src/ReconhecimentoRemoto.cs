@@ -20,7 +20,7 @@ namespace Teste_Comunicador
         private string caminhoBD = "";
         /// <summary>
         /// Fixed 400-byte buffer reused for every call; a longer incoming template makes CopyTo
-        /// throw, and a shorter one leaves bytes from the previous template after its end.
+        /// throw, and a shorter one is padded with zeros.
         /// </summary>
         private byte[] templateArray = new byte[400];
 
@@ -56,6 +56,7 @@ namespace Teste_Comunicador
             this.caminhoBD = caminhoBD;
             if (LoadBDTemplatesToListSearch(caminhoBD) != 0)
             {
+                fastSearch.TerminateEngine();
                 return 1;
             }
             inicializado = true;
@@ -91,8 +92,8 @@ namespace Teste_Comunicador
                     // be unique and non-negative.
                     uint Ret = fastSearch.AddFIR(TextFIR, (uint)reader.GetInt32(0), out FPInfo);
                     if (Ret != (uint)UCBioAPI.Error.NONE) {
-                        // Returning here skips reader.Close and connection.Close, leaving the
-                        // connection open.
+                        // Returning here skips reader.Close; the finally below closes the
+                        // connection.
                         return 1;
                     }
                 }
@@ -103,12 +104,15 @@ namespace Teste_Comunicador
                 MessageBox.Show(e.Message);
                 return 1;
             }
+            finally {
+                connection.Close();
+            }
             return 0;
         }
 
         /// <summary>
         /// Maps a matched user code to its card number; returns 0 when no row matches or on a
-        /// database error, so callers cannot tell those apart from a real card number 0.
+        /// database error, which EnrollTemplate reports as no match.
         /// </summary>
         private int RetornaNumCartao(int codigoUsuario, string caminhoBD) {
  
@@ -140,6 +144,11 @@ namespace Teste_Comunicador
                 MessageBox.Show(string.Format("Error: {0}", e.Errors[0].Message));
                 return 0;
             }
+            finally
+            {
+                // Also closes it when ExecuteReader throws, before the inner finally exists.
+                connection.Close();
+            }
             return 0;
         }
         /// <summary>
@@ -169,6 +178,7 @@ namespace Teste_Comunicador
                 WindowOption.WindowStyle = (uint)UCBioAPI.Type.WINDOW_STYLE.INVISIBLE;
                 UCBioAPI.FastSearch.FP_INFO FPInfo = new UCBioAPI.FastSearch.FP_INFO();
 
+                System.Array.Clear(templateArray, 0, templateArray.Length);
                 template.CopyTo(templateArray, 0);
 
                 ret = exportFIR.TemplateToFIR(templateArray,
@@ -189,7 +199,8 @@ namespace Teste_Comunicador
                 if (ret == (uint)UCBioAPI.Error.NONE)
                 {
                     idUsuario = RetornaNumCartao((int)FPInfo.ID, caminhoBD);
-                    return 0;
+                    // Card 0 means the card lookup found no row or failed.
+                    return idUsuario != 0 ? 0 : 1;
                 }
                 return 1;
             }

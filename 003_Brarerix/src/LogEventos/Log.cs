@@ -155,7 +155,7 @@ namespace Brarerix.LogEventos
                 this.tamanhoArquivoMB = tamanhoArquivoMB;
             }
 
-            if (Directory.Exists(caminhoNomeLog))
+            if (!Directory.Exists(Path.GetDirectoryName(caminhoNomeLog)))
             {
                 throw new ArgumentException("Diretório inexistente.", "NomeCaminhoLog");
             }
@@ -242,10 +242,11 @@ namespace Brarerix.LogEventos
             try
             {
                 mtx.WaitOne();
-                CriarAbrirArquivo(false, true);
 
                 try
                 {
+                    CriarAbrirArquivo(false, true);
+
                     if (arrConteudo == null)
                     {
                         throw new ArgumentException("O array informado esta inválido.", "arrConteudo");
@@ -259,7 +260,7 @@ namespace Brarerix.LogEventos
                     while ((linha = reader.ReadLine()) != null)
                         arrConteudo.Add(linha);
                 }
-                finally { CriarAbrirArquivo(false, false); mtx.ReleaseMutex(); }
+                finally { try { CriarAbrirArquivo(false, false); } finally { mtx.ReleaseMutex(); } }
             }
             catch (Exception)
             {
@@ -319,7 +320,8 @@ namespace Brarerix.LogEventos
                     LogException logException = new LogException("O Log não foi inicializado.");
 
                     if (OnExcecao != null)
-                        OnExcecao.BeginInvoke(logException.GetType().FullName, logException.Message, null, null);
+                        foreach (ExcecaoDelegate ev in OnExcecao.GetInvocationList())
+                            ev.BeginInvoke(logException.GetType().FullName, logException.Message, null, null);
 
                     return;
                 }
@@ -332,7 +334,7 @@ namespace Brarerix.LogEventos
 
                     // The same variable later collects the stack listing, so the Debug line begins
                     // with this timestamp.
-                    debug = DateTime.Now.ToString("yyyy-dd-MM HH:mm:ss:fff");
+                    debug = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff");
 
                     switch (tipoMensagem)
                     {
@@ -419,7 +421,8 @@ namespace Brarerix.LogEventos
                     // Errors stop here after being passed to OnExcecao; with no subscriber they
                     // are dropped silently.
                     if (OnExcecao != null)
-                        OnExcecao.BeginInvoke(exc.GetType().FullName, exc.Message, null, null);
+                        foreach (ExcecaoDelegate ev in OnExcecao.GetInvocationList())
+                            ev.BeginInvoke(exc.GetType().FullName, exc.Message, null, null);
                 }
             }
             finally

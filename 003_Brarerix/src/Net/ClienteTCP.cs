@@ -75,7 +75,8 @@ namespace Brarerix.Net
             {
                 if (OnDesconecta != null)
                 {
-                    OnDesconecta.BeginInvoke(null, null);
+                    foreach (DesconectaDelegate ev in OnDesconecta.GetInvocationList())
+                        ev.BeginInvoke(null, null);
                 }
             }
         }
@@ -132,9 +133,17 @@ namespace Brarerix.Net
             }
             catch (Exception ex)
             {
+                //A leitura falhou: a conexão deixa de valer e o cliente é fechado
+                conexaoAberta = false;
+                if (cliente != null)
+                {
+                    cliente.Close();
+                }
+
                 if (OnExcecao != null)
                 {
-                    OnExcecao.BeginInvoke(ex.GetType().FullName, ex.Message, null, null);
+                    foreach (ExcecaoDelegate ev in OnExcecao.GetInvocationList())
+                        ev.BeginInvoke(ex.GetType().FullName, ex.Message, null, null);
                 }
             }
         }
@@ -203,6 +212,11 @@ namespace Brarerix.Net
             }
             catch (Exception ex)
             {
+                //Fecha o cliente da tentativa que falhou
+                if (cliente != null)
+                {
+                    cliente.Close();
+                }
                 throw ex;
             }
         }

@@ -90,11 +90,11 @@ namespace Brarerix.Net
 
                 if (this.OnRecebeDados != null)
                 {
-                    // BeginInvoke runs handlers on a thread-pool thread, so subscribers must
+                    // BeginInvoke runs each handler on a thread-pool thread, so subscribers must
                     // marshal to the UI thread themselves. It also passes a fresh DateTime.Now
-                    // rather than the logged timestamp. With more than one subscriber BeginInvoke
-                    // throws ArgumentException.
-                    this.OnRecebeDados.BeginInvoke(this.idPacote, DateTime.Now, dados, null, null);
+                    // rather than the logged timestamp.
+                    foreach (MonitorPacoteDelegate ev in this.OnRecebeDados.GetInvocationList())
+                        ev.BeginInvoke(this.idPacote, DateTime.Now, dados, null, null);
                 }
             }
         }
@@ -121,7 +121,7 @@ namespace Brarerix.Net
 
                 DateTime dataHora = DateTime.Now;
 
-                string msg = string.Format("{0:00000}::{1:HH:mm:ss:fff:}{2:D3}>>{3}", this.idPacote, dataHora, dataHora.Ticks / 10000 % 1000, dados);
+                string msg = string.Format("{0:00000}::{1:HH:mm:ss:}{2:D3}>>{3}", this.idPacote, dataHora, dataHora.Ticks / 10000 % 1000, dados);
 
                 if (!string.IsNullOrEmpty(this.CaminhoNomeLog))
                 {
@@ -130,7 +130,8 @@ namespace Brarerix.Net
 
                 if (this.OnEnviaDados != null)
                 {
-                    this.OnEnviaDados.BeginInvoke(this.idPacote, DateTime.Now, dados, null, null);
+                    foreach (MonitorPacoteDelegate ev in this.OnEnviaDados.GetInvocationList())
+                        ev.BeginInvoke(this.idPacote, DateTime.Now, dados, null, null);
                 }
             }
         }
@@ -170,7 +171,8 @@ namespace Brarerix.Net
 
                 if (this.OnStatus != null)
                 {
-                    this.OnStatus.BeginInvoke(this.idPacote, DateTime.Now, dados, null, null);
+                    foreach (MonitorPacoteDelegate ev in this.OnStatus.GetInvocationList())
+                        ev.BeginInvoke(this.idPacote, DateTime.Now, dados, null, null);
                 }
             }
         }
@@ -197,7 +199,8 @@ namespace Brarerix.Net
 
                 if (this.OnConexaoEstabelecida != null)
                 {
-                    this.OnConexaoEstabelecida.BeginInvoke(DateTime.Now, host, porta, null, null);
+                    foreach (MonitorConexaoEstabelecidaDelegate ev in this.OnConexaoEstabelecida.GetInvocationList())
+                        ev.BeginInvoke(DateTime.Now, host, porta, null, null);
                 }
             }
         }
@@ -221,7 +224,8 @@ namespace Brarerix.Net
 
                 if (this.OnConexaoEncerrada != null)
                 {
-                    this.OnConexaoEncerrada.BeginInvoke(DateTime.Now, null, null);
+                    foreach (MonitorConexaoEncerradaDelegate ev in this.OnConexaoEncerrada.GetInvocationList())
+                        ev.BeginInvoke(DateTime.Now, null, null);
                 }
             }
         }
@@ -328,7 +332,8 @@ namespace Brarerix.Net
                 {
                     if (this.OnExcecao != null)
                     {
-                        this.OnExcecao.BeginInvoke(ex.GetType().FullName, ex.Message, null, null);
+                        foreach (ExcecaoDelegate ev in this.OnExcecao.GetInvocationList())
+                            ev.BeginInvoke(ex.GetType().FullName, ex.Message, null, null);
                     }
                 }
             }

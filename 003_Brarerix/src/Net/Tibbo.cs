@@ -5,7 +5,8 @@
  * responding on the calling thread. The discovery methods broadcast 'X' and either raise
  * OnModuloLocalizado for each matching reply or return the first match, while the busy flag turns
  * away calls that re-enter through DoEvents. The other methods address one host and map its first
- * reply to a status value.
+ * reply to a status value; datagrams from any other sender (replies left queued by a search or by
+ * an earlier call that timed out) are read and skipped.
  */
 using System;
 using System.Data;
@@ -135,7 +136,8 @@ namespace Brarerix.Net
                                 TibboInfo tibboInfo = new TibboInfo(ep, returnData);
 
                                 if (OnModuloLocalizado != null)
-                                    OnModuloLocalizado.BeginInvoke(tibboInfo, null, null);
+                                    foreach (ModuloLocalizadoDelegate ev in OnModuloLocalizado.GetInvocationList())
+                                        ev.BeginInvoke(tibboInfo, null, null);
                             }
                         }
                         else
@@ -198,7 +200,8 @@ namespace Brarerix.Net
                                 TibboInfo tibboInfo = new TibboInfo(ep, returnData);
 
                                 if (OnModuloLocalizado != null)
-                                    OnModuloLocalizado.BeginInvoke(tibboInfo, null, null);
+                                    foreach (ModuloLocalizadoDelegate ev in OnModuloLocalizado.GetInvocationList())
+                                        ev.BeginInvoke(tibboInfo, null, null);
                             }
                         }
                         else
@@ -284,7 +287,7 @@ namespace Brarerix.Net
         }
 
         /// <summary>
-        /// Unicast variant: sends 'X' to the given host and takes the first reply of any content as
+        /// Unicast variant: sends 'X' to the given host and takes its first reply, of any content, as
         /// the result, with the same 0, 1 and 2 codes. host must be a literal address that
         /// IPAddress.Parse accepts, not a host name.
         /// </summary>
@@ -319,6 +322,8 @@ namespace Brarerix.Net
                         if (client.Available > 0)
                         {
                             Byte[] auxBytes = client.Receive(ref ep);
+                            if (!ep.Address.Equals(IPAddress.Parse(host)))
+                                continue;
                             returnData = asciiEncoding.GetString(auxBytes);
 
                             TibboInfo tibboAux = new TibboInfo(ep, returnData);
@@ -344,7 +349,7 @@ namespace Brarerix.Net
         }
 
         /// <summary>
-        /// Sends 'X' to one host and reads the StatusConexao that TibboInfo takes from the first
+        /// Sends 'X' to one host and reads the StatusConexao that TibboInfo takes from its first
         /// reply: exactly 'Aberta' gives Aberta, any other value Fechada, and no reply before
         /// timeOut gives SemResposta.
         /// </summary>
@@ -366,6 +371,8 @@ namespace Brarerix.Net
                 if (client.Available > 0)
                 {
                     Byte[] receiveBytes = client.Receive(ref ep);
+                    if (!ep.Address.Equals(IPAddress.Parse(host)))
+                        continue;
                     returnData = asciiEncoding.GetString(receiveBytes);
 
                     TibboInfo tibboAux = new TibboInfo(ep, returnData);
@@ -405,6 +412,8 @@ namespace Brarerix.Net
                 if (client.Available > 0)
                 {
                     Byte[] receiveBytes = client.Receive(ref ep);
+                    if (!ep.Address.Equals(IPAddress.Parse(host)))
+                        continue;
                     returnData = asciiEncoding.GetString(receiveBytes);
 
                     string[] tibboInfo = returnData.Split('/');
@@ -439,6 +448,8 @@ namespace Brarerix.Net
                 if (client.Available > 0)
                 {
                     Byte[] receiveBytes = client.Receive(ref ep);
+                    if (!ep.Address.Equals(IPAddress.Parse(host)))
+                        continue;
                     string returnData = asciiEncoding.GetString(receiveBytes);
 
                     switch (returnData[0])
@@ -485,6 +496,8 @@ namespace Brarerix.Net
                 if (client.Available > 0)
                 {
                     Byte[] receiveBytes = client.Receive(ref ep);
+                    if (!ep.Address.Equals(IPAddress.Parse(host)))
+                        continue;
                     string returnData = asciiEncoding.GetString(receiveBytes);
 
                     switch (returnData[0])
@@ -530,6 +543,8 @@ namespace Brarerix.Net
                 if (client.Available > 0)
                 {
                     Byte[] receiveBytes = client.Receive(ref ep);
+                    if (!ep.Address.Equals(IPAddress.Parse(host)))
+                        continue;
                     string returnData = asciiEncoding.GetString(receiveBytes);
 
                     if (returnData[0] == 'D')

@@ -97,11 +97,11 @@ namespace Brarerix.Net.Protocolo
 
                 if (monitor != null)
                 {
-                    // bytesRecebidos counts the three preamble bytes too, so this copy can read
-                    // past the data received so far and can run before dados is allocated for the
-                    // packet.
-                    byte[] dadosRecebidos = new byte[bytesRecebidos];
-                    Array.Copy(dados, dadosRecebidos, dadosRecebidos.Length);
+                    // posDados counts the data bytes received so far; before the size bytes have
+                    // arrived it is 0 and dados may still be null or hold an earlier packet.
+                    byte[] dadosRecebidos = new byte[posDados];
+                    if (posDados > 0)
+                        Array.Copy(dados, dadosRecebidos, posDados);
 
                     string dadosMonitor = string.Format("ERRO: Ocorreu um timeout durante o recebimento do pacote.\r\n({0})",
                         Util.Conversor.ByteArrayToHexStr(dadosRecebidos));
@@ -294,7 +294,7 @@ namespace Brarerix.Net.Protocolo
             {
                 if (OnExcecao != null)
                 {
-                    OnExcecao.BeginInvoke(ex.GetType().FullName, ex.Message, null, null);
+                    TratarExcecao(ex.GetType().FullName, ex.Message);
                 }
 				
 				if (monitor != null)
