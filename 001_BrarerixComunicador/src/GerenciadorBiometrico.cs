@@ -98,16 +98,15 @@ namespace Brarerix.Comunicador
       //Montar a lista de digitais de acordo com que a nova
       for (int i = 0; i < usuariosConversao.QuantidadeUsuarios; i++)
       {
-        // These counters restart for each user. AtualPos walks the source TemplatesData one
-        // old-template width at a time, and AtualPosOld walks the rebuilt buffer one
+        // These counters restart for each user. posicaoOrigem walks the source TemplatesData one
+        // old-template width at a time, and posicaoDestino walks the rebuilt buffer one
         // TamanhoTemplate at a time.
-        int tamanhoTemplatesConvertidos = 0;
-        int TamanhaTemplatesOld = 0;
-        int AtualPos = 0;
-        int AtualPosOld = 0;
+        int tamanhoTemplateOrigem = 0;
+        int posicaoOrigem = 0;
+        int posicaoDestino = 0;
 
         // A user with zero templates has no slot width and keeps an empty TemplatesData.
-        int QuantidadeTemplatesOld = usuariosConversao[i].NumOfTemplates;
+        int quantidadeTemplatesOrigem = usuariosConversao[i].NumOfTemplates;
         // Low resolution keeps the even-indexed templates (5 templates become 3) and high
         // resolution doubles them.
         if (tipoConversao == TTipoConversao.tcBaixaResolucao)
@@ -121,12 +120,12 @@ namespace Brarerix.Comunicador
 
         // The source slot width comes from the real data length, not from TamanhoTemplate. For
         // example, 1 536 bytes over 3 templates gives a step of 512 bytes per slot.
-        TamanhaTemplatesOld = QuantidadeTemplatesOld > 0 ? usuariosConversao[i].TemplatesData.Length / QuantidadeTemplatesOld : 0;
+        tamanhoTemplateOrigem = quantidadeTemplatesOrigem > 0 ? usuariosConversao[i].TemplatesData.Length / quantidadeTemplatesOrigem : 0;
         // The destination buffer is sized from the new count times TamanhoTemplate. Any source
         // bytes past TamanhoTemplate in each slot are dropped.
         byte[] template = new byte[usuariosConversao[i].NumOfTemplates * usuariosConversao.TamanhoTemplate];
         byte[] templateValido = new byte[usuariosConversao.TamanhoTemplate];
-        for (int x = 0; x < QuantidadeTemplatesOld; x++)
+        for (int x = 0; x < quantidadeTemplatesOrigem; x++)
         {
           if (tipoConversao == TTipoConversao.tcBaixaResolucao)
           {
@@ -134,31 +133,30 @@ namespace Brarerix.Comunicador
             if (x % 2 == 0)
             {
               // Montando os templates validos
-              Array.Copy(usuariosConversao[i].TemplatesData, AtualPos, templateValido, 0, usuariosConversao.TamanhoTemplate);
+              Array.Copy(usuariosConversao[i].TemplatesData, posicaoOrigem, templateValido, 0, usuariosConversao.TamanhoTemplate);
 
               // Montando o controle dos novos templates
-              Array.Copy(templateValido, 0, template, AtualPosOld, templateValido.Length);
-              AtualPosOld = AtualPosOld + templateValido.Length;
+              Array.Copy(templateValido, 0, template, posicaoDestino, templateValido.Length);
+              posicaoDestino = posicaoDestino + templateValido.Length;
             }
           }
           else
           {
             // Montando os templates validos
-            Array.Copy(usuariosConversao[i].TemplatesData, AtualPos, template, AtualPosOld, usuariosConversao.TamanhoTemplate);
+            Array.Copy(usuariosConversao[i].TemplatesData, posicaoOrigem, template, posicaoDestino, usuariosConversao.TamanhoTemplate);
             // Montando o controle dos novos templates
-            AtualPosOld = AtualPosOld + templateValido.Length;
+            posicaoDestino = posicaoDestino + templateValido.Length;
             // High resolution writes each source template twice in a row, so 2 templates A and B
             // become A A B B.
-            Array.Copy(usuariosConversao[i].TemplatesData, AtualPos, template, AtualPosOld, usuariosConversao.TamanhoTemplate);
-            AtualPosOld = AtualPosOld + templateValido.Length;
+            Array.Copy(usuariosConversao[i].TemplatesData, posicaoOrigem, template, posicaoDestino, usuariosConversao.TamanhoTemplate);
+            posicaoDestino = posicaoDestino + templateValido.Length;
           }
-          AtualPos = AtualPos + TamanhaTemplatesOld;
+          posicaoOrigem = posicaoOrigem + tamanhoTemplateOrigem;
         }
 
         // TemplatesData is replaced with a fresh array rather than written in place, so any other
         // reference to the old array still holds the unconverted bytes.
-        usuariosConversao[i].TemplatesData = new byte[template.Length];
-        template.CopyTo(usuariosConversao[i].TemplatesData, 0);
+        usuariosConversao[i].TemplatesData = template;
 
         // This uses the 1-based user count as the progress position. The caller sets the total to
         // QuantidadeUsuarios + 2, which leaves the last two steps for writing the file.
@@ -185,7 +183,7 @@ namespace Brarerix.Comunicador
     /// <param name="controlaModoManutencaoBiometrica">Bool que diz se o método deve ligar/desligar o leitor</param>
     private int CarregarInformacoesModuloBio(bool controlaModoManutencaoBiometrica)
     {
-      // A return code of 0 means success. Any other value is a code from the strategy, or 2 when
+      // A return code of 0 means success. Any other value is a code from the strategy, or ERRO when
       // listing the users throws.
       int rc = 0;
       if (controlaModoManutencaoBiometrica)
@@ -197,9 +195,9 @@ namespace Brarerix.Comunicador
         // the try block, so the flag set just above is left raised.
         rc = biometric.OnOffBiometricReader(false);
 
-        // Code 34 is the one case given its own "equipment in use" message. All other non-zero
-        // codes return silently here.
-        if (rc == 34)
+        // ERRO_EQUIPAMENTO_OCUPADO is the one code given its own "equipment in use" message. All
+        // other non-zero codes return silently here.
+        if (rc == RetornoDefs.ERRO_EQUIPAMENTO_OCUPADO)
         {
           this.comunicadorObjetos.LogEventos.AdicionarErro("Não foi possível inicializar o Gerenciador Biométrico, pois o equipamento encontra-se em uso.");
           if (fProgressoAtualizacao != null)
@@ -268,7 +266,7 @@ namespace Brarerix.Comunicador
             {
               fProgressoAtualizacao.SetInfoAtualizacao("Erro ao carregar a lista dos usuários...");
             }
-            return 2;
+            return RetornoDefs.ERRO;
           }
         }
 
@@ -437,7 +435,7 @@ namespace Brarerix.Comunicador
       catch (Exception ex)
       {
         this.comunicadorObjetos.LogEventos.AdicionarExcecao(string.Format("Não foi possível iniciar o gerenciador biométrico para o equipamento {0}", this.numSerie), ex);
-        return 2;
+        return RetornoDefs.ERRO;
       }
     }
 
@@ -464,9 +462,9 @@ namespace Brarerix.Comunicador
         }
         else
         {
-          // Code 134 is returned unless both the export and the erase succeed. Without a screen,
-          // the export is followed by erasing every fingerprint on the reader.
-          rc = 134; //ERRO_ARQUIVO
+          // ERRO_GB_EXPORTARDIGITAIS is returned unless both the export and the erase succeed.
+          // Without a screen, the export is followed by erasing every fingerprint on the reader.
+          rc = RetornoDefs.ERRO_GB_EXPORTARDIGITAIS;
           if (this.ExportarDigitaisCatraca(mostraTelaProgresso))
           {
             // Calling ApagarTodos(false, true) skips the reload but turns the reader off and
@@ -486,7 +484,7 @@ namespace Brarerix.Comunicador
       catch (Exception ex)
       {
         this.comunicadorObjetos.LogEventos.AdicionarExcecao(string.Format("Não foi possível iniciar o gerenciador biométrico para o equipamento {0}", this.numSerie), ex);
-        return 2;
+        return RetornoDefs.ERRO;
       }
     }
 
@@ -501,7 +499,7 @@ namespace Brarerix.Comunicador
     {
       FileStream arquivoDestino = null;
       bool Retorno = false;
-      string ArquivoOrigemStr = "";
+      string nomeArquivoDestino = "";
 
 
       comunicadorObjetos.LogEventos.AdicionarInformacao(string.Format("Iniciando a conversão do arquivo de Backup do equipamento {0}.", this.numSerie));
@@ -509,7 +507,7 @@ namespace Brarerix.Comunicador
       // fProgressoAtualizacao is used here without a null check, so this method requires an open
       // progress form.
       fProgressoAtualizacao.SetInfoAtualizacao(0, "Verificando arquivos...");
-      if (arquivoOrigem == null || (!System.IO.File.Exists(arquivoOrigem.Name.ToString())))
+      if (arquivoOrigem == null || (!System.IO.File.Exists(arquivoOrigem.Name)))
       {
         fProgressoAtualizacao.SetInfoAtualizacao("Arquivo inválido...");
         this.comunicadorObjetos.LogEventos.AdicionarErro(string.Format("O arquivo informado para o equipamento {0} esta inválido", this.numSerie));
@@ -521,11 +519,10 @@ namespace Brarerix.Comunicador
       // Low resolution writes to the source name plus "br". High resolution strips the last two
       // characters, so "x.bkpbr" becomes "x.bkp". The source name is assumed to end in "br" in
       // that case.
-      ArquivoOrigemStr = arquivoOrigem.Name.ToString() + "br";
+      nomeArquivoDestino = arquivoOrigem.Name + "br";
       if (tipoConversao == TTipoConversao.tcAltaResolucao)
       {
-        ArquivoOrigemStr = arquivoOrigem.Name.ToString();
-        ArquivoOrigemStr = arquivoOrigem.Name.ToString().Substring(0, ArquivoOrigemStr.Length - 2);
+        nomeArquivoDestino = arquivoOrigem.Name.Substring(0, arquivoOrigem.Name.Length - 2);
       }
 
       // Lista de usuarios que deverão ser carregados.
@@ -547,7 +544,7 @@ namespace Brarerix.Comunicador
       try
       {
         // FileMode.Create overwrites any file already at the destination path.
-        arquivoDestino = new FileStream(ArquivoOrigemStr, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+        arquivoDestino = new FileStream(nomeArquivoDestino, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 
         try
         {
@@ -565,7 +562,7 @@ namespace Brarerix.Comunicador
           if (!Retorno)
           {
             fProgressoAtualizacao.SetInfoAtualizacao(usuariosConversao.QuantidadeUsuarios + 1, "Falha ao gravar o arquivo.");
-            System.IO.File.Delete(ArquivoOrigemStr);    // Apagar o arquivo.
+            System.IO.File.Delete(nomeArquivoDestino);    // Apagar o arquivo.
           }
           else
           {
@@ -578,7 +575,7 @@ namespace Brarerix.Comunicador
       {
         fProgressoAtualizacao.SetInfoAtualizacao("Falha ao gravar o arquivo.");
         this.comunicadorObjetos.LogEventos.AdicionarExcecao(
-                string.Format("Não foi possível criar o arquivo {0}, para o equipamento {1}", ArquivoOrigemStr, this.numSerie), ex);
+                string.Format("Não foi possível criar o arquivo {0}, para o equipamento {1}", nomeArquivoDestino, this.numSerie), ex);
         return false;
       }
     }
@@ -829,7 +826,7 @@ namespace Brarerix.Comunicador
             return false;
           }
 
-          this.fProgressoAtualizacao.SetInfoAtualizacao(0, "As configurações padrão do leitor biométrico foram restauradas / gravadas.");
+          this.fProgressoAtualizacao.SetInfoAtualizacao(0, GerenciadorBiometricoDefs.MSG_RESTOREPADRAO_OK);
           return true;
         }
         catch (Exception ex)
@@ -968,7 +965,7 @@ namespace Brarerix.Comunicador
         FileStream arquivoExpDigitais;
         // The export without a screen always overwrites DigitaisExportadas.bin beside the
         // assembly.
-        string arquivoPath = Util.PutSlash(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + "DigitaisExportadas.bin";
+        string arquivoPath = Util.PutSlash(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)) + BiometriaDefs.NOME_ARQUIVO_EXPORTACAO;
         arquivoExpDigitais = new FileStream(arquivoPath, FileMode.Create, FileAccess.Write);
 
         try
@@ -1029,14 +1026,14 @@ namespace Brarerix.Comunicador
           this.fProgressoAtualizacao.SetInfoAtualizacao(0, "Verificando arquivo...");
 
           //Validar se o arquivo físico ainda existe e seu tamanho para leitura não é zero
-          if (arquivoOrigem == null || (!File.Exists(arquivoOrigem.Name.ToString())) || (arquivoOrigem.Length == 0))
+          if (arquivoOrigem == null || (!File.Exists(arquivoOrigem.Name)) || (arquivoOrigem.Length == 0))
           {
             fProgressoAtualizacao.SetInfoAtualizacao("Arquivo inválido...");
             comunicadorObjetos.LogEventos.AdicionarErro(string.Format("O arquivo informado para o equipamento {0} esta inválido", numSerie));
             return false;
           }
 
-          arq = arquivoOrigem.Name.ToString();
+          arq = arquivoOrigem.Name;
 
           fProgressoAtualizacao.SetInfoAtualizacao("Lendo dados do arquivo...");
 
@@ -1106,7 +1103,7 @@ namespace Brarerix.Comunicador
             return false;
           }
 
-          fProgressoAtualizacao.SetInfoAtualizacao(0, "Digitais restauradas no equipamento com sucesso.");
+          fProgressoAtualizacao.SetInfoAtualizacao(0, GerenciadorBiometricoDefs.MSG_RESTORE_OK);
           comunicadorObjetos.LogEventos.AdicionarInformacao(string.Format("A restauração de digitais do equipamento {0} foi realizada com sucesso.", numSerie));
 
           return true;
@@ -1167,10 +1164,10 @@ namespace Brarerix.Comunicador
             return false;
           }
 
-          // The progress total assumes one step per 400 bytes, plus 2. For example, a 40 000-byte
-          // file gives 102. The cast to int comes before the division, so files over 2 GB
-          // overflow.
-          fProgressoAtualizacao.ConfiguraProgresso((int)arquivoOrigem.Length / 400 + 2, "Atualizando leitor biométrico...");
+          // The progress total assumes one step per TAMANHO_PC_DADOS (400) bytes, plus 2. For
+          // example, a 40 000-byte file gives 102. The cast to int comes before the division, so
+          // files over 2 GB overflow.
+          fProgressoAtualizacao.ConfiguraProgresso((int)arquivoOrigem.Length / BiometriaDefs.TAMANHO_PC_DADOS + 2, "Atualizando leitor biométrico...");
 
           rc = this.biometric.AtualizaFirmware(arquivoOrigem);
           if (rc != 0)
