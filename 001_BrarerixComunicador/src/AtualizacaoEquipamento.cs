@@ -90,27 +90,27 @@ namespace Brarerix.Comunicador
             for (int i = 0; i < this.listaArquivo.Count; i++)
             {
                 // Exact, case-sensitive name comparison selects the strategy for this file.
-                if (this.listaArquivo[i].ToString() == "Configuracao.ini")
+                if (this.listaArquivo[i] == "Configuracao.ini")
                 {
                     carregaArquivo = new Context(new Configuracoes(), comunicadorObjetos);
-                    comunicadorObjetos.LogEventos.AdicionarInformacao(string.Format("Gravando as configurações do equipamento."));
+                    comunicadorObjetos.LogEventos.AdicionarInformacao("Gravando as configurações do equipamento.");
                 }
 
-                if (this.listaArquivo[i].ToString() == "Usuarios.prv")
+                if (this.listaArquivo[i] == "Usuarios.prv")
                 {
                     carregaArquivo = new Context(new Usuarios(), comunicadorObjetos);
-                    comunicadorObjetos.LogEventos.AdicionarInformacao(string.Format("Gravando os usuários do equipamento."));
+                    comunicadorObjetos.LogEventos.AdicionarInformacao("Gravando os usuários do equipamento.");
                 }
 
-                if (this.listaArquivo[i].ToString() == "Digitais.bin")
+                if (this.listaArquivo[i] == "Digitais.bin")
                 {
                     carregaArquivo = new Context(new Digitais(), comunicadorObjetos);
-                    comunicadorObjetos.LogEventos.AdicionarInformacao(string.Format("Atualizando o banco de digitais no equipamento."));
+                    comunicadorObjetos.LogEventos.AdicionarInformacao("Atualizando o banco de digitais no equipamento.");
                 }
 
                 if (carregaArquivo == null)
                 {
-                    comunicadorObjetos.LogEventos.AdicionarInformacao(string.Format("O arquivo {0} inválido.", this.listaArquivo[i].ToString()));
+                    comunicadorObjetos.LogEventos.AdicionarInformacao(string.Format("O arquivo {0} inválido.", this.listaArquivo[i]));
                     return RetornoDefs.ERRO;
                 }
 
@@ -123,7 +123,7 @@ namespace Brarerix.Comunicador
 
                 // The strategy fills paginas from the path and file name, and its return code
                 // decides whether this set is skipped, aborts the run, or is written.
-                retorno = carregaArquivo.AtualizarArquivo(this.caminhoArquivo, this.listaArquivo[i].ToString(), paginas);
+                retorno = carregaArquivo.AtualizarArquivo(this.caminhoArquivo, this.listaArquivo[i], paginas);
 
                 // Having no data for a set is not an error: the row is marked informational and
                 // retorno is reset to 0, so a skipped last set still gives success.
@@ -179,7 +179,7 @@ namespace Brarerix.Comunicador
                         this.fProgressoAtualizacao.SetInfoAtualizacao(j, string.Format("Gravando as informações de {0} ...", nomeArquivo));
                     }
 
-                    retorno = this.OnGravaAtualizacao(paginas[j].DadosPagina, paginas.ComandoDados, this.listaArquivo[i].ToString(), j == 0);
+                    retorno = this.OnGravaAtualizacao(paginas[j].DadosPagina, paginas.ComandoDados, this.listaArquivo[i], j == 0);
                     if (retorno != RetornoDefs.RETORNO_OK)
                     {
                         if (this.fProgressoAtualizacao != null)
