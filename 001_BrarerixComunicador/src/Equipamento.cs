@@ -39,9 +39,9 @@ namespace Brarerix.Comunicador
             this.porta = porta;
             this.comunicador = comunicador;
             this.comunicadorObjetos = new ComunicadorObjetos(comunicador.Log, new ProtocoloDados());
-            Protocolo.Protocolo.OnDesconecta += TratarDesconexao;
-            Protocolo.Protocolo.OnRecebePacote += TratarPacote;
-            Protocolo.Protocolo.OnExcecao += (classe, mensagem) => comunicador.RaiseExcecao(classe, mensagem);
+            ProtocoloDados.Protocolo.OnDesconecta += TratarDesconexao;
+            ProtocoloDados.Protocolo.OnRecebePacote += TratarPacote;
+            ProtocoloDados.Protocolo.OnExcecao += (classe, mensagem) => comunicador.RaiseExcecao(classe, mensagem);
         }
 
         public string Ip { get { return ip; } }
@@ -49,7 +49,7 @@ namespace Brarerix.Comunicador
         public string NumeroEquipamento { get { return numeroEquipamento; } }
         public StatusEquipamento Status { get { return status; } }
 
-        private ProtocoloDados Protocolo { get { return comunicadorObjetos.ProtocoloDados; } }
+        private ProtocoloDados ProtocoloDados { get { return comunicadorObjetos.ProtocoloDados; } }
 
         #region Conexão
 
@@ -62,20 +62,20 @@ namespace Brarerix.Comunicador
             if (status == StatusEquipamento.Conectado)
                 return RetornoDefs.ERRO_EQUIPAMENTO_CONECTADO;
 
-            if (!Protocolo.Conectar(ip, porta))
+            if (!ProtocoloDados.Conectar(ip, porta))
             {
                 Log(string.Format("Não foi possível conectar em {0}:{1}.", ip, porta));
                 return RetornoDefs.ERRO_CONECTAR_EQUIPAMENTO;
             }
 
-            int retorno = CodigoRetorno(Protocolo.Logar(senhaComunicacao ?? ""));
+            int retorno = CodigoRetorno(ProtocoloDados.Logar(senhaComunicacao ?? ""));
             if (retorno == RetornoDefs.ERRO_EQUIPAMENTO_NAOLOGADO)
                 retorno = RetornoDefs.ERRO_EQUIPAMENTO_SENHAINVALIDA;
 
             byte[] info = null;
             if (retorno == RetornoDefs.RETORNO_OK)
             {
-                info = Protocolo.ObterInformacoes();
+                info = ProtocoloDados.ObterInformacoes();
                 if (info == null || info.Length < 4)
                     retorno = RetornoDefs.TIMEOUT;
                 else if (info[2] != ValorConfiguracaoMemoria.LAYOUT_PADRAOEQUIPAMENTO)
@@ -84,7 +84,7 @@ namespace Brarerix.Comunicador
 
             if (retorno != RetornoDefs.RETORNO_OK)
             {
-                Protocolo.Desconectar();
+                ProtocoloDados.Desconectar();
                 Log(string.Format("Conexão com o equipamento {0} recusada ({1}).", numeroEquipamento, retorno));
                 return retorno;
             }
@@ -101,8 +101,8 @@ namespace Brarerix.Comunicador
                 return RetornoDefs.ERRO_EQUIPAMENTO_NAOCONECTADO;
 
             status = StatusEquipamento.Desconectado;
-            Protocolo.Deslogar();
-            Protocolo.Desconectar();
+            ProtocoloDados.Deslogar();
+            ProtocoloDados.Desconectar();
             Log(string.Format("Equipamento {0} desconectado.", numeroEquipamento));
             return RetornoDefs.RETORNO_OK;
         }
@@ -411,7 +411,7 @@ namespace Brarerix.Comunicador
         /// <summary>A biometric manager on this device's link (the caller disposes it).</summary>
         internal GerenciadorBiometrico CriarGerenciadorBiometrico()
         {
-            return new GerenciadorBiometrico(numeroEquipamento, Protocolo.Protocolo, comunicadorObjetos);
+            return new GerenciadorBiometrico(numeroEquipamento, ProtocoloDados.Protocolo, comunicadorObjetos);
         }
 
         private int ExecutarGerenciador(Func<GerenciadorBiometrico, int> operacao)
@@ -451,7 +451,7 @@ namespace Brarerix.Comunicador
                 return RetornoDefs.ERRO_EQUIPAMENTO_NAOCONECTADO;
             try
             {
-                return CodigoRetorno(Protocolo.EnviarComando(proto, dados));
+                return CodigoRetorno(ProtocoloDados.EnviarComando(proto, dados));
             }
             catch (Exception ex)
             {
@@ -468,7 +468,7 @@ namespace Brarerix.Comunicador
                 return RetornoDefs.ERRO_EQUIPAMENTO_NAOCONECTADO;
             try
             {
-                resposta = Protocolo.EnviarConsulta(proto, dados);
+                resposta = ProtocoloDados.EnviarConsulta(proto, dados);
             }
             catch (Exception ex)
             {
