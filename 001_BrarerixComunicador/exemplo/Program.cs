@@ -51,7 +51,7 @@ namespace ExemploComunicador
             byte[] registro = new byte[16 + templates.Length];
             BitConverter.GetBytes(42).CopyTo(registro, 0);
             registro[8] = 1;
-            BitConverter.GetBytes(templates.Sum(b => (int)b)).CopyTo(registro, 12);
+            BitConverter.GetBytes(templates.Sum(b => b)).CopyTo(registro, 12);
             templates.CopyTo(registro, 16);
             using (GerenciadorBiometrico gerenciador = equipamento.CriarGerenciadorBiometrico())
                 Console.WriteLine("GravarRegistroUsuarioBD (usuário 42): {0}", gerenciador.GravarRegistroUsuarioBD(registro));

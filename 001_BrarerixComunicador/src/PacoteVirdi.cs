@@ -1,7 +1,7 @@
 namespace Brarerix.Comunicador
 {
     /// <summary>
-    /// Mutable holder for one terminal command packet; it does no checksum calculation or length
+    /// Mutable holder for one Virdi reader packet; it does no checksum calculation or length
     /// checking itself, so callers must keep ExDatalen, ExCheckSum and Dados consistent.
     /// </summary>
     class PacoteVirdi

@@ -227,7 +227,7 @@ namespace RalvoRix.Framework.Biometria
                     return false;
                 byte[] templates = new byte[quantidade * tamanho];
                 Array.Copy(dados, p + 16, templates, 0, templates.Length);
-                if (templates.Sum(b => (int)b) != BitConverter.ToInt32(dados, p + 12))
+                if (templates.Sum(b => b) != BitConverter.ToInt32(dados, p + 12))
                     return false;
                 int indice = usuariosBio.AdicionaUsuario(BitConverter.ToInt32(dados, p), quantidade, templates);
                 usuariosBio[indice].AdminLevel = dados[p + 4];
@@ -263,7 +263,7 @@ namespace RalvoRix.Framework.Biometria
             if (registro == null || registro.Length < 16)
                 return RetornoDefs.ERRO_ARQUIVOINVALIDO;
             byte[] templates = registro.Skip(16).ToArray();
-            if (templates.Sum(b => (int)b) != BitConverter.ToInt32(registro, 12))
+            if (templates.Sum(b => b) != BitConverter.ToInt32(registro, 12))
                 return RetornoDefs.ERRO_GB_CHECKSUM;
             return GravarUsuario(BitConverter.ToInt32(registro, 0), registro[8], registro[4], registro[6], templates);
         }
