@@ -6,14 +6,14 @@ namespace UninstallProgramadorCatraca
     {
         static void Main(string[] args)
         {
-            Process P = new Process();
-            P.StartInfo.FileName = "MsiExec.exe";
+            Process processo = new Process();
+            processo.StartInfo.FileName = "MsiExec.exe";
             // /I with the product code opens that installed product's maintenance mode, where the
             // user can pick Remove.
-            P.StartInfo.Arguments = "/I{6F952644-372C-452C-BCBA-19F8EFE1D0C4}";
-            P.StartInfo.UseShellExecute = false;
+            processo.StartInfo.Arguments = "/I{6F952644-372C-452C-BCBA-19F8EFE1D0C4}";
+            processo.StartInfo.UseShellExecute = false;
             // Main never waits for the installer, so this helper exits as soon as MsiExec starts.
-            P.Start();
+            processo.Start();
         }
     }
 }
