@@ -79,9 +79,8 @@ namespace Brarerix.Net
                 // Incremented inside the lock so two threads never log the same number.
                 this.idPacote++;
 
-                // Ticks / 10000 gives milliseconds; % 1000 keeps only the part within the current
-                // second, padded to three digits.
-                string msg = string.Format("{0:00000}::{1:HH:mm:sss:}{2:D3}<<{3}", this.idPacote, dataHora, dataHora.Ticks / 10000 % 1000, dados);
+                // The milliseconds within the current second, padded to three digits.
+                string msg = string.Format("{0:00000}::{1:HH:mm:ss:}{2:D3}<<{3}", this.idPacote, dataHora, dataHora.Millisecond, dados);
 
                 if (!string.IsNullOrEmpty(this.CaminhoNomeLog))
                 {
@@ -121,7 +120,7 @@ namespace Brarerix.Net
 
                 DateTime dataHora = DateTime.Now;
 
-                string msg = string.Format("{0:00000}::{1:HH:mm:ss:}{2:D3}>>{3}", this.idPacote, dataHora, dataHora.Ticks / 10000 % 1000, dados);
+                string msg = string.Format("{0:00000}::{1:HH:mm:ss:}{2:D3}>>{3}", this.idPacote, dataHora, dataHora.Millisecond, dados);
 
                 if (!string.IsNullOrEmpty(this.CaminhoNomeLog))
                 {
@@ -162,7 +161,7 @@ namespace Brarerix.Net
 
                 DateTime dataHora = DateTime.Now;
 
-                string msg = string.Format("{0:00000}::{1:HH:mm:sss}{2:D3}::{3}", this.idPacote, dataHora, dataHora.Ticks / 10000 % 1000, dados);
+                string msg = string.Format("{0:00000}::{1:HH:mm:ss}{2:D3}::{3}", this.idPacote, dataHora, dataHora.Millisecond, dados);
 
                 if (!string.IsNullOrEmpty(this.CaminhoNomeLog))
                 {
@@ -190,7 +189,7 @@ namespace Brarerix.Net
 
                 DateTime dataHora = DateTime.Now;
 
-                string msg = string.Format("Conectado em {0}:{1} {2:HH:mm:sss:}{3:D3}", host, porta, dataHora, dataHora.Ticks / 10000 % 1000);
+                string msg = string.Format("Conectado em {0}:{1} {2:HH:mm:ss:}{3:D3}", host, porta, dataHora, dataHora.Millisecond);
 
                 if (!string.IsNullOrEmpty(this.CaminhoNomeLog))
                 {
@@ -215,7 +214,7 @@ namespace Brarerix.Net
 
                 DateTime dataHora = DateTime.Now;
 
-                string msg = string.Format("Desconectado {0:HH:mm:sss:}{1:D3}", dataHora, dataHora.Ticks / 10000 % 1000);
+                string msg = string.Format("Desconectado {0:HH:mm:ss:}{1:D3}", dataHora, dataHora.Millisecond);
 
                 if (!string.IsNullOrEmpty(this.CaminhoNomeLog))
                 {
@@ -254,8 +253,7 @@ namespace Brarerix.Net
                 // from it before reaching the friendlier exception.
                 if (string.IsNullOrEmpty(this.caminhoNomeLog) || !Directory.Exists(diretorio))
                 {
-                    MonitorException ex = new MonitorException("O caminho esta vazio ou não existe.");
-                    throw ex;
+                    throw new MonitorException("O caminho esta vazio ou não existe.");
                 }
 
                 if (readFile)
@@ -324,8 +322,7 @@ namespace Brarerix.Net
                     }
                     else
                     {
-                        MonitorException ex = new MonitorException("Não foi permitido efetuar gravações no arquivo de Log do monitor.");
-                        throw ex;
+                        throw new MonitorException("Não foi permitido efetuar gravações no arquivo de Log do monitor.");
                     }
                 }
                 catch (Exception ex)

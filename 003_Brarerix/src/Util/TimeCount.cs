@@ -19,9 +19,9 @@ namespace Brarerix.Util
         {
             Thread.Sleep(1);
             long ticksAtual = DateTime.Now.Ticks;
-            // A DateTime tick is 100 ns, so dividing by 10000 gives ms: 50,000,000 ticks is 5000
-            // ms.
-            return ((ticksAtual - timerTick) / 10000) >= milisegundos;
+            // A DateTime tick is 100 ns, so dividing by TicksPerMillisecond (10000) gives ms:
+            // 50,000,000 ticks is 5000 ms.
+            return ((ticksAtual - timerTick) / TimeSpan.TicksPerMillisecond) >= milisegundos;
         }
     }
 }
