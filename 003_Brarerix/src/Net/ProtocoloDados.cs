@@ -119,7 +119,7 @@ namespace Brarerix.Net
         public bool Conectar(string ip)
         {
             TibboInfo info;
-            int porta = tibbo.BuscaModulo(ip, TIMEOUT, out info) == 0 ? info.Porta : PORTA_PADRAO;
+            int porta = tibbo.BuscaModulo(ip, TIMEOUT, out info) == TibboRetorno.RETORNO_OK ? info.Porta : PORTA_PADRAO;
             return Conectar(ip, porta);
         }
 

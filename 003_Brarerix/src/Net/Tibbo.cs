@@ -230,7 +230,7 @@ namespace Brarerix.Net
             tibboInfo = null;
 
             if (busy)
-                return 2;
+                return TibboRetorno.RETORNO_BUSY;
 
             busy = true;
 
@@ -261,19 +261,17 @@ namespace Brarerix.Net
                             if (numeroEquipamento == null || numeroEquipamento.Length == 0 ||
                                 VerificaNumeroEquipamento(returnData.Split('/'), numeroEquipamento))
                             {
-                                TibboInfo tibboAux = new TibboInfo(ep, returnData);
-
-                                tibboInfo = tibboAux;
+                                tibboInfo = new TibboInfo(ep, returnData);
                                 // Returning on the first match leaves replies from other modules
                                 // queued on the socket.
-                                return 0; //Módulo encontrado
+                                return TibboRetorno.RETORNO_OK; //Módulo encontrado
                             }
                         }
                         else
                             Application.DoEvents();
                     }
 
-                    return 1; //Nenhum módulo foi encontrado
+                    return TibboRetorno.RETORNO_ERRO; //Nenhum módulo foi encontrado
                 }
                 catch (Exception)
                 {
@@ -296,7 +294,7 @@ namespace Brarerix.Net
             tibboInfo = null;
 
             if (busy)
-                return 2;
+                return TibboRetorno.RETORNO_BUSY;
 
             busy = true;
 
@@ -326,16 +324,14 @@ namespace Brarerix.Net
                                 continue;
                             returnData = asciiEncoding.GetString(auxBytes);
 
-                            TibboInfo tibboAux = new TibboInfo(ep, returnData);
-
-                            tibboInfo = tibboAux;
-                            return 0; //Módulo encontrado
+                            tibboInfo = new TibboInfo(ep, returnData);
+                            return TibboRetorno.RETORNO_OK; //Módulo encontrado
                         }
                         else
                             Application.DoEvents();
                     }
 
-                    return 1; //Nenhum módulo foi encontrado
+                    return TibboRetorno.RETORNO_ERRO; //Nenhum módulo foi encontrado
                 }
                 catch (Exception)
                 {
