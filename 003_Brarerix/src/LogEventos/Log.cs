@@ -100,8 +100,7 @@ namespace Brarerix.LogEventos
                 // RetornarConteudoArquivo lets it propagate.
                 if (string.IsNullOrEmpty(caminhoNomeLog) || !Directory.Exists(caminhoArquivo))
                 {
-                    LogException excecao = new LogException("O objeto de log não foi corretamente iniciado.");
-                    throw excecao;
+                    throw new LogException("O objeto de log não foi corretamente iniciado.");
                 }
 
                 if (readFile)
@@ -360,14 +359,14 @@ namespace Brarerix.LogEventos
                             // AdicionarExcecao, frame 1 its caller, and frame 2 the method that
                             // called that caller, whose name is written as Função.
                             StackTrace stackTrace = new StackTrace(1, true);
-                            foreach (StackFrame sfame in stackTrace.GetFrames())
+                            foreach (StackFrame frame in stackTrace.GetFrames())
                             {
                                 // debug already holds the timestamp, so every method signature,
                                 // the first included, is preceded by ' - ' and a line break.
                                 if (debug != "") 
                                     debug += " - \r\n";
 
-                                debug += sfame.GetMethod(); 
+                                debug += frame.GetMethod(); 
                             }
 
                             if (excecao != null)
@@ -384,12 +383,12 @@ namespace Brarerix.LogEventos
                     {
                         StackTrace stackTrace = new StackTrace(1, true);
 
-                        foreach (StackFrame sfame in stackTrace.GetFrames())
+                        foreach (StackFrame frame in stackTrace.GetFrames())
                         {
                             if (debug != "") 
                                 debug += " - "; 
 
-                            debug += sfame.GetMethod();
+                            debug += frame.GetMethod();
                         }
 
                         strGravacao += string.Format("\r\nDebug: {0} ", debug);
@@ -412,8 +411,7 @@ namespace Brarerix.LogEventos
                     }
                     else
                     {
-                        LogException logException = new LogException("Não foi permitido efetuar gravações no arquivo de Log.");
-                        throw logException;
+                        throw new LogException("Não foi permitido efetuar gravações no arquivo de Log.");
                     }
                 }
                 catch (Exception exc)

@@ -184,18 +184,16 @@ namespace Brarerix.Net
 
                 if (timeOutOcorre == true)
                 {
-                    ClienteTCPException ex = new ClienteTCPException(
+                    throw new ClienteTCPException(
                         string.Format("Não foi possível estabelecer a conexão com {0}:{1}. Tempo de conexão excedido.",
                         host, porta));
-                    throw ex;
                 }
 
                 //Verifica se foi estabelecido a conexão
                 if (!cliente.Connected)
                 {
-                    ClienteTCPException ex = new ClienteTCPException(
+                    throw new ClienteTCPException(
                         string.Format("A conexão com {0}:{1} não pode ser estabelecida.", host, porta));
-                    throw ex;
                 }
 
                 streamDados = cliente.GetStream();
@@ -240,8 +238,7 @@ namespace Brarerix.Net
                 //Verifica se o canal está aberto
                 if (conexaoAberta == false || streamDados == null)
                 {
-                    ClienteTCPException ex = new ClienteTCPException("Não é possível enviar os dados pois a conexão não foi estabelecida");
-                    throw ex;
+                    throw new ClienteTCPException("Não é possível enviar os dados pois a conexão não foi estabelecida");
                 }
 
                 //Envia pela rede os dados para o modulo

@@ -154,7 +154,7 @@ namespace Brarerix.Net.Protocolo
                 if (recebendoPacote == false)
                 {
                     //*****Recebeu o byte delimitador do pacote
-                    if (Convert.ToChar(b) == '{')
+                    if (b == INICIO_PACOTE)
                     {
                         //Sinaliza que está recebendo um pacote
                         recebendoPacote = true;
@@ -168,7 +168,6 @@ namespace Brarerix.Net.Protocolo
                     {
                         //Verifica o conteúdo do byte
                         PacoteRetornos retorno;
-                        StringBuilder dadosMonitor = new StringBuilder(2);
 						string dadosMonitorString = "";
                         switch (b)
                         {
@@ -229,7 +228,7 @@ namespace Brarerix.Net.Protocolo
                     {
                         if (monitor != null)
                         {
-                            monitor.ExibeStatus("Erro ao configurar o timer: " + ex.Message.ToString());
+                            monitor.ExibeStatus("Erro ao configurar o timer: " + ex.Message);
                         }
                     }
 
@@ -321,7 +320,7 @@ namespace Brarerix.Net.Protocolo
             byte[] pacote = new byte[5 + ((dados != null) ? dados.Length : 0)];
 
             //Configura o byte de inicio do pacote
-            pacote[0] = Convert.ToByte(INICIO_PACOTE);
+            pacote[0] = INICIO_PACOTE;
 
             //Configura o byte de protocolo
             pacote[1] = (byte)protocoloDados;
@@ -330,7 +329,7 @@ namespace Brarerix.Net.Protocolo
             if (dados != null)
             {
                 //Configura o byte de tamanho MSB
-                pacote[2] = (byte)((short)dados.Length >> 8);
+                pacote[2] = (byte)(dados.Length >> 8);
 
                 //Configura o byte de tamanho LSB
                 pacote[3] = (byte)dados.Length;
@@ -346,7 +345,7 @@ namespace Brarerix.Net.Protocolo
             }
 
             //Adiciona o terminador do pacote
-            pacote[pacote.Length - 1] = Convert.ToByte(FIM_PACOTE);
+            pacote[pacote.Length - 1] = FIM_PACOTE;
 
             //Retorna o pacote
             return pacote;
