@@ -66,11 +66,11 @@ namespace Testes
                 gdv.CurrentCell = gdv[0, linha];
 
                 mensagens.Resposta = DialogResult.No;
-                Util.Chamar(principal, "button2_Click", null, EventArgs.Empty);
+                Util.Chamar(principal, "btnExcluir_Click", null, EventArgs.Empty);
                 Assert.Equal(2, Grade(principal).Rows.Count);
 
                 mensagens.Resposta = DialogResult.Yes;
-                Util.Chamar(principal, "button2_Click", null, EventArgs.Empty);
+                Util.Chamar(principal, "btnExcluir_Click", null, EventArgs.Empty);
                 Assert.Equal(new[] { "222:1" }, Grade(principal).Rows.Cast<DataRow>().Select(r => r["Cartao"] + ":" + r["Digitais"]));
                 Assert.Equal(2, mensagens.Textos.Count(t => t.StartsWith("Deseja excluir")));
             }
@@ -117,7 +117,7 @@ namespace Testes
                 string exportado = Path.Combine("c:", "TesteConversao.sifbr");
                 File.Delete(exportado);
                 Environment.SetEnvironmentVariable("UCBIOBSP_DEDO", conhecido);
-                Util.Chamar(reconhecimento, "button1_Click", null, EventArgs.Empty);
+                Util.Chamar(reconhecimento, "btnLocalizar_Click", null, EventArgs.Empty);
                 Assert.Equal(File.ReadAllBytes(conhecido), File.ReadAllBytes(exportado));
                 Assert.Contains("Sucessos!!!", mensagens.Textos);
             }

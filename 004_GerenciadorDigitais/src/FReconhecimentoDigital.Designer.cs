@@ -48,7 +48,7 @@ namespace GerenciadorDigitais
             this.btnLocalizar.TabIndex = 0;
             this.btnLocalizar.Text = "Buscar digital";
             this.btnLocalizar.UseVisualStyleBackColor = true;
-            this.btnLocalizar.Click += new System.EventHandler(this.button1_Click);
+            this.btnLocalizar.Click += new System.EventHandler(this.btnLocalizar_Click);
             // 
             // lblDevice
             // 

@@ -59,11 +59,11 @@ namespace GerenciadorDigitais
             InitializeComponent();
 
             m_UCBioAPI = new UCBioAPI();
-            UCBioAPI.Type.INIT_INFO_0 d = new UCBioAPI.Type.INIT_INFO_0();
+            UCBioAPI.Type.INIT_INFO_0 initInfo = new UCBioAPI.Type.INIT_INFO_0();
             // SetInitInfo is applied before the Export and FastSearch helpers are constructed on
             // the same instance. ExportData applies the same setting again before each capture.
-            d.TemplateFormat = 1;
-            m_UCBioAPI.SetInitInfo(d);
+            initInfo.TemplateFormat = 1;
+            m_UCBioAPI.SetInitInfo(initInfo);
             exportFIR = new UCBioAPI.Export(m_UCBioAPI);
             fast = new UCBioAPI.FastSearch(m_UCBioAPI);
             m_OpenedDeviceID = 0;
@@ -144,23 +144,23 @@ namespace GerenciadorDigitais
                 lcConexao.Open();
                 lcComando.CommandType = CommandType.Text;
 
-                OleDbDataReader cont = lcComando.ExecuteReader();
+                OleDbDataReader leitor = lcComando.ExecuteReader();
                 // Column 0 must be the integer code used as the index ID, and column 1 must be the
                 // text-encoded FIR. The query selects all columns, so it depends on the table's
                 // column order.
-                while (cont.Read())
+                while (leitor.Read())
                 {
                     fir.IsWideChar = wideChar;
-                    fir.TextFIR = cont.GetString(1);
+                    fir.TextFIR = leitor.GetString(1);
 
-                    uint ret = fast.AddFIR(fir, (uint)cont.GetInt32(0), out sampleInfo);
+                    uint ret = fast.AddFIR(fir, (uint)leitor.GetInt32(0), out sampleInfo);
                     // A failed add shows a message for that row only, and the loop continues with
                     // the remaining rows.
                     if (ret != (uint)UCBioAPI.Error.NONE)
                         MessageBox.Show("Usuário já existente");
                 }
 
-                cont.Close();
+                leitor.Close();
                 lcConexao.Close();
             }
             catch (OleDbException erro)
@@ -184,19 +184,18 @@ namespace GerenciadorDigitais
                 lcConexao.Open();
                 lcComando.CommandType = CommandType.Text;
 
-                OleDbDataReader cont = lcComando.ExecuteReader();
+                OleDbDataReader leitor = lcComando.ExecuteReader();
                 try
                 {
-                    UCBioAPI.Type.FIR_TEXTENCODE fir = new UCBioAPI.Type.FIR_TEXTENCODE();
-                    while (cont.Read())
+                    while (leitor.Read())
                     {
-                        return cont.GetInt32(0);
+                        return leitor.GetInt32(0);
                     }
                     return 0;
                 }
                 finally
                 {
-                    cont.Close();
+                    leitor.Close();
                     lcConexao.Close();
                 }
             }
@@ -207,14 +206,11 @@ namespace GerenciadorDigitais
             }
         }
 
-        private uint CaputuraTemplate(out UCBioAPI.Type.HFIR hNewFIR, int timeOut, ref UCBioAPI.Type.WINDOW_OPTION winOption)
+        private uint CapturaTemplate(out UCBioAPI.Type.HFIR hNewFIR, int timeOut, ref UCBioAPI.Type.WINDOW_OPTION winOption)
         {
-            uint ret;
-
             // Blocks until the SDK returns. The caller passes -1 as the timeout and an invisible
             // window style, so no SDK capture dialog appears.
-            ret = m_UCBioAPI.Capture(out hNewFIR, timeOut, winOption);
-            return ret;
+            return m_UCBioAPI.Capture(out hNewFIR, timeOut, winOption);
         }
 
         private uint WINDOWCALLBACK(ref UCBioAPI.FastSearch.CALLBACK_PARAM_0 pParam0, IntPtr pUserParam)
@@ -237,7 +233,7 @@ namespace GerenciadorDigitais
 
                 Application.DoEvents();
 
-                uint ret = CaputuraTemplate(out hNewFIR, -1, ref winOption);
+                uint ret = CapturaTemplate(out hNewFIR, -1, ref winOption);
 
                 if (ret == (uint)UCBioAPI.Error.NONE)
                 {
@@ -304,11 +300,11 @@ namespace GerenciadorDigitais
             // would not appear until the capture finished.
             Application.DoEvents();
 
-            UCBioAPI.Type.INIT_INFO_0 d = new UCBioAPI.Type.INIT_INFO_0();
-            d.TemplateFormat = 1;
-            m_UCBioAPI.SetInitInfo(d);
+            UCBioAPI.Type.INIT_INFO_0 initInfo = new UCBioAPI.Type.INIT_INFO_0();
+            initInfo.TemplateFormat = 1;
+            m_UCBioAPI.SetInitInfo(initInfo);
 
-            uint ret = CaputuraTemplate(out m_hEnrolledFIR, -1, ref winOption);
+            uint ret = CapturaTemplate(out m_hEnrolledFIR, -1, ref winOption);
 
             if (ret != (uint)UCBioAPI.Error.NONE)
                 MessageBox.Show("Não capturou.");
@@ -326,18 +322,17 @@ namespace GerenciadorDigitais
                     // that data is longer than the 400-byte buffer.
                     exportData.FingerInfo[0].Template[0].Data.CopyTo(template, 0);
 
-                    GerenciadorDigitaisUtil util = new GerenciadorDigitaisUtil();
                     // FileMode.Create overwrites any existing file at this path on every
                     // successful export.
                     System.IO.FileStream arq = new System.IO.FileStream(@"c:\TesteConversao.sifbr",System.IO.FileMode.Create,System.IO.FileAccess.Write);
-                    util.GravarArquivo(arq, template);
+                    grdUtil.GravarArquivo(arq, template);
                     arq.Close();
                     MessageBox.Show("Sucessos!!!");
                 }
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnLocalizar_Click(object sender, EventArgs e)
         {
             // The button is disabled while ExportData runs, so clicks processed by its DoEvents
             // call cannot start a second capture. The finally block re-enables it even if an

@@ -30,7 +30,7 @@ namespace GerenciadorDigitais
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmPrincipal));
             this.gdvDigitais = new System.Windows.Forms.DataGridView();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btnCarregar = new System.Windows.Forms.Button();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.btnCadastrar = new System.Windows.Forms.Button();
             this.btnExcluir = new System.Windows.Forms.Button();
@@ -52,15 +52,15 @@ namespace GerenciadorDigitais
             this.gdvDigitais.Size = new System.Drawing.Size(176, 208);
             this.gdvDigitais.TabIndex = 1;
             // 
-            // button1
+            // btnCarregar
             // 
-            this.button1.Location = new System.Drawing.Point(192, 216);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(144, 23);
-            this.button1.TabIndex = 2;
-            this.button1.Text = "Carregar Banco de dados";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnCarregar.Location = new System.Drawing.Point(192, 216);
+            this.btnCarregar.Name = "btnCarregar";
+            this.btnCarregar.Size = new System.Drawing.Size(144, 23);
+            this.btnCarregar.TabIndex = 2;
+            this.btnCarregar.Text = "Carregar Banco de dados";
+            this.btnCarregar.UseVisualStyleBackColor = true;
+            this.btnCarregar.Click += new System.EventHandler(this.btnCarregar_Click);
             // 
             // pictureBox1
             // 
@@ -89,7 +89,7 @@ namespace GerenciadorDigitais
             this.btnExcluir.TabIndex = 5;
             this.btnExcluir.Text = "Excluir digital";
             this.btnExcluir.UseVisualStyleBackColor = true;
-            this.btnExcluir.Click += new System.EventHandler(this.button2_Click);
+            this.btnExcluir.Click += new System.EventHandler(this.btnExcluir_Click);
             // 
             // btnReconhecimento
             // 
@@ -99,7 +99,7 @@ namespace GerenciadorDigitais
             this.btnReconhecimento.TabIndex = 6;
             this.btnReconhecimento.Text = "Reconhecimento digital";
             this.btnReconhecimento.UseVisualStyleBackColor = true;
-            this.btnReconhecimento.Click += new System.EventHandler(this.button3_Click);
+            this.btnReconhecimento.Click += new System.EventHandler(this.btnReconhecimento_Click);
             // 
             // btnConverterDigital
             // 
@@ -120,7 +120,7 @@ namespace GerenciadorDigitais
             this.Controls.Add(this.btnExcluir);
             this.Controls.Add(this.btnCadastrar);
             this.Controls.Add(this.pictureBox1);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnCarregar);
             this.Controls.Add(this.gdvDigitais);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
@@ -138,7 +138,7 @@ namespace GerenciadorDigitais
         #endregion
 
         private System.Windows.Forms.DataGridView gdvDigitais;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btnCarregar;
         private System.Windows.Forms.PictureBox pictureBox1;
         private System.Windows.Forms.Button btnCadastrar;
         private System.Windows.Forms.Button btnExcluir;

@@ -35,9 +35,9 @@ namespace GerenciadorDigitais
                 lcConexao.Open();
                 lcComando.CommandType = CommandType.Text;
 
-                OleDbDataAdapter cont = new OleDbDataAdapter(lcComando);
+                OleDbDataAdapter adaptador = new OleDbDataAdapter(lcComando);
                 DataTable dados = new DataTable();
-                cont.Fill(dados);
+                adaptador.Fill(dados);
                 // Each load binds a new DataTable, so the grid shows the current database state
                 // rather than appending rows.
                 gdvDigitais.DataSource = dados;
@@ -53,7 +53,7 @@ namespace GerenciadorDigitais
         #endregion
         #region Eventos
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnCarregar_Click(object sender, EventArgs e)
         {
             CarregaBD();
         }
@@ -66,7 +66,7 @@ namespace GerenciadorDigitais
             fCadastroDigital.Dispose();
             CarregaBD();
         }
-        private void button3_Click(object sender, EventArgs e)
+        private void btnReconhecimento_Click(object sender, EventArgs e)
         {
             FReconhecimentoDigital fReconhecimentoDigital = new FReconhecimentoDigital();
             fReconhecimentoDigital.ShowDialog();
@@ -76,7 +76,7 @@ namespace GerenciadorDigitais
         {
             CarregaBD();
         }
-        private void button2_Click(object sender, EventArgs e)
+        private void btnExcluir_Click(object sender, EventArgs e)
         {
             // The finally block re-enables the button on every path, including the early returns
             // for no selection and a declined confirmation.
@@ -99,12 +99,12 @@ namespace GerenciadorDigitais
               
                 // Column 0 is the Cartao alias from insSQL, so this is the card number, and every
                 // fingerprint row for that card is deleted.
-                object NumCartao = gdvDigitais[0, gdvDigitais.CurrentRow.Index].Value;
+                object numCartao = gdvDigitais[0, gdvDigitais.CurrentRow.Index].Value;
                 OleDbConnection lcConexao = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;" + grdUtil.RetornaStringConexao());
                 // OLE DB binds ? placeholders by position, so the parameter name passed to
                 // AddWithValue is not what links the value.
                 OleDbCommand lcComando = new OleDbCommand("delete from CadastroDigitais where NumCartao = ?", lcConexao);
-                lcComando.Parameters.AddWithValue("?", NumCartao);
+                lcComando.Parameters.AddWithValue("?", numCartao);
                 try
                 {
                     lcConexao.Open();
