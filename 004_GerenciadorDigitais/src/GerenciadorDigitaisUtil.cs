@@ -14,7 +14,7 @@ namespace GerenciadorDigitais
         public string RetornaStringConexao()
         {
             // The database file is looked for beside the executable, not in the working directory.
-            return "Data Source=" + Path.GetDirectoryName(Application.ExecutablePath.ToString()) + "\\BancoDigitais.mdb";
+            return "Data Source=" + Path.GetDirectoryName(Application.ExecutablePath) + "\\BancoDigitais.mdb";
         }
         /// <summary>
         /// Grava o arquivo .eng com as informações dos usuários.
@@ -66,8 +66,6 @@ namespace GerenciadorDigitais
                     dados[j++] = (byte)((tamanho >> 8) & 0xFF);
                     dados[j++] = (byte)((tamanho >> 16) & 0xFF);
                     dados[j++] = (byte)((tamanho >> 24) & 0xFF);
-
-                    ASCIIEncoding encoder = new ASCIIEncoding();
 
                     // Each user record is 16 bytes followed by the raw templates: ID (4), admin
                     // level (2), security level (2), template count (1), three zero pad bytes, and
