@@ -73,7 +73,7 @@ namespace TeesteBootloader
             //Bytes: {Nr Paginas esquerda(byte menos significativo), Nr paginas direita, Endereço pagina menos significativo, Endereço página mais significativo}
             pacoteEnvio[0] = this.propriedades.PagErase;
 
-            retorno = this.canalCom.EnviarPacoteSincrono(3, pacoteEnvio, null, 30000);
+            retorno = this.canalCom.EnviarPacoteSincrono(ProtocoloBootloader.BOOT_CMD_APAGA_FLASH, pacoteEnvio, null, 30000);
             if (retorno != RetornoBootloader.Sucesso)
             {
                 return retorno;
@@ -100,7 +100,7 @@ namespace TeesteBootloader
             pacoteEnvio[2] = endereco.LSWh; //Endereco LSb (4 à 11) (Low Significant Word, High part)
             pacoteEnvio[3] = endereco.MSWl; //Endereco MSb/Padding (0 à 3)(Most Significant Word, Low part)
 
-            retorno = this.canalCom.EnviarPacoteSincrono(2, pacoteEnvio, bloco, 3);
+            retorno = this.canalCom.EnviarPacoteSincrono(ProtocoloBootloader.BOOT_CMD_ESCREVE_FLASH, pacoteEnvio, bloco, 3);
 
             if (retorno != RetornoBootloader.Sucesso)
             {
@@ -114,7 +114,7 @@ namespace TeesteBootloader
             pacoteEnvio[2] = endereco.LSWh; //Endereco LSb (4 à 11) (Low Significant Word, High part)
             pacoteEnvio[3] = endereco.MSWl; //Endereco MSb/Padding (0 à 3)(Most Significant Word, Low part)
 
-            retorno = this.canalCom.EnviarPacoteSincrono(1, pacoteEnvio, null, 3);
+            retorno = this.canalCom.EnviarPacoteSincrono(ProtocoloBootloader.BOOT_CMD_LE_FLASH, pacoteEnvio, null, 3);
 
             if (retorno != RetornoBootloader.Sucesso)
             {
@@ -140,7 +140,7 @@ namespace TeesteBootloader
         private RetornoBootloader ConfirmaGravacao()
         {
 
-            RetornoBootloader retorno = this.canalCom.EnviarPacoteSincrono(8, null, null, 3);
+            RetornoBootloader retorno = this.canalCom.EnviarPacoteSincrono(ProtocoloBootloader.BOOT_CMD_VALIDA_FLASH, null, null, 3);
             if (retorno != RetornoBootloader.Sucesso)
             {
                 return retorno;
@@ -155,7 +155,7 @@ namespace TeesteBootloader
         private void ReiniciarDispositivo()
         {
             byte[] pacoteEnvio = new byte[1];
-            this.canalCom.EnviarPacoteAssincrono(0, pacoteEnvio, null);
+            this.canalCom.EnviarPacoteAssincrono(ProtocoloBootloader.BOOT_CMD_REINICIA, pacoteEnvio, null);
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace TeesteBootloader
             RetornoBootloader retorno;
 
             //// Le a versão do Bootloader ////
-            retorno = this.canalCom.EnviarPacoteSincrono(0, new byte[] {2}, null, 3);
+            retorno = this.canalCom.EnviarPacoteSincrono(ProtocoloBootloader.BOOT_CMD_VERSAO, new byte[] {2}, null, 3);
 
             if (retorno != RetornoBootloader.Sucesso)
             {
@@ -184,7 +184,7 @@ namespace TeesteBootloader
             pacoteEnvio[0] = 0x01;
             pacoteEnvio[3] = 0xFF;
 
-            retorno = this.canalCom.EnviarPacoteSincrono(1, pacoteEnvio, null, 3);
+            retorno = this.canalCom.EnviarPacoteSincrono(ProtocoloBootloader.BOOT_CMD_LE_FLASH, pacoteEnvio, null, 3);
 
             if (retorno != RetornoBootloader.Sucesso)
             {

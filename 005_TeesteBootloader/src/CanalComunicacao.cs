@@ -5,7 +5,7 @@ namespace TeesteBootloader
 	abstract class CanalComunicacao
 	{
 		protected bool respostaRecebida;
-		protected ProtolocoBootloader protocolo;
+		protected ProtocoloBootloader protocolo;
 
 		public abstract void Conectar();
 		public abstract void Desconectar();
@@ -18,7 +18,7 @@ namespace TeesteBootloader
 		public CanalComunicacao()
 		{
 			// Inicializa o protocolo
-			protocolo = new ProtolocoBootloader();
+			protocolo = new ProtocoloBootloader();
 			protocolo.OnRecebeDados += new RecebeDadoBootDelegate(ReceberPacote);
 		}
 
@@ -87,7 +87,7 @@ namespace TeesteBootloader
 
 		public RetornoBootloader EnviarPacoteSincrono(byte comando, byte[] campos, byte[] dados, int tentativas)
 		{
-			// Default timeout of 10000, in whatever unit TimeCount.VerificarTimeOut uses.
+			// Default timeout of 10000 ms.
 			return EnviarPacoteSincrono(comando, campos, dados, tentativas, 10000);
 		}
 	}

@@ -4,7 +4,7 @@ namespace TeesteBootloader
 {
 	public delegate void RecebeDadoBootDelegate(byte comando, byte[] dados);
 
-	public class ProtolocoBootloader
+	public class ProtocoloBootloader
 	{
 		//caracteres de controle do protocolo
 		private const byte BOOT_CHR_STX = 0x55;
@@ -38,14 +38,14 @@ namespace TeesteBootloader
 		private byte[] dadosRecebidos;
 		private int idxDadosRecebidos;
 		private int checkSumRecepcao;
-		private byte checkSumRececebido;
+		private byte checkSumEsperado;
 		private int tamDadosRecebidos;
 
 		private byte statusRecepcao;
 
 		public event RecebeDadoBootDelegate OnRecebeDados;
 
-		public ProtolocoBootloader()
+		public ProtocoloBootloader()
 		{
 			pacoteEnvio = new byte[1024];
 			dadosRecebidos = new byte[1024];
@@ -152,7 +152,7 @@ namespace TeesteBootloader
 						//termino do pacote
 						case BOOT_CHR_ETX:
 							//se checksum inválido, descarta o pacote
-							if (tamDadosRecebidos >= 2 && !(checkSumRececebido != dadosRecebidos[idxDadosRecebidos]))
+							if (tamDadosRecebidos >= 2 && !(checkSumEsperado != dadosRecebidos[idxDadosRecebidos]))
 							{
 								//copia o pacote recebido
 								pacote = new byte[tamDadosRecebidos - 2];
@@ -187,10 +187,10 @@ namespace TeesteBootloader
 
 							// The expected checksum is taken before adding this byte, so when ETX
 							// arrives it covers everything except the final byte.
-							checkSumRececebido = (byte)(checkSumRecepcao & 0xFF);
+							checkSumEsperado = (byte)(checkSumRecepcao & 0xFF);
 
 							//complemento de 2
-							checkSumRececebido = (byte)(~checkSumRececebido + 1);
+							checkSumEsperado = (byte)(~checkSumEsperado + 1);
 
 							checkSumRecepcao += dado;
 
@@ -211,10 +211,10 @@ namespace TeesteBootloader
 
 					tamDadosRecebidos++;
 
-					checkSumRececebido = (byte)(checkSumRecepcao & 0xFF);
+					checkSumEsperado = (byte)(checkSumRecepcao & 0xFF);
 
 					//complemento de 2
-					checkSumRececebido = (byte)(~checkSumRececebido + 1);
+					checkSumEsperado = (byte)(~checkSumEsperado + 1);
 
 					checkSumRecepcao += dado;
 
