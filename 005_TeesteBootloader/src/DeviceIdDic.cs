@@ -16,18 +16,18 @@ namespace TeesteBootloader
 		{
 			devices = new SortedList();
 			// Each entry holds the chip name at index 0 and the erase page count at index 1.
-			devices.Add(0x01, new object[2] { "PIC24FJ64GB106", (int)42 });
-			devices.Add(0x03, new object[2] { "PIC24FJ64GB108", (int)42 });
-			devices.Add(0x07, new object[2] { "PIC24FJ64GB110", (int)42 });
-			devices.Add(0x09, new object[2] { "PIC24FJ128GB106", (int)85 });
-			devices.Add(0x0B, new object[2] { "PIC24FJ128GB108", (int)85 });
-			devices.Add(0x0F, new object[2] { "PIC24FJ128GB110", (int)85 });
-			devices.Add(0x11, new object[2] { "PIC24FJ192GB106", (int)130 });
-			devices.Add(0x13, new object[2] { "PIC24FJ192GB108", (int)130 });
-			devices.Add(0x17, new object[2] { "PIC24FJ192GB110", (int)130 });
-			devices.Add(0x19, new object[2] { "PIC24FJ256GB106", (int)170 });
-			devices.Add(0x1B, new object[2] { "PIC24FJ256GB108", (int)170 });
-			devices.Add(0x1F, new object[2] { "PIC24FJ256GB110", (int)170 });
+			devices.Add(0x01, new object[2] { "PIC24FJ64GB106", 42 });
+			devices.Add(0x03, new object[2] { "PIC24FJ64GB108", 42 });
+			devices.Add(0x07, new object[2] { "PIC24FJ64GB110", 42 });
+			devices.Add(0x09, new object[2] { "PIC24FJ128GB106", 85 });
+			devices.Add(0x0B, new object[2] { "PIC24FJ128GB108", 85 });
+			devices.Add(0x0F, new object[2] { "PIC24FJ128GB110", 85 });
+			devices.Add(0x11, new object[2] { "PIC24FJ192GB106", 130 });
+			devices.Add(0x13, new object[2] { "PIC24FJ192GB108", 130 });
+			devices.Add(0x17, new object[2] { "PIC24FJ192GB110", 130 });
+			devices.Add(0x19, new object[2] { "PIC24FJ256GB106", 170 });
+			devices.Add(0x1B, new object[2] { "PIC24FJ256GB108", 170 });
+			devices.Add(0x1F, new object[2] { "PIC24FJ256GB110", 170 });
 
 		}
 
