@@ -63,7 +63,7 @@ namespace TeesteBootloader
         private ToolStripStatusLabel lblStatus;
         private ToolStripProgressBar pbGravacao;
         private Log log;
-        private Button button1;
+        private Button btnListarEquipamentos;
 
         /// <summary>
         /// Construtor: FBootloader: Inicializa uma nova instância da classe <see cref="FBootloader" />.
@@ -112,7 +112,7 @@ namespace TeesteBootloader
             this.imgStatus = new ImageList(this.components);
             this.btnGravarFirmware = new Button();
             this.btnSelArquivo = new Button();
-            this.button1 = new Button();
+            this.btnListarEquipamentos = new Button();
             this.statusStrip1.SuspendLayout();
             this.groupBox1.SuspendLayout();
             this.groupBox2.SuspendLayout();
@@ -172,7 +172,7 @@ namespace TeesteBootloader
             // 
             // groupBox1
             // 
-            this.groupBox1.Controls.Add(this.button1);
+            this.groupBox1.Controls.Add(this.btnListarEquipamentos);
             this.groupBox1.Controls.Add(this.cmbIP);
             this.groupBox1.Controls.Add(this.label1);
             this.groupBox1.Controls.Add(this.btnConectar);
@@ -251,15 +251,15 @@ namespace TeesteBootloader
             this.btnSelArquivo.UseVisualStyleBackColor = true;
             this.btnSelArquivo.Click += new EventHandler(this.BtnSelArquivo_Click);
             // 
-            // button1
+            // btnListarEquipamentos
             // 
-            this.button1.Image = Resources.view1;
-            this.button1.Location = new Point(159, 23);
-            this.button1.Name = "button1";
-            this.button1.Size = new Size(26, 23);
-            this.button1.TabIndex = 16;
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new EventHandler(this.button1_Click);
+            this.btnListarEquipamentos.Image = Resources.view1;
+            this.btnListarEquipamentos.Location = new Point(159, 23);
+            this.btnListarEquipamentos.Name = "btnListarEquipamentos";
+            this.btnListarEquipamentos.Size = new Size(26, 23);
+            this.btnListarEquipamentos.TabIndex = 16;
+            this.btnListarEquipamentos.UseVisualStyleBackColor = true;
+            this.btnListarEquipamentos.Click += new EventHandler(this.btnListarEquipamentos_Click);
             // 
             // FBootloader
             // 
@@ -406,7 +406,7 @@ namespace TeesteBootloader
         /// </summary>
         private void ConectarEquipamento()
         {
-            ProtocoloDados Dados = new ProtocoloDados();
+            ProtocoloDados protocoloDados = new ProtocoloDados();
             Boolean Sucesso = false;
             Int32 NumTentativas = 0;
 
@@ -424,29 +424,29 @@ namespace TeesteBootloader
                     try
                     {
                         // Primeira tentativa de conexão verifica se há outra conexão estabelecida com o equipamento
-                        if (NumTentativas == 1 && Dados.VerificarConexaoAtiva(this.cmbIP.Text))
+                        if (NumTentativas == 1 && protocoloDados.VerificarConexaoAtiva(this.cmbIP.Text))
                         {
                             MessageBox.Show(this, "Outro software já estabeleceu uma conexão com o equipamento. Para prosseguir com a atualização do firmware, será necessário encerrar todas as conexões com o equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             return;
                         }
 
                         // Estabelece conexão TCP/IP com o equipamento
-                        bool Conectado = Dados.Conectar(this.cmbIP.Text);
+                        bool Conectado = protocoloDados.Conectar(this.cmbIP.Text);
                         if (Conectado)
                         {
                             // Faz login no equipamento para conseguir alterar opções de comunicação
-                            if (!Dados.LogarManutencao())
+                            if (!protocoloDados.LogarManutencao())
                             {
                                 this.log.AdicionarErro("Não foi possível efetuar o login no equipamento.");
-                                Dados.Desconectar();
+                                protocoloDados.Desconectar();
                                 continue;
                             }
 
                             // Habilita o modo Bootloader no equipamento, caso não tenha sido habilitado
-                            if (!Dados.HabilitarBootloader())
+                            if (!protocoloDados.HabilitarBootloader())
                             {
                                 this.log.AdicionarErro("Não foi possível habilitar o modo bootloader.");
-                                Dados.Desconectar();
+                                protocoloDados.Desconectar();
                                 continue;
                             }
                         }
@@ -578,7 +578,7 @@ namespace TeesteBootloader
             e.KeyChar = Convert.ToChar(0);
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnListarEquipamentos_Click(object sender, EventArgs e)
         {
             this.ListarEquipamentos();
         }
