@@ -41,99 +41,99 @@ namespace Teste_Comunicador
         {
             switch (codigoErro)
             {
-                case 0x00000019:
+                case RetornoFuncoes.ERRO_CONECTAR_EQUIPAMENTO:
                     MessageBox.Show("Erro ao conectar no Equipamento.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000018:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOCALIZADO:
                     MessageBox.Show("Equipamento não localizado.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
-                case 0x00000020:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_CONECTADO:
                     MessageBox.Show("Equipamento já conectado.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
-                case 0x00000022:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_OCUPADO:
                     MessageBox.Show("Equipamento ocupado.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
-                case 0x00000021:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_COMANDOINVALIDO:
                     MessageBox.Show("Comando enviado esta inválido.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000025:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_LAYOUTNAOSUPORTADO:
                     MessageBox.Show("Layout do equipamento não suportado pela DLL.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000026:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_VERSAOINCOMPATIVEL:
                     MessageBox.Show("Versão do equipamento incopatível com a DLL.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000003:
+                case RetornoFuncoes.TIMEOUT:
                     MessageBox.Show("Estou o tempo limite de espera do resposta da operação.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000002:
+                case RetornoFuncoes.ERRO:
                     MessageBox.Show("Ocorreu um erro ao tentar realizar a operação desejada.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000024:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOCONECTADO:
                     MessageBox.Show("O equipamento não esta conectado.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000023:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOGADO:
                     MessageBox.Show("Não foi efetuado o logon no equipamento.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000040:
+                case RetornoFuncoes.ERRO_DATAHORA_INVALIDA:
                     MessageBox.Show("Data e hora informada esta inválida.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000080:
+                case RetornoFuncoes.ERRO_GB_EMEXECUAO:
                     MessageBox.Show("O Gerenciador biométrico já esta em execução.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000001:
+                case RetornoFuncoes.ERRO_DLL_NAO_INICIALIZADA:
                     MessageBox.Show("A DLL não foi inicializada.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000004:
+                case RetornoFuncoes.ERRO_INICIALIZADA:
                     MessageBox.Show("Erro ao inicializar a DLL.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000012:
+                case RetornoFuncoes.ERRO_INICIAR_LOG:
                     MessageBox.Show("Erro ao inicializar o LOG.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000013:
+                case RetornoFuncoes.ERRO_NS_INVALIDO:
                     MessageBox.Show("Número do equipamento inválido.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000014:
+                case RetornoFuncoes.ERRO_IP_INVALIDO:
                     MessageBox.Show("IP informado esta inválido.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000015:
+                case RetornoFuncoes.ERRO_ADICIONAR_EQUIPAMENTO:
                     MessageBox.Show("Erro ao adicionar o equipamento.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000016:
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_EXISTENTE:
                     MessageBox.Show("Equipamento já existente na lista.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000090:
+                case RetornoFuncoes.RET_COLETA_NENHUMREGISTRO:
                     MessageBox.Show("Nenhum registro a ser coletado/recuperado.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
-                case 0x00000091:
+                case RetornoFuncoes.RET_COLETA_PERIODO_INICIO_INVALIDO:
                     MessageBox.Show("Período inicial não informado ou inválido.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000092:
+                case RetornoFuncoes.RET_COLETA_PERIODO_FINAL_INVALIDO:
                     MessageBox.Show("Período final não informado ou inválido",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 0x00000093:
+                case RetornoFuncoes.RET_COLETA_ERROARQUIVO:
                     MessageBox.Show("Erro no arquivo de coleta.",
                         Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;

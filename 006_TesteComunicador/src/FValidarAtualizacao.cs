@@ -77,88 +77,88 @@ namespace Teste_Comunicador
 		{
 			switch( codigoErro )
 			{
-				case 25:
+				case RetornoFuncoes.ERRO_CONECTAR_EQUIPAMENTO:
 					MessageBox.Show("Erro ao conectar no Equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 24:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOCALIZADO:
 					MessageBox.Show("Equipamento não localizado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					break;
-				case 32:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_CONECTADO:
 					MessageBox.Show("Equipamento já conectado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					break;
-				case 34:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_OCUPADO:
 					MessageBox.Show("Equipamento ocupado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					break;
-				case 33:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_COMANDOINVALIDO:
 					MessageBox.Show("Comando enviado esta inválido.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 37:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_LAYOUTNAOSUPORTADO:
 					MessageBox.Show("Layout do equipamento não suportado pela DLL.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 38:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_VERSAOINCOMPATIVEL:
 					MessageBox.Show("Versão do equipamento incopatível com a DLL.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 3:
+				case RetornoFuncoes.TIMEOUT:
 					MessageBox.Show("Estou o tempo limite de espera do resposta da operação.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 2:
+				case RetornoFuncoes.ERRO:
 					MessageBox.Show("Ocorreu um erro ao tentar realizar a operação desejada.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 36:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOCONECTADO:
 					MessageBox.Show("O equipamento não esta conectado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 35:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOGADO:
 					MessageBox.Show("Não foi efetuado o logon no equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 64:
+				case RetornoFuncoes.ERRO_DATAHORA_INVALIDA:
 					MessageBox.Show("Data e hora informada esta inválida.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 128:
+				case RetornoFuncoes.ERRO_GB_EMEXECUAO:
 					MessageBox.Show("O Gerenciador biométrico já esta em execução.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 1:
+				case RetornoFuncoes.ERRO_DLL_NAO_INICIALIZADA:
 					MessageBox.Show("A DLL não foi inicializada.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 4:
+				case RetornoFuncoes.ERRO_INICIALIZADA:
 					MessageBox.Show("Erro ao inicializar a DLL.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 18:
+				case RetornoFuncoes.ERRO_INICIAR_LOG:
 					MessageBox.Show("Erro ao inicializar o LOG.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 19:
+				case RetornoFuncoes.ERRO_NS_INVALIDO:
 					MessageBox.Show("Número do equipamento inválido.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 20:
+				case RetornoFuncoes.ERRO_IP_INVALIDO:
 					MessageBox.Show("IP informado esta inválido.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 21:
+				case RetornoFuncoes.ERRO_ADICIONAR_EQUIPAMENTO:
 					MessageBox.Show("Erro ao adicionar o equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 22:
+				case RetornoFuncoes.ERRO_EQUIPAMENTO_EXISTENTE:
 					MessageBox.Show("Equipamento já existente na lista.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 144:
+				case RetornoFuncoes.RET_COLETA_NENHUMREGISTRO:
 					MessageBox.Show("Nenhum registro a ser coletado/recuperado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					break;
-				case 145:
+				case RetornoFuncoes.RET_COLETA_PERIODO_INICIO_INVALIDO:
 					MessageBox.Show("Período inicial não informado ou inválido.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 146:
+				case RetornoFuncoes.RET_COLETA_PERIODO_FINAL_INVALIDO:
 					MessageBox.Show("Período final não informado ou inválido", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 147:
+				case RetornoFuncoes.RET_COLETA_ERROARQUIVO:
 					MessageBox.Show("Erro no arquivo de coleta.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 100:
+				case RetornoFuncoes.ERRO_USR_ARQUIVODIRINEXISTENTE:
 					MessageBox.Show("Diretório inexistente.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 101:
+				case RetornoFuncoes.ERRO_ARQUIVOINVALIDO:
 					MessageBox.Show("Arquivo de atualização inválido.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 102:
+				case RetornoFuncoes.ERRO_ATUALIZACAO_EQUIPAMENTO:
 					MessageBox.Show("Erro ao atualizar o equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					break;
-				case 103:
+				case RetornoFuncoes.SEM_ATUALIZACAO_EQUIPAMENTO:
 					MessageBox.Show("Sem atualização para o equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					break;
 				// Any code not listed, including new ones, falls back to a generic error message,
