@@ -52,20 +52,20 @@ namespace Testes
             ReconhecimentoRemoto rrd = new ReconhecimentoRemoto();
             string banco = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "BancoDigitais.mdb");
             int usuario;
-            Assert.Equal(1, rrd.EnrollTemplate(File.ReadAllBytes(conhecido), out usuario));
+            Assert.Equal(1, rrd.IdentificarTemplate(File.ReadAllBytes(conhecido), out usuario));
             Assert.Equal(0, rrd.InicializaRRD(banco));
-            Assert.Equal(0, rrd.EnrollTemplate(File.ReadAllBytes(conhecido), out usuario));
+            Assert.Equal(0, rrd.IdentificarTemplate(File.ReadAllBytes(conhecido), out usuario));
             Assert.Equal(9001, usuario);
-            Assert.Equal(1, rrd.EnrollTemplate(File.ReadAllBytes(GerenciadorDigitaisTestes.Dedo(8)), out usuario));
+            Assert.Equal(1, rrd.IdentificarTemplate(File.ReadAllBytes(GerenciadorDigitaisTestes.Dedo(8)), out usuario));
             Assert.Equal(0, usuario);
 
             // A card lookup that fails (the table briefly missing) does not spoil the next ones.
             Util.Sqlite(banco, "alter table CadastroDigitais rename to CadastroDigitaisAusente");
             using (new Mensagens())
-                rrd.EnrollTemplate(File.ReadAllBytes(conhecido), out usuario);
+                rrd.IdentificarTemplate(File.ReadAllBytes(conhecido), out usuario);
             Util.Sqlite(banco, "alter table CadastroDigitaisAusente rename to CadastroDigitais");
             using (new Mensagens())
-                Assert.Equal(0, rrd.EnrollTemplate(File.ReadAllBytes(conhecido), out usuario));
+                Assert.Equal(0, rrd.IdentificarTemplate(File.ReadAllBytes(conhecido), out usuario));
             Assert.Equal(9001, usuario);
         }
 

@@ -52,7 +52,7 @@ namespace Teste_Comunicador
             this.coletaToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.liberarAcessoToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.formatarMemóriaToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.importarDigitaisToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.exportarDigitaisToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.gpbAcesso = new System.Windows.Forms.GroupBox();
             this.cbkRRD = new System.Windows.Forms.CheckBox();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
@@ -192,7 +192,7 @@ namespace Teste_Comunicador
             this.lvwComunicador.TabIndex = 4;
             this.lvwComunicador.UseCompatibleStateImageBehavior = false;
             this.lvwComunicador.VirtualMode = true;
-            this.lvwComunicador.RetrieveVirtualItem += new System.Windows.Forms.RetrieveVirtualItemEventHandler(this.listView1_RetrieveVirtualItem);
+            this.lvwComunicador.RetrieveVirtualItem += new System.Windows.Forms.RetrieveVirtualItemEventHandler(this.lvwComunicador_RetrieveVirtualItem);
             // 
             // lblAbrirLog
             // 
@@ -227,7 +227,7 @@ namespace Teste_Comunicador
             this.coletaToolStripMenuItem,
             this.liberarAcessoToolStripMenuItem,
             this.formatarMemóriaToolStripMenuItem,
-            this.importarDigitaisToolStripMenuItem});
+            this.exportarDigitaisToolStripMenuItem});
             this.tsmFerramentas.Name = "tsmFerramentas";
             this.tsmFerramentas.Size = new System.Drawing.Size(80, 20);
             this.tsmFerramentas.Text = "Ferramentas";
@@ -290,12 +290,12 @@ namespace Teste_Comunicador
             this.formatarMemóriaToolStripMenuItem.Text = "Formatar memória";
             this.formatarMemóriaToolStripMenuItem.Click += new System.EventHandler(this.formatarMemóriaToolStripMenuItem_Click);
             // 
-            // importarDigitaisToolStripMenuItem
+            // exportarDigitaisToolStripMenuItem
             // 
-            this.importarDigitaisToolStripMenuItem.Name = "importarDigitaisToolStripMenuItem";
-            this.importarDigitaisToolStripMenuItem.Size = new System.Drawing.Size(195, 22);
-            this.importarDigitaisToolStripMenuItem.Text = "Exportar Digitais";
-            this.importarDigitaisToolStripMenuItem.Click += new System.EventHandler(this.importarDigitaisToolStripMenuItem_Click);
+            this.exportarDigitaisToolStripMenuItem.Name = "exportarDigitaisToolStripMenuItem";
+            this.exportarDigitaisToolStripMenuItem.Size = new System.Drawing.Size(195, 22);
+            this.exportarDigitaisToolStripMenuItem.Text = "Exportar Digitais";
+            this.exportarDigitaisToolStripMenuItem.Click += new System.EventHandler(this.exportarDigitaisToolStripMenuItem_Click);
             // 
             // gpbAcesso
             // 
@@ -580,7 +580,7 @@ namespace Teste_Comunicador
         private System.Windows.Forms.CheckBox cbkMsgPadrao;
         private System.Windows.Forms.CheckBox cbkRRD;        
         private System.Windows.Forms.ToolStripMenuItem formatarMemóriaToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem importarDigitaisToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem exportarDigitaisToolStripMenuItem;
         private System.Windows.Forms.CheckBox cbkShowProgressExportFinger;
     }
 }

@@ -41,14 +41,13 @@ namespace Teste_Comunicador
             com.OnSolicitarAcesso += new SolicitarAcessoDelegate(TratarSolicitacaoAcesso);
             com.OnStatusAcesso += new StatusAcessoDelegate(TratarStatusAcesso);
             dirAtual = "";
-            const int RET_OK = 0;
             int ret;
 
             //inicializando o comunicador
             ret = com.Inicializar(ref dirAtual);
             // A non-zero return from Inicializar is reported, but startup continues. The list size
             // is still read from ListaEquipamentos.
-            if (ret != RET_OK)
+            if (ret != RetornoFuncoes.RETORNO_OK)
             {
                 ExibeMensagemErro(ret);
             }
@@ -94,7 +93,7 @@ namespace Teste_Comunicador
                         new ExibeTextoDelegate(ExibeTexto), new object[] { contMsg });
                     // Reconnection reuses the password currently typed in edtSenha, not the one
                     // used for the original connection.
-                    int ret = this.com.ListaEquipamentos[indiceEquipamento].Conectar(edtSenha.Text.ToString());
+                    int ret = this.com.ListaEquipamentos[indiceEquipamento].Conectar(edtSenha.Text);
                     if (ret == 0)
                     {
                         contMsg = string.Format("<< {0}: Equipamento reconectado.", numeroEquipamento);
@@ -127,66 +126,65 @@ namespace Teste_Comunicador
         }
 
         /// <summary>
-        /// Translates the device library's numeric return codes into message boxes. The constant
-        /// names in the comments identify each code. Any code not listed falls through to a generic
-        /// error.
+        /// Translates the device library's numeric return codes into message boxes. Any code not
+        /// listed falls through to a generic error.
         /// </summary>
         private void ExibeMensagemErro(int codigoErro)
         {
             switch (codigoErro)
             {
-                case 25: //ERR_CONEXAO
+                case RetornoFuncoes.ERRO_CONECTAR_EQUIPAMENTO:
                     MessageBox.Show("Erro ao conectar no Equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 24: //ERR_NENCONTRADO
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOCALIZADO:
                     MessageBox.Show("Equipamento não localizado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 32: //ERR_JACONECTADO	
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_CONECTADO:
                     MessageBox.Show("Equipamento já conectado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
-                case 34: //ERR_OCUPADO	
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_OCUPADO:
                     MessageBox.Show("Equipamento ocupado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     break;
-                case 33: //ERR_COMANDO_INVALIDO	
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_COMANDOINVALIDO:
                     MessageBox.Show("Comando enviado esta inválido.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 37: //ERR_VARIANTE_INEXISTENTE
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_LAYOUTNAOSUPORTADO:
                     MessageBox.Show("Layout do equipamento não suportado pela DLL.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 38: //ERR_FIRMWARE
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_VERSAOINCOMPATIVEL:
                     MessageBox.Show("Versão do equipamento incopatível com a DLL.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 3: //ERR_TIMEOUT
+                case RetornoFuncoes.TIMEOUT:
                     MessageBox.Show("Estou o tempo limite de espera do resposta da operação.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 2: //ERR_EXCECAO
+                case RetornoFuncoes.ERRO:
                     MessageBox.Show("Ocorreu um erro ao tentar realizar a operação desejada.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 36: //ERR_DESCONECTADO
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOCONECTADO:
                     MessageBox.Show("O equipamento não esta conectado.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 35: //ERR_NAO_AUTENTICADO
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_NAOLOGADO:
                     MessageBox.Show("Não foi efetuado o logon no equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 64: //ERR_DATAHORA_INVALIDA
+                case RetornoFuncoes.ERRO_DATAHORA_INVALIDA:
                     MessageBox.Show("Data e hora informada esta inválida.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 128: //ERR_JA_LOGADO
+                case RetornoFuncoes.ERRO_GB_EMEXECUAO:
                     MessageBox.Show("O Gerenciador biométrico já esta em execução.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 1: //ERR_INICIALIZA
+                case RetornoFuncoes.ERRO_DLL_NAO_INICIALIZADA:
                     MessageBox.Show("A DLL não foi inicializada.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 4: //ERR_ARQ_INI
+                case RetornoFuncoes.ERRO_INICIALIZADA:
                     MessageBox.Show("Erro ao inicializar a DLL.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 18: //ERR_INICIA_LOG
+                case RetornoFuncoes.ERRO_INICIAR_LOG:
                     MessageBox.Show("Erro ao inicializar o LOG.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 48: //ERR_DUPLICIDADE_REDE
+                case RetornoFuncoes.ERRO_EQUIPAMENTO_DUPLICADO:
                     MessageBox.Show("ERRO!!! Existe mais de um equipamento com o mesmo número na rede.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
-                case 133: //ERR_NEXISTE_BIO_ATIVO
+                case RetornoFuncoes.ERRO_GB_SEMLEITOR:
                     MessageBox.Show("ERRO!!! Não existe leitor biométrico ativo configurado no  equipamento.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     break;
                 default:
@@ -230,7 +228,7 @@ namespace Teste_Comunicador
         /// then a second line with its status. ImageIndex 0 and 1 select the two images in
         /// imageList1.
         /// </summary>
-        private void listView1_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
+        private void lvwComunicador_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
         {
             ListViewItem item = new ListViewItem();
             item.Text = com.ListaEquipamentos[e.ItemIndex].NumeroEquipamento + "\r\n";
@@ -306,7 +304,7 @@ namespace Teste_Comunicador
                 }
                 //envia solicitação de conexão.
                 ExibeTexto(string.Format(">> {0}: Enviando solicitação de conexão.", com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].NumeroEquipamento));
-                ret = com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].Conectar(edtSenha.Text.ToString());
+                ret = com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].Conectar(edtSenha.Text);
                 if (ret != 0)
                 {
                     ExibeTexto(string.Format("<< {0}: Conexão não efetuada.", com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].NumeroEquipamento));
@@ -413,19 +411,19 @@ namespace Teste_Comunicador
         {
             switch (periferico)
             {
-                case 1:
+                case ComandoAcoes.ACESSO_PERIFERICO_LEITOR1:
                     return "Cartão (Leitor 1)";
-                case 2:
+                case ComandoAcoes.ACESSO_PERIFERICO_TECLADO:
                     return "Teclado";
-                case 3:
+                case ComandoAcoes.ACESSO_PERIFERICO_BIOMETRIA:
                     return "Biometria";
-                case 4:
+                case ComandoAcoes.ACESSO_PERIFERICO_LEITOR1BIOMETRIA:
                     return "Cartão (Leitor 1)+Biometria";
-                case 5:
+                case ComandoAcoes.ACESSO_PERIFERICO_TECLADOBIOMETRIA:
                     return "Teclado+Biometria";
-                case 6:
+                case ComandoAcoes.ACESSO_PERIFERICO_LEITOR2_COFRE:
                     return "Cofre (Leitor 2)";
-                case 7:
+                case ComandoAcoes.ACESSO_PERIFERICO_LEITOR2_COFREBIOMETRIA:
                     return "Cofre (Leitor 2)+Biometria";
                 default:
                     return "Inválido";
@@ -438,11 +436,11 @@ namespace Teste_Comunicador
         {
             switch (operacao)
             {
-                case 0:
+                case ComandoAcoes.ACESSO_OPERACAO_AUTOMATICO:
                     return "Automático";
-                case 1:
+                case ComandoAcoes.ACESSO_OPERACAO_ENTRADA:
                     return "Entrada";
-                case 2:
+                case ComandoAcoes.ACESSO_OPERACAO_SAIDA:
                     return "Saída";
                 default:
                     return "Inválido";
@@ -457,15 +455,15 @@ namespace Teste_Comunicador
         {
             switch (status)
             {
-                case 0:
+                case ComandoAcoes.ACESSO_STATUS_FALHAVALBIOMETRICA:
                     return "Falha verificação biometria";
-                case 1:
+                case ComandoAcoes.ACESSO_STATUS_GIROUENTRADA:
                     return "Girou Entrada";
-                case 2:
+                case ComandoAcoes.ACESSO_STATUS_GIROUSAIDA:
                     return "Girou Saída";
-                case 3:
+                case ComandoAcoes.ACESSO_STATUS_NAOGIROU:
                     return "Não girou";
-                case 4:
+                case ComandoAcoes.ACESSO_STATUS_DESISTENCIACESSO:
                     return "Desistiu do acesso/Cancelado";
                 default:
                     return "Inválido";
@@ -479,13 +477,13 @@ namespace Teste_Comunicador
         {
             switch (acao)
             {
-                case 1:
+                case ComandoAcoes.ACESSO_ACAO_LIBERARENTRADA:
                     return "Liberado Entrada";
-                case 0:
+                case ComandoAcoes.ACESSO_ACAO_BLOQUEAR:
                     return "Acesso Bloqueado";
-                case 2:
+                case ComandoAcoes.ACESSO_ACAO_LIBERARSAIDA:
                     return "Liberado Saída";
-                case 3:
+                case ComandoAcoes.ACESSO_ACAO_LIBERARENTRADASAIDA:
                     return "Liberado Entrada/Saída";
                 default:
                     return "Inválido";
@@ -528,10 +526,10 @@ namespace Teste_Comunicador
                 string texto1 = edtTexto1.Text;
                 string texto2 = edtTexto2.Text;
 
-                // The default block texts apply only when the selected action is 0 (block). Each
+                // The default block texts apply only when the selected action is block. Each
                 // literal is padded to exactly 16 characters, matching the MaxLength of the two
                 // text boxes.
-                if (this.indiceCmbAcesso == 0 && cbkMsgPadrao.Checked)
+                if (this.indiceCmbAcesso == ComandoAcoes.ACESSO_ACAO_BLOQUEAR && cbkMsgPadrao.Checked)
                 {
                     texto1 = "     ACESSO     ";
                     texto2 = "   BLOQUEADO    ";
@@ -543,7 +541,7 @@ namespace Teste_Comunicador
                 // box keeps the instance that was created.
                 if (cbkRRD.Checked && template.Length > 0)
                 {
-                    if(reconhecimentoRemoto.EnrollTemplate(template, out int user) == 0)
+                    if(reconhecimentoRemoto.IdentificarTemplate(template, out int user) == 0)
                     {
                         contMsg = string.Format("<<<<<<RRD>>>>>> {0}: {1} Solicitação de acesso. Usuário {2} localizado !!!!", numeroEquipamento, dataHora, user);
                         mmDadosRecebidos.BeginInvoke(new ExibeTextoDelegate(ExibeTexto), new object[] { contMsg });
@@ -552,18 +550,18 @@ namespace Teste_Comunicador
                     {
                         contMsg = string.Format("<<<<<<RRD>>>>>> {0}: {1} Solicitação de acesso. Usuário não localizado !!!!", numeroEquipamento, dataHora);
                         mmDadosRecebidos.BeginInvoke(new ExibeTextoDelegate(ExibeTexto), new object[] { contMsg });
-                        // A failed match always overrides the combo selection with 0 (block). It
-                        // also replaces both display lines with 16-character texts.
-                        acao = 0;
+                        // A failed match always overrides the combo selection with block. It also
+                        // replaces both display lines with 16-character texts.
+                        acao = ComandoAcoes.ACESSO_ACAO_BLOQUEAR;
                         texto1 = "     USUARIO    ";
                         texto2 = " NAO LOCALIZADO ";
                     }
                 }
 
-                // The device receives "acao", which the remote recognition may have forced to 0,
+                // The device receives "acao", which the remote recognition may have forced to block,
                 // and the log line below prints the same action. The last argument, 5, is passed
                 // as a constant.
-                com.ListaEquipamentos[indiceEquipamento].ResponderSolicitacaoAcesso(acao, this.ckbExigeBiometria.Checked ? 1 : 0, texto1, texto2, 5);
+                com.ListaEquipamentos[indiceEquipamento].ResponderSolicitacaoAcesso(acao, this.ckbExigeBiometria.Checked ? ComandoAcoes.ACESSO_BIOMETRIA_EXIGE : ComandoAcoes.ACESSO_BIOMETRIA_NAOEXIGE, texto1, texto2, 5);
 
                 contMsg = string.Format(">> {0}: Resposta do acesso. Status: {1} - Biometria: {2}",
                     numeroEquipamento,
@@ -803,7 +801,7 @@ namespace Teste_Comunicador
             }
         }
 
-        private void importarDigitaisToolStripMenuItem_Click(object sender, EventArgs e)
+        private void exportarDigitaisToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (this.lvwComunicador.FocusedItem == null)
             {

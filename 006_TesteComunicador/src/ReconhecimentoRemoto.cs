@@ -6,8 +6,8 @@ namespace Teste_Comunicador
 {
 
     /// <summary>
-    /// Holds one fast-search engine loaded from the CadastroDigitais table; EnrollTemplate refuses
-    /// work until InicializaRRD has fully succeeded.
+    /// Holds one fast-search engine loaded from the CadastroDigitais table; IdentificarTemplate
+    /// refuses work until InicializaRRD has fully succeeded.
     /// </summary>
     public class ReconhecimentoRemoto {
 
@@ -112,7 +112,7 @@ namespace Teste_Comunicador
 
         /// <summary>
         /// Maps a matched user code to its card number; returns 0 when no row matches or on a
-        /// database error, which EnrollTemplate reports as no match.
+        /// database error, which IdentificarTemplate reports as no match.
         /// </summary>
         private int RetornaNumCartao(int codigoUsuario, string caminhoBD) {
  
@@ -126,7 +126,6 @@ namespace Teste_Comunicador
                 OleDbDataReader reader = command.ExecuteReader();
                 try
                 {
-                    UCBioAPI.Type.FIR_TEXTENCODE TextFIR = new UCBioAPI.Type.FIR_TEXTENCODE();
                     while (reader.Read())
                     {
                         // Only the first matching row is used.
@@ -162,10 +161,7 @@ namespace Teste_Comunicador
         /// Returns 0 and the card number in idUsuario on a match, otherwise 1 with idUsuario left
         /// at 0.
         /// </summary>
-        public int EnrollTemplate(byte[] template, out int idUsuario) {
-           
-            UCBioAPI.Type.FIR_PAYLOAD Payload = new UCBioAPI.Type.FIR_PAYLOAD();
-
+        public int IdentificarTemplate(byte[] template, out int idUsuario) {
             idUsuario = 0;
 
             if (!inicializado)
@@ -173,9 +169,6 @@ namespace Teste_Comunicador
 
             try {
                 uint ret;
-                UCBioAPI.Type.WINDOW_OPTION WindowOption = new UCBioAPI.Type.WINDOW_OPTION();
-                // Keeps the SDK from showing any window while this runs.
-                WindowOption.WindowStyle = (uint)UCBioAPI.Type.WINDOW_STYLE.INVISIBLE;
                 UCBioAPI.FastSearch.FP_INFO FPInfo = new UCBioAPI.FastSearch.FP_INFO();
 
                 System.Array.Clear(templateArray, 0, templateArray.Length);
