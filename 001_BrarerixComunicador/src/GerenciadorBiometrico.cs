@@ -1005,12 +1005,10 @@ namespace Brarerix.Comunicador
         int rc = this.biometric.OnOffBiometricReader(false);
         if (rc != 0)
         {
-          this.modoManutencaoBiometrica = false;
           return false;
         }
 
-        // When the file cannot be opened, the exception reaches the outer catch, which lowers the
-        // flag raised above.
+        // When the file cannot be opened, the exception reaches the outer catch.
         arquivoOrigem = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 
         try
@@ -1112,17 +1110,18 @@ namespace Brarerix.Comunicador
         {
           arquivoOrigem.Close();
           arquivoOrigem = null;
-
-          //Desligar o modo Manutenção da Catraca
-          this.modoManutencaoBiometrica = false;
         }
       }
       catch (Exception ex)
       {
-        this.modoManutencaoBiometrica = false;
         comunicadorObjetos.LogEventos.AdicionarExcecao(string.Format("Erro ao ler o arquivo de backup {0}", arq), ex);
         fProgressoAtualizacao.SetInfoAtualizacao("Erro ao ler o arquivo de backup.");
         return false;
+      }
+      finally
+      {
+        //Desligar o modo Manutenção da Catraca
+        this.modoManutencaoBiometrica = false;
       }
     }
 
@@ -1145,12 +1144,11 @@ namespace Brarerix.Comunicador
         int rc = this.biometric.OnOffBiometricReader(false);
         if (rc != 0)
         {
-          this.modoManutencaoBiometrica = false;
           return false;
         }
 
-        // When the file cannot be opened, the exception reaches the outer catch, which lowers the
-        // flag. arq is never assigned, so the log line shows an empty name.
+        // When the file cannot be opened, the exception reaches the outer catch. arq is never
+        // assigned, so the log line shows an empty name.
         FileStream arquivoOrigem = new FileStream(firmwareFileNamePath, FileMode.Open, FileAccess.Read);
 
         try
@@ -1185,17 +1183,18 @@ namespace Brarerix.Comunicador
         {
           arquivoOrigem.Close();
           arquivoOrigem = null;
-
-          //Desligar o modo Manutenção da Catraca
-          this.modoManutencaoBiometrica = false;
         }
       }
       catch (Exception ex)
       {
-        this.modoManutencaoBiometrica = false;
         comunicadorObjetos.LogEventos.AdicionarExcecao(string.Format("Ocorreram erros ao tentar atualizar o leitor biométrico. Arquivo: {0}", arq), ex);
         fProgressoAtualizacao.SetInfoAtualizacao("Erro ao atualizar o firmware do leitor biométrico.");
         return false;
+      }
+      finally
+      {
+        //Desligar o modo Manutenção da Catraca
+        this.modoManutencaoBiometrica = false;
       }
     }
 
