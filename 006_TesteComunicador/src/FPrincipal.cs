@@ -350,9 +350,8 @@ namespace Teste_Comunicador
                 {
                     // Força a exibição na tela.
                     lvwComunicador.Refresh();
-                }
-                if (ret == 0)
                     ExibeTexto(string.Format(">> {0}: Conexão encerrada.", com.ListaEquipamentos[lvwComunicador.FocusedItem.Index].NumeroEquipamento));
+                }
             }
             catch (Exception ex)
             {
