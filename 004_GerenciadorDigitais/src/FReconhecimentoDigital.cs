@@ -161,7 +161,6 @@ namespace GerenciadorDigitais
                 }
 
                 leitor.Close();
-                lcConexao.Close();
             }
             catch (OleDbException erro)
             {

@@ -98,7 +98,6 @@ namespace Teste_Comunicador
                     }
                 }
                 reader.Close();
-                connection.Close();
             }
             catch (OleDbException e) {
                 MessageBox.Show(e.Message);
@@ -135,7 +134,6 @@ namespace Teste_Comunicador
                 finally
                 {
                     reader.Close();
-                    connection.Close();
                 }
             }
             catch (OleDbException e)
@@ -145,7 +143,6 @@ namespace Teste_Comunicador
             }
             finally
             {
-                // Also closes it when ExecuteReader throws, before the inner finally exists.
                 connection.Close();
             }
             return 0;
