@@ -41,13 +41,15 @@ namespace GerenciadorDigitais
                 // Each load binds a new DataTable, so the grid shows the current database state
                 // rather than appending rows.
                 gdvDigitais.DataSource = dados;
-                lcConexao.Close();
             }
             catch (OleDbException erro)
             {
                 // Only OLE DB errors are caught, and the grid keeps its previous contents.
-                lcConexao.Close();
                 MessageBox.Show(String.Format("Error: {0}", erro.Errors[0].Message));
+            }
+            finally
+            {
+                lcConexao.Close();
             }
         }
         #endregion
